@@ -1,0 +1,502 @@
+using Salamandra.Audio.Services;
+using Salamandra.DataAccess.Services;
+using Salamandra.Engine.Domain;
+using Salamandra.Engine.Domain.Enums;
+using Salamandra.Engine.Domain.Explorer;
+using Salamandra.Engine.Domain.Settings;
+using Salamandra.Engine.Events;
+using Salamandra.Engine.Services;
+using Salamandra.Engine.Services.Loaders;
+using Salamandra.Services;
+using Salamandra.Services.Players;
+using Salamandra.Strings;
+using Salamandra.Windows.Commands;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Salamandra.ViewModel
+{
+    /// <summary>
+    /// The main window's view model: creates the engine's services and players, starts them in
+    /// Loading and stops them in Terminate.
+    /// </summary>
+    public partial class MainViewModel : INotifyPropertyChanged
+    {
+        public const string MediaLibraryDatabaseName = "MediaLibrary.db";
+
+        /// <summary>
+        /// Milliseconds between two calls of the services' UpdateTick.
+        /// </summary>
+        public const int UpdateTickInterval = 1000;
+
+        #region Fields
+
+        private ShellExplorerItem? selectedShellItem;
+        private bool enableSweepers;
+        private bool shellIsFavoritePath;
+        private PreListenService? preListenService;
+        private Dictionary<string, KeyBinding>? keyBindings;
+        private Timer? updateTimer;
+        private SynchronizationContext? synchronizationContext;
+
+        #endregion
+
+        #region Properties
+
+        public LogManager? ApplicationLogManager { get; }
+        public SettingsLoader<ApplicationSettings> SettingsLoader { get; }
+        public ApplicationSettings ApplicationSettings { get; }
+        public SettingsService SettingsService { get; }
+        public string[] Args { get; }
+
+        public DeviceManager DeviceManager { get; }
+        public FileTypeManager FileTypeManager { get; }
+        public MultiTrackManager MultiTrackManager { get; }
+        public TrackBuilder TrackBuilder { get; }
+        public ConnectionManager ConnectionManager { get; }
+        public MediaLibraryScanner MediaLibraryScanner { get; }
+        public TrackTagsReaderService TrackTagsReaderService { get; }
+        public NowPlayingService NowPlayingService { get; }
+        public WeatherUpdaterService WeatherUpdaterService { get; }
+        public ShellExplorerService ShellExplorerService { get; }
+        public RecentFilesService RecentFilesService { get; }
+        public PlaylistManager PlaylistManager { get; }
+        public ScheduleManager ScheduleManager { get; }
+        public GithubApiService GithubApiService { get; }
+
+        public PlayerViewModel PlayerViewModel { get; }
+        public ObservableCollection<PlayerViewModel> AuxPlayers { get; }
+
+        /// <summary>
+        /// Made on first use: its windows need the running program.
+        /// </summary>
+        public PreListenService PreListenService => preListenService ??= new PreListenService(ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
+
+        public bool ShowAuxiliaryPlayers => AuxPlayers.Count > 0;
+
+        public ShellExplorerItem? SelectedShellItem
+        {
+            get { return selectedShellItem; }
+            set { if (Equals(selectedShellItem, value)) return; selectedShellItem = value; OnPropertyChanged(nameof(SelectedShellItem)); }
+        }
+
+        public bool EnableEvents => ScheduleManager.EnableEvents;
+
+        public bool EnableSweepers
+        {
+            get { return enableSweepers; }
+            set { if (enableSweepers == value) return; enableSweepers = value; OnPropertyChanged(nameof(EnableSweepers)); SyncToggleButtons?.Invoke(); }
+        }
+
+        public bool ShellIsFavoritePath
+        {
+            get { return shellIsFavoritePath; }
+            private set { if (shellIsFavoritePath == value) return; shellIsFavoritePath = value; OnPropertyChanged(nameof(ShellIsFavoritePath)); }
+        }
+
+        public double WindowWidth { get; private set; }
+        public double WindowHeight { get; private set; }
+
+        /// <summary>
+        /// The window's hotkeys, made on first use.
+        /// </summary>
+        public Dictionary<string, KeyBinding> KeyBindings => keyBindings ??= CreateKeyBindings();
+
+        #endregion
+
+        #region Commands
+
+        public ICommand ShellItemDoubleClickCommand { get; }
+        public ICommand AddToPlaylistFromShellCommand { get; }
+        public ICommand ShellGoBackCommand { get; }
+        public ICommand ToggleEventsCommand { get; }
+        public ICommand ToggleSweepersCommand { get; }
+        public ICommand ToggleShellFavoriteCommand { get; }
+        public ICommand OpenAuxPlayerCommand { get; }
+        public ICommand CloseAuxPlayerCommand { get; }
+
+        #endregion
+
+        #region Events
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        public event Action? SyncToggleButtons;
+        public event Action<ShellExplorerItem>? FocusOnShellItem;
+        public event Action? RefreshWindowInputBindings;
+        public event Action? OpeningFirstAuxPlayer;
+        public event Action? ClosingLastAuxPlayer;
+        public event Action? ClosedAuxPlayer;
+        public event Action? RefreshingSettings;
+
+        #endregion
+
+        public MainViewModel(LogManager applicationLogManager, SettingsLoader<ApplicationSettings> settingsLoader, ApplicationSettings applicationSettings, SettingsService settingsService, string[] args)
+        {
+            ApplicationLogManager = applicationLogManager;
+            SettingsLoader = settingsLoader;
+            ApplicationSettings = applicationSettings;
+            SettingsService = settingsService;
+            Args = args;
+
+            DeviceManager = new DeviceManager(ApplicationSettings.DeviceSettings);
+            FileTypeManager = new FileTypeManager(ApplicationSettings.FileTypeSettings);
+            MultiTrackManager = new MultiTrackManager(applicationLogManager);
+            TrackBuilder = new TrackBuilder();
+
+            ConnectionManager = new ConnectionManager(ApplicationManager.Instance.SettingsPath, MediaLibraryDatabaseName);
+            MediaLibraryScanner = new MediaLibraryScanner(ConnectionManager, applicationLogManager);
+            TrackTagsReaderService = new TrackTagsReaderService(MediaLibraryScanner);
+            TrackTagsReaderService.TagsReaded += TrackTagsReaderService_TagsReaded;
+
+            NowPlayingService = new NowPlayingService(applicationLogManager);
+            WeatherUpdaterService = new WeatherUpdaterService(ApplicationSettings.WeatherDataSettings, applicationLogManager);
+            GithubApiService = new GithubApiService();
+
+            ShellExplorerService = new ShellExplorerService();
+            ShellExplorerService.SupportedFiles = SoundEngine.SupportedAudioFormats.Concat(PlaylistManager.SupportedPlaylistFormats).ToList();
+
+            RecentFilesService = new RecentFilesService();
+
+            PlaylistManager = new PlaylistManager(TrackBuilder);
+            PlayerViewModel = new PlayerViewModel(CreatePlayer(AudioPlayerType.MainPlayer, PlaylistManager));
+            ScheduleManager = new ScheduleManager(TrackBuilder);
+            AuxPlayers = new ObservableCollection<PlayerViewModel>();
+
+            ShellItemDoubleClickCommand = new RelayCommand(async p => await ShellItemDoubleClick());
+            AddToPlaylistFromShellCommand = new RelayCommand(p => AddToPlaylistFromShell((IList)p!), p => p is IList);
+            ShellGoBackCommand = new RelayCommand(async p => await ShellExplorerService.GoBack());
+            ToggleEventsCommand = new RelayCommand(p => { ScheduleManager.EnableEvents = !ScheduleManager.EnableEvents; SyncToggleButtons?.Invoke(); });
+            ToggleSweepersCommand = new RelayCommand(p => EnableSweepers = !EnableSweepers);
+            ToggleShellFavoriteCommand = new RelayCommand(p => ToggleShellFavorite());
+            OpenAuxPlayerCommand = new RelayCommand(p => OpenAuxPlayer(), p => AuxPlayers.Count < 4);
+            CloseAuxPlayerCommand = new RelayCommand(p => CloseAuxPlayer(), p => ShowAuxiliaryPlayers);
+        }
+
+        #region Start and quit
+
+        /// <summary>
+        /// Starts everything the constructor made, then opens the playlist given in the args.
+        /// </summary>
+        public async Task Loading()
+        {
+            synchronizationContext = SynchronizationContext.Current;
+
+            PlayerViewModel.PlayerHistoryVisible = ApplicationSettings.VisualSettings.PlayerHistoryVisible;
+
+            new MediaLibraryUpdater(ConnectionManager).Initialize();
+            MediaLibraryScanner.InitialScan();
+            TrackTagsReaderService.StartWorking();
+
+            PlayerViewModel.CompletePlayer.Initialize();
+
+            ScheduleManager.Initialize();
+
+            RecentFilesService.Initialize(ApplicationSettings.GeneralSettings.RecentFiles);
+
+            await ShellExplorerService.LoadLogicalDrives();
+
+            string? playlistFile = Args.FirstOrDefault(x => PlaylistManager.SupportedPlaylistFormats.Any(f => x.EndsWith(f, StringComparison.OrdinalIgnoreCase)));
+
+            if (playlistFile != null)
+                OpenPlaylist(playlistFile);
+
+            updateTimer = new Timer(UpdateTimer_Tick, null, UpdateTickInterval, UpdateTickInterval);
+
+            RefreshingSettings?.Invoke();
+            SyncToggleButtons?.Invoke();
+
+            await CheckForUpdates();
+        }
+
+        /// <summary>
+        /// Asks before quitting while the playlist plays or has unsaved changes; then saves the
+        /// settings and stops everything. False keeps the program open.
+        /// </summary>
+        public bool Terminate()
+        {
+            if (PlayerViewModel.CompletePlayer.IsPlaying || AuxPlayers.Any(x => x.CompletePlayer.IsPlaying))
+            {
+                if (MessageBox.Show(ViewsTexts.MainWindow_PlaylistStillPlaying, ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OKCancel, MessageBoxImage.Warning) != MessageBoxResult.OK)
+                    return false;
+            }
+
+            if (PlaylistManager.HasUnsavedChanges)
+            {
+                if (MessageBox.Show(ViewsTexts.MainWindow_PlaylistUnsavedChanges, ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OKCancel, MessageBoxImage.Warning) != MessageBoxResult.OK)
+                    return false;
+            }
+
+            updateTimer?.Dispose();
+            updateTimer = null;
+
+            preListenService?.CloseAllPlayers();
+
+            SaveSettings();
+
+            foreach (var auxPlayer in AuxPlayers)
+                auxPlayer.CompletePlayer.Terminate();
+
+            PlayerViewModel.CompletePlayer.Terminate();
+            ScheduleManager.Terminate();
+            MediaLibraryScanner.StopScan();
+            ShellExplorerService.CancelSearch();
+            NowPlayingService.CleanUp();
+
+            return true;
+        }
+
+        public void SaveSettings()
+        {
+            ApplicationSettings.VisualSettings.PlayerHistoryVisible = PlayerViewModel.PlayerHistoryVisible;
+            ApplicationSettings.GeneralSettings.RecentFiles = RecentFilesService.RecentFileInfos.ToList();
+
+            PlayerViewModel.CompletePlayer.SaveSettings();
+
+            foreach (var auxPlayer in AuxPlayers)
+                auxPlayer.CompletePlayer.SaveSettings();
+
+            try
+            {
+                SettingsLoader.SaveSettings(ApplicationSettings);
+                SettingsService.Save();
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Error(ViewsTexts.MainWindow_Error_SavingSettings, "Application", ex);
+            }
+        }
+
+        public void WindowSizeChanged(double width, double height)
+        {
+            WindowWidth = width;
+            WindowHeight = height;
+            PlayerViewModel.RequestResizePlaylist();
+        }
+
+        /// <summary>
+        /// Runs each second on the window's thread (or, without one, on the timer's).
+        /// </summary>
+        private void UpdateTimer_Tick(object? state)
+        {
+            if (synchronizationContext != null)
+                synchronizationContext.Post(_ => UpdateTick(), null);
+            else
+                UpdateTick();
+        }
+
+        private void UpdateTick()
+        {
+            if (updateTimer == null)
+                return;
+
+            MediaLibraryScanner.UpdateTick();
+            ScheduleManager.UpdateTick();
+            WeatherUpdaterService.UpdateWeather();
+            MultiTrackManager.RemoveUnusedPlaylists();
+        }
+
+        private async Task CheckForUpdates()
+        {
+            if (!ApplicationSettings.UpdateCheckSettings.CheckForUpdates)
+                return;
+
+            try
+            {
+                ReleaseInfo releaseInfo = await GithubApiService.GetLatestReleaseName();
+
+                if (releaseInfo != null && IsNewerVersion(releaseInfo.Name))
+                    NewReleaseFound?.Invoke(releaseInfo);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Warning("Update check failed.", "Application", ex);
+            }
+        }
+
+        #endregion
+
+        #region Players
+
+        private CompletePlayer CreatePlayer(AudioPlayerType playerType, PlaylistManager playlistManager)
+        {
+            return new CompletePlayer(playerType, playlistManager, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager, ApplicationLogManager!);
+        }
+
+        private void OpenAuxPlayer()
+        {
+            AudioPlayerType? playerType = Enum.GetValues<AudioPlayerType>().Where(x => x.IsAuxPlayer()).Cast<AudioPlayerType?>()
+                .FirstOrDefault(x => AuxPlayers.All(p => p.CompletePlayer.PlayerType != x));
+
+            if (playerType == null)
+                return;
+
+            if (AuxPlayers.Count == 0)
+                OpeningFirstAuxPlayer?.Invoke();
+
+            var player = new PlayerViewModel(CreatePlayer(playerType.Value, new PlaylistManager(TrackBuilder)));
+            player.CompletePlayer.Initialize();
+            AuxPlayers.Add(player);
+
+            OnPropertyChanged(nameof(ShowAuxiliaryPlayers));
+        }
+
+        private void CloseAuxPlayer()
+        {
+            PlayerViewModel? player = AuxPlayers.LastOrDefault();
+
+            if (player == null)
+                return;
+
+            if (AuxPlayers.Count == 1)
+                ClosingLastAuxPlayer?.Invoke();
+
+            player.CompletePlayer.SaveSettings();
+            player.CompletePlayer.Terminate();
+            AuxPlayers.Remove(player);
+
+            OnPropertyChanged(nameof(ShowAuxiliaryPlayers));
+            ClosedAuxPlayer?.Invoke();
+        }
+
+        #endregion
+
+        #region Playlist and explorer
+
+        /// <summary>
+        /// A folder or drive opens; an audio file is added to the playlist; a playlist file is
+        /// opened in the playlist; a rotation or sequential playlist is added as one track.
+        /// </summary>
+        public async Task ShellItemDoubleClick()
+        {
+            ShellExplorerItem? item = SelectedShellItem;
+
+            if (item == null)
+                return;
+
+            if (item.Type != ShellItemType.File)
+            {
+                await ShellExplorerService.ExploreItem(item);
+                UpdateShellIsFavoritePath();
+                return;
+            }
+
+            if (item is ShellExplorerFile file && file.FileType == ShellItemFileType.PlaylistFile)
+            {
+                OpenPlaylist(file.Path);
+                return;
+            }
+
+            AddFilesToPlaylist(new List<string>() { item.Path });
+        }
+
+        /// <summary>
+        /// Every selected file is added; folders are skipped.
+        /// </summary>
+        public void AddToPlaylistFromShell(IList selectedItems)
+        {
+            var files = selectedItems.OfType<ShellExplorerItem>().Where(x => x.Type == ShellItemType.File).Select(x => x.Path).ToList();
+
+            AddFilesToPlaylist(files);
+        }
+
+        public void AddFilesToPlaylist(List<string> files)
+        {
+            if (files.Count == 0)
+                return;
+
+            var tracks = files.Select(x => TrackBuilder.CreateTrackFromPath(x)).ToList();
+
+            PlaylistManager.AddTracks(tracks);
+            TrackTagsReaderService.AddTracksToRead(files);
+        }
+
+        public void OpenPlaylist(string filename)
+        {
+            try
+            {
+                PlaylistManager.LoadPlaylist(filename);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Error(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, "Playlist", ex);
+                return;
+            }
+
+            RecentFilesService.UpsertFileInfo(new RecentFileInfo() { Filename = filename, LastOpenedDate = DateTime.Now });
+            TrackTagsReaderService.AddTracksToRead(PlaylistManager.Tracks.OfType<Engine.Domain.Tracks.SingleFileTrack>().Select(x => x.Filename).ToList());
+        }
+
+        private void ToggleShellFavorite()
+        {
+            // TODO favourites
+            UpdateShellIsFavoritePath();
+            SyncToggleButtons?.Invoke();
+        }
+
+        private void UpdateShellIsFavoritePath()
+        {
+        }
+
+        private void TrackTagsReaderService_TagsReaded(object? sender, TrackTagsReadedEventArgs e)
+        {
+            PlayerViewModel.ApplyTags(e.FileTags);
+
+            foreach (var auxPlayer in AuxPlayers)
+                auxPlayer.ApplyTags(e.FileTags);
+        }
+
+        #endregion
+
+        #region Hotkeys
+
+        /// <summary>
+        /// The main player's commands, and one opener for each window that nothing else opens.
+        /// The README lists these keys.
+        /// </summary>
+        private Dictionary<string, KeyBinding> CreateKeyBindings()
+        {
+            CompletePlayer player = PlayerViewModel.CompletePlayer;
+
+            var bindings = new Dictionary<string, KeyBinding>()
+            {
+                { "StartPlayback", new KeyBinding(player.StartPlaybackCommand, Key.F5, ModifierKeys.None) },
+                { "StopPlayback", new KeyBinding(player.StopPlaybackCommand, Key.F6, ModifierKeys.None) },
+                { "Pause", new KeyBinding(PlayerViewModel.PauseCommand, Key.F7, ModifierKeys.None) },
+                { "NextTrack", new KeyBinding(player.NextTrackCommand, Key.F8, ModifierKeys.None) },
+                { "StopAfterCurrentTrack", new KeyBinding(player.ToggleStopAfterCurrentTrackCommand, Key.F9, ModifierKeys.None) },
+                { "TalkOver", new KeyBinding(PlayerViewModel.TalkOverCommand, Key.T, ModifierKeys.Control) },
+                { "PlaySelectedTrack", new KeyBinding(PlayerViewModel.SelectedTrackDoubleClickCommand, Key.Enter, ModifierKeys.Control) },
+                { "Search", new KeyBinding(PlayerViewModel.FocusSearchCommand, Key.F, ModifierKeys.Control) },
+                { "TogglePlayerHistory", new KeyBinding(PlayerViewModel.TogglePlayerHistoryCommand, Key.H, ModifierKeys.Control) },
+                { "TogglePlaylistIndex", new KeyBinding(PlayerViewModel.TogglePlaylistIndexCommand, Key.I, ModifierKeys.Control) },
+                { "ToggleEvents", new KeyBinding(ToggleEventsCommand, Key.E, ModifierKeys.Control) },
+                { "ToggleSweepers", new KeyBinding(ToggleSweepersCommand, Key.W, ModifierKeys.Control) },
+                { "OpenAuxPlayer", new KeyBinding(OpenAuxPlayerCommand, Key.A, ModifierKeys.Control | ModifierKeys.Shift) },
+                { "CloseAuxPlayer", new KeyBinding(CloseAuxPlayerCommand, Key.X, ModifierKeys.Control | ModifierKeys.Shift) },
+            };
+
+            AddWindowOpenerKeyBindings(bindings);
+
+            return bindings;
+        }
+
+        partial void AddWindowOpenerKeyBindings(Dictionary<string, KeyBinding> bindings);
+
+        #endregion
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
