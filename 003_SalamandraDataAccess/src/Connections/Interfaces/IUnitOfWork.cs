@@ -1,0 +1,9 @@
+namespace Salamandra.DataAccess.Connections.Interfaces
+{
+    public interface IUnitOfWork
+    {
+        void BeginTransaction();
+        void Commit();
+        void Rollback();
+    }
+}

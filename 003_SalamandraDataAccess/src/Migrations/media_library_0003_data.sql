@@ -1,0 +1,1 @@
+-- Version 3 needs no data changes: every song starts unpicked through the RandomPicked default.
