@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using PropertyChanged;
+using Salamandra.Engine.Services.Interfaces;
 
 namespace Salamandra.Engine.Domain;
 
@@ -8,7 +9,7 @@ namespace Salamandra.Engine.Domain;
 /// Base for playlist tracks. Each subclass decides through HasTrackFinished when playback is over.
 /// </summary>
 [AddINotifyPropertyChangedInterface]
-public abstract class BaseTrack : INotifyPropertyChanged
+public abstract class BaseTrack : INotifyPropertyChanged, ITokenizable
 {
     #region Constructors
 
@@ -80,6 +81,8 @@ public abstract class BaseTrack : INotifyPropertyChanged
     #endregion Properties
 
     #region Methods
+
+    public Dictionary<string, string> GetTokens() => new() { { "%friendlyname%", FriendlyName } };
 
     /// <summary>
     /// ToString shows FriendlyName, while ListFriendlyName is kept as separate text.

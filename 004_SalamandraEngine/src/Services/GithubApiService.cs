@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Octokit;
 using Salamandra.Engine.Domain;
+using Salamandra.Engine.Domain.Settings;
 
 namespace Salamandra.Engine.Services
 {
@@ -14,9 +15,27 @@ namespace Salamandra.Engine.Services
             GitHub = new GitHubClient(new ProductHeaderValue("valdevan-salamandra-radio"));
         }
 
+        /// <summary>
+        /// Without an API address in the settings the client keeps GitHub's own address.
+        /// </summary>
+        public GithubApiService(UpdateCheckSettings updateCheckSettings) : this()
+        {
+            if (!string.IsNullOrWhiteSpace(updateCheckSettings?.ApiAddress))
+                GitHub = new GitHubClient(new ProductHeaderValue("valdevan-salamandra-radio"), new Uri(updateCheckSettings.ApiAddress));
+        }
+
         public async Task<ReleaseInfo> GetLatestReleaseName()
         {
-            var releases = await GitHub.Repository.Release.GetLatest("valdevan", "SalamandraRadio").ConfigureAwait(false);
+            Release releases;
+            try
+            {
+                releases = await GitHub.Repository.Release.GetLatest("valdevan", "SalamandraRadio").ConfigureAwait(false);
+            }
+            catch (NotFoundException)
+            {
+                // The API answers 404 when the repository has no release yet.
+                releases = null;
+            }
 
             if (releases == null)
             {

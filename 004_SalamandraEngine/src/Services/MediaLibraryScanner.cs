@@ -161,7 +161,7 @@ namespace Salamandra.Engine.Services
                 ReleaseCancellationTokenSource();
                 IsRunning = false;
                 LastScanDate = DateTime.Now;
-            }, TaskScheduler.FromCurrentSynchronizationContext());
+            }, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
         }
 
         /// <summary>

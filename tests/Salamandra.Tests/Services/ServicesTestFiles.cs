@@ -1,0 +1,34 @@
+using NAudio.Wave;
+
+namespace Salamandra.Tests.Services;
+
+/// <summary>Temp folders and short WAV files (optionally tagged) for the services tests.</summary>
+internal static class ServicesTestFiles
+{
+    public static string NewTempFolder()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "salamandra-services-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        return path;
+    }
+
+    public static string WriteWav(string folder, string name, string? artist = null, string? title = null, int tenthsOfSecond = 2)
+    {
+        var path = Path.Combine(folder, name);
+        using (var writer = new WaveFileWriter(path, new WaveFormat(8000, 16, 1)))
+        {
+            var bytes = new byte[1600 * tenthsOfSecond];
+            writer.Write(bytes, 0, bytes.Length);
+        }
+
+        if (artist != null || title != null)
+        {
+            using var file = TagLib.File.Create(path);
+            if (artist != null) file.Tag.Performers = new[] { artist };
+            if (title != null) file.Tag.Title = title;
+            file.Save();
+        }
+
+        return path;
+    }
+}
