@@ -92,5 +92,13 @@ public abstract class BaseTrack : INotifyPropertyChanged, ITokenizable
         return FriendlyName;
     }
 
+    /// <summary>
+    /// Raises PropertyChanged; PropertyChanged.Fody calls it from the properties it weaves.
+    /// </summary>
+    protected void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        PropertyChanged?.Invoke(this, e);
+    }
+
     #endregion Methods
 }

@@ -638,11 +638,11 @@ namespace Salamandra.Engine.Services
                 case ToggleSilenceDetectorTrack silenceDetectorTrack:
                     if (silenceDetectorTrack.TargetState)
                     {
-                        silenceDetectorTrack.FriendlyName = "Ativar Detector de Silêncio";
+                        silenceDetectorTrack.FriendlyName = TracksTexts.Track_ToggleSilenceDetector_Enable;
                     }
                     else
                     {
-                        silenceDetectorTrack.FriendlyName = "Desativar Detector de Silêncio";
+                        silenceDetectorTrack.FriendlyName = TracksTexts.Track_ToggleSilenceDetector_Disable;
                     }
 
                     silenceDetectorTrack.ListFriendlyName = silenceDetectorTrack.FriendlyName;

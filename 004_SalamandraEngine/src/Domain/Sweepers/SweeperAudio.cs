@@ -49,7 +49,7 @@ public class SweeperAudio : BaseRecord
     /// <summary>
     /// Id sequencial.
     /// </summary>
-    public int Id { get => _id; set => SetProperty(ref _id, value); }
+    public override int Id { get => _id; set => SetProperty(ref _id, value); }
 
     /// <summary>
     /// Indica se o sweeper deve toca ou não.

@@ -65,7 +65,7 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
 
                     // The numeric suffix of "fileN" is not read, so entries keep the order they
                     // appear in the file.
-                    var filePath = line.Split('=')[1];
+                    var filePath = line.Split('=', 2)[1];
 
                     // can't have rot included in itself
                     if (filePath.EndsWith(".seq", StringComparison.OrdinalIgnoreCase) || filePath.EndsWith(".rot", StringComparison.OrdinalIgnoreCase))

@@ -1,0 +1,7 @@
+namespace Salamandra.Engine.Comparer;
+
+public enum SortDirection
+{
+    Ascending,
+    Descending
+}

@@ -1,0 +1,8 @@
+namespace Salamandra.Engine.Comparer;
+
+public enum SweeperSortCriteria
+{
+    TargetFile,
+    AudioTrack,
+    TargetPosition
+}

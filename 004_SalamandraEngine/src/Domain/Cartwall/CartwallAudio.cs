@@ -1,0 +1,12 @@
+namespace Salamandra.Engine.Domain.Cartwall
+{
+    /// <summary>
+    /// One cart of a cartwall group.
+    /// </summary>
+    public class CartwallAudio : BaseRecord
+    {
+        public CartwallAudio()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Salamandra.Engine.Domain.Enums;
+
+public enum NowPlayingTemplateType
+{
+    Default,
+    Inline,
+    TextFile
+}

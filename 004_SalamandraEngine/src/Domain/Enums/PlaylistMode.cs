@@ -1,0 +1,9 @@
+namespace Salamandra.Engine.Domain.Enums;
+
+public enum PlaylistMode
+{
+    Sequential,
+    Rotation,
+    Loop,
+    Manual
+}

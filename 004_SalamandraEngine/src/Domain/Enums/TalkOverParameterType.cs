@@ -1,0 +1,6 @@
+namespace Salamandra.Engine.Domain.Enums;
+
+public enum TalkOverParameterType
+{
+    Default
+}

@@ -1,0 +1,10 @@
+namespace Salamandra.Engine.Domain.Enums;
+
+public enum TextFileEncoding
+{
+    SystemDefault,
+    Ansi,
+    Unicode,
+    UnicodeBigEndian,
+    Utf8
+}

@@ -1,0 +1,7 @@
+namespace Salamandra.Engine.Domain.Enums;
+
+public enum ThemeType
+{
+    Light,
+    Dark
+}

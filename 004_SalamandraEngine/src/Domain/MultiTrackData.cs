@@ -1,0 +1,72 @@
+using Salamandra.Engine.Services.Loaders.Playlists;
+
+namespace Salamandra.Engine.Domain
+{
+    /// <summary>
+    /// The cached content of a rotation playlist file and its shared position: CurrentEntryIndex
+    /// is the entry handed out next, as the file's "nextindex".
+    /// </summary>
+    public class MultiTrackData
+    {
+        public string Filename { get; set; }
+        public List<PlaylistEntryInfo> Entries { get; set; }
+        public int CurrentEntryIndex { get; set; }
+        public DateTime LastRefreshTime { get; set; }
+
+        public MultiTrackData(string filename)
+        {
+            Filename = filename;
+            Entries = new List<PlaylistEntryInfo>();
+            CurrentEntryIndex = 0;
+            LastRefreshTime = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Reads the entries and the next index from the file. False when the file doesn't exist;
+        /// a malformed file throws.
+        /// </summary>
+        public bool LoadFromFile()
+        {
+            if (!File.Exists(Filename))
+                return false;
+
+            var loader = new RotPlaylistLoader();
+            Entries = loader.Load(Filename);
+            CurrentEntryIndex = loader.NextIndex;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the entries and the current position back to the file.
+        /// </summary>
+        public void SaveToFile()
+        {
+            var loader = new RotPlaylistLoader
+            {
+                NextIndex = CurrentEntryIndex
+            };
+
+            // The loader rewrites stream names in the entries it saves, so it gets copies.
+            loader.Save(Filename, Entries.Select(x => new PlaylistEntryInfo { Filename = x.Filename, FriendlyName = x.FriendlyName, Duration = x.Duration }).ToList());
+        }
+
+        /// <summary>
+        /// Returns the entry at the current position and moves the position on, back to the first
+        /// entry after the last. Null when there are no entries.
+        /// </summary>
+        public PlaylistEntryInfo? GetFile()
+        {
+            if (Entries.Count == 0)
+                return null;
+
+            if (CurrentEntryIndex < 0 || CurrentEntryIndex >= Entries.Count)
+                CurrentEntryIndex = 0;
+
+            var entry = Entries[CurrentEntryIndex];
+            CurrentEntryIndex = (CurrentEntryIndex + 1) % Entries.Count;
+
+            return entry;
+        }
+    }
+}

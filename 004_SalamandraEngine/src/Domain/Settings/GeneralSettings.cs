@@ -1,0 +1,16 @@
+using Salamandra.Engine.Domain.Enums;
+
+namespace Salamandra.Engine.Domain.Settings
+{
+    public class GeneralSettings
+    {
+        public bool ShowContributionsWindowOnStartup { get; set; }
+        public ViewLanguage ViewLanguage { get; set; }
+
+        public GeneralSettings()
+        {
+            ShowContributionsWindowOnStartup = true;
+            ViewLanguage = ViewLanguage.English;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Salamandra.Engine.Domain.Settings
+{
+    public class SecuritySettings
+    {
+    }
+}
