@@ -1,0 +1,7 @@
+namespace Salamandra.Audio.Events
+{
+    public class StreamSlidedEventArgs : EventArgs
+    {
+        public int StreamId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Salamandra.Audio.Exceptions
+{
+    public class SoundStreamException : Exception
+    {
+        public SoundStreamException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Salamandra.Audio.Models.Enums
+{
+    public enum SoundStreamState
+    {
+        Connecting,
+        Playing,
+        Disconnected,
+        Ended
+    }
+}
