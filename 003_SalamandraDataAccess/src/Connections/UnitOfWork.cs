@@ -53,6 +53,7 @@ namespace Salamandra.DataAccess.Connections
             try
             {
                 _dbSession.Transaction.Commit();
+                _dbSession.Transaction = null;
             }
             catch (Exception ex)
             {
@@ -70,6 +71,7 @@ namespace Salamandra.DataAccess.Connections
             try
             {
                 _dbSession.Transaction.Rollback();
+                _dbSession.Transaction = null;
             }
             catch (Exception ex)
             {
@@ -78,12 +80,13 @@ namespace Salamandra.DataAccess.Connections
         }
 
         /// <summary>
-        /// Disposes the transaction but leaves the Transaction property set on the session, so
-        /// later repository calls on that session still pass the disposed object.
+        /// Disposes the transaction and clears the Transaction property on the session, so
+        /// later repository calls on that session run without it.
         /// </summary>
         public void Dispose()
         {
             _dbSession.Transaction?.Dispose();
+            _dbSession.Transaction = null;
         }
     }
 }

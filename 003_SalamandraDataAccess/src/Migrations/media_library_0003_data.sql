@@ -1,1 +1,2 @@
--- Version 3 needs no data changes: every song starts unpicked through the RandomPicked default.
+-- Every song already in the library starts unpicked, so the first rotation can choose from all of them.
+UPDATE Songs SET RandomPicked = 0;

@@ -100,7 +100,7 @@ namespace Salamandra.DataAccess.Repositories
                 string folderCondition = GetSqlWhereFromFolders(folders, out Dictionary<string, string> parameters);
                 sql += $" {folderCondition}";
 
-                // Zero or negative means no limit; an offset alone is added without a LIMIT.
+                // Zero or negative means no limit; an offset alone gets LIMIT -1, as SQLite wants a LIMIT before OFFSET.
                 if (limit > 0)
                 {
                     sql += " LIMIT " + limit.ToString();
@@ -108,7 +108,7 @@ namespace Salamandra.DataAccess.Repositories
 
                 if (offset > 0)
                 {
-                    sql += " OFFSET " + offset.ToString();
+                    sql += (limit > 0 ? "" : " LIMIT -1") + " OFFSET " + offset.ToString();
                 }
 
                 return _dbSession.Connection.Query<SongModel>(sql, parameters.GetAsDynamicParameters(), _dbSession.Transaction).ToList();
