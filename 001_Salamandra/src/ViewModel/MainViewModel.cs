@@ -315,13 +315,24 @@ namespace Salamandra.ViewModel
                 ReleaseInfo releaseInfo = await GithubApiService.GetLatestReleaseName();
 
                 if (releaseInfo != null && IsNewerVersion(releaseInfo.Name))
-                    NewReleaseFound?.Invoke(releaseInfo);
+                    ShowNewRelease(releaseInfo);
             }
             catch (Exception ex)
             {
                 ApplicationLogManager?.Warning("Update check failed.", "Application", ex);
             }
         }
+
+        /// <summary>
+        /// A release name such as "v1.2.3" or "1.2.3" is newer than this program's version.
+        /// </summary>
+        public static bool IsNewerVersion(string releaseName)
+        {
+            return Version.TryParse(releaseName.TrimStart('v', 'V'), out Version? version)
+                && version > (typeof(MainViewModel).Assembly.GetName().Version ?? new Version(0, 0));
+        }
+
+        partial void ShowNewRelease(ReleaseInfo releaseInfo);
 
         #endregion
 
