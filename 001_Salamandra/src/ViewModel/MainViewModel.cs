@@ -4,6 +4,7 @@ using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
+using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Events;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
@@ -32,6 +33,7 @@ namespace Salamandra.ViewModel
     public partial class MainViewModel : INotifyPropertyChanged
     {
         public const string MediaLibraryDatabaseName = "MediaLibrary.db";
+        public const string EventsFileName = "Events.json";
 
         /// <summary>
         /// Milliseconds between two calls of the services' UpdateTick.
@@ -57,6 +59,7 @@ namespace Salamandra.ViewModel
         public ApplicationSettings ApplicationSettings { get; }
         public SettingsService SettingsService { get; }
         public string[] Args { get; }
+        public string EventsFilename => Path.Combine(ApplicationManager.Instance.SettingsPath, EventsFileName);
 
         public DeviceManager DeviceManager { get; }
         public FileTypeManager FileTypeManager { get; }
@@ -70,7 +73,7 @@ namespace Salamandra.ViewModel
         public ShellExplorerService ShellExplorerService { get; }
         public RecentFilesService RecentFilesService { get; }
         public PlaylistManager PlaylistManager { get; }
-        public ScheduleManager ScheduleManager { get; }
+        public ScheduleManager ScheduleManager => PlayerViewModel.CompletePlayer.ScheduleManager;
         public GithubApiService GithubApiService { get; }
 
         public PlayerViewModel PlayerViewModel { get; }
@@ -168,8 +171,9 @@ namespace Salamandra.ViewModel
             RecentFilesService = new RecentFilesService();
 
             PlaylistManager = new PlaylistManager(TrackBuilder);
+            PlaylistManager.PlaylistAddedTracks += (s, e) => ReadTags(e.Tracks);
+            PlaylistManager.PlaylistLoaded += (s, e) => ReadTags(PlaylistManager.Tracks);
             PlayerViewModel = new PlayerViewModel(CreatePlayer(AudioPlayerType.MainPlayer, PlaylistManager));
-            ScheduleManager = new ScheduleManager(TrackBuilder);
             AuxPlayers = new ObservableCollection<PlayerViewModel>();
 
             ShellItemDoubleClickCommand = new RelayCommand(async p => await ShellItemDoubleClick());
@@ -197,9 +201,10 @@ namespace Salamandra.ViewModel
             MediaLibraryScanner.InitialScan();
             TrackTagsReaderService.StartWorking();
 
-            PlayerViewModel.CompletePlayer.Initialize();
+            PlayerViewModel.CompletePlayer.Initialize(ApplicationSettings);
 
-            ScheduleManager.Initialize();
+            if (File.Exists(EventsFilename))
+                ScheduleManager.LoadEvents(EventsFilename);
 
             RecentFilesService.Initialize(ApplicationSettings.GeneralSettings.RecentFiles);
 
@@ -247,7 +252,6 @@ namespace Salamandra.ViewModel
                 auxPlayer.CompletePlayer.Terminate();
 
             PlayerViewModel.CompletePlayer.Terminate();
-            ScheduleManager.Terminate();
             MediaLibraryScanner.StopScan();
             ShellExplorerService.CancelSearch();
             NowPlayingService.CleanUp();
@@ -260,10 +264,10 @@ namespace Salamandra.ViewModel
             ApplicationSettings.VisualSettings.PlayerHistoryVisible = PlayerViewModel.PlayerHistoryVisible;
             ApplicationSettings.GeneralSettings.RecentFiles = RecentFilesService.RecentFileInfos.ToList();
 
-            PlayerViewModel.CompletePlayer.SaveSettings();
+            PlayerViewModel.CompletePlayer.SaveSettings(ApplicationSettings);
 
             foreach (var auxPlayer in AuxPlayers)
-                auxPlayer.CompletePlayer.SaveSettings();
+                auxPlayer.CompletePlayer.SaveSettings(ApplicationSettings);
 
             try
             {
@@ -280,7 +284,6 @@ namespace Salamandra.ViewModel
         {
             WindowWidth = width;
             WindowHeight = height;
-            PlayerViewModel.RequestResizePlaylist();
         }
 
         /// <summary>
@@ -355,7 +358,7 @@ namespace Salamandra.ViewModel
                 OpeningFirstAuxPlayer?.Invoke();
 
             var player = new PlayerViewModel(CreatePlayer(playerType.Value, new PlaylistManager(TrackBuilder)));
-            player.CompletePlayer.Initialize();
+            player.CompletePlayer.Initialize(ApplicationSettings);
             AuxPlayers.Add(player);
 
             OnPropertyChanged(nameof(ShowAuxiliaryPlayers));
@@ -371,7 +374,7 @@ namespace Salamandra.ViewModel
             if (AuxPlayers.Count == 1)
                 ClosingLastAuxPlayer?.Invoke();
 
-            player.CompletePlayer.SaveSettings();
+            player.CompletePlayer.SaveSettings(ApplicationSettings);
             player.CompletePlayer.Terminate();
             AuxPlayers.Remove(player);
 
@@ -422,13 +425,8 @@ namespace Salamandra.ViewModel
 
         public void AddFilesToPlaylist(List<string> files)
         {
-            if (files.Count == 0)
-                return;
-
-            var tracks = files.Select(x => TrackBuilder.CreateTrackFromPath(x)).ToList();
-
-            PlaylistManager.AddTracks(tracks);
-            TrackTagsReaderService.AddTracksToRead(files);
+            if (files.Count > 0)
+                PlaylistManager.AddFiles(files);
         }
 
         public void OpenPlaylist(string filename)
@@ -444,7 +442,14 @@ namespace Salamandra.ViewModel
             }
 
             RecentFilesService.UpsertFileInfo(new RecentFileInfo() { Filename = filename, LastOpenedDate = DateTime.Now });
-            TrackTagsReaderService.AddTracksToRead(PlaylistManager.Tracks.OfType<Engine.Domain.Tracks.SingleFileTrack>().Select(x => x.Filename).ToList());
+        }
+
+        /// <summary>
+        /// The tags of the audio files among the tracks are read in the background.
+        /// </summary>
+        private void ReadTags(IEnumerable<BaseTrack> tracks)
+        {
+            TrackTagsReaderService.AddTracksToRead(tracks.OfType<AudioFileTrack>().Select(x => x.Filename).ToList());
         }
 
         private void ToggleShellFavorite()

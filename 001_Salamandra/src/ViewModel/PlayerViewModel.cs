@@ -7,6 +7,7 @@ using Salamandra.Windows.Commands;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
@@ -29,6 +30,7 @@ namespace Salamandra.ViewModel
         private PlaylistSortCriteria? playlistSortCriteria;
         private SortDirection playlistSortDirection;
         private string searchText;
+        private double volume;
 
         #endregion
 
@@ -36,7 +38,25 @@ namespace Salamandra.ViewModel
 
         public CompletePlayer CompletePlayer { get; }
 
-        public WpfObservableRangeCollection<PlayerHistoryEntry> PlayerHistory { get; }
+        /// <summary>
+        /// The current stream's volume (0 to 1), applied at once to the playing track.
+        /// </summary>
+        public double Volume
+        {
+            get { return volume; }
+            set
+            {
+                if (volume == value) return;
+                volume = value;
+                CompletePlayer.SoundEngine.SlideStreamVolume(CompletePlayer.SoundStreamIndex, volume, 0.05);
+                OnPropertyChanged(nameof(Volume));
+            }
+        }
+
+        /// <summary>
+        /// Position and length of the playing track, e.g. "01:05 / 03:20".
+        /// </summary>
+        public string CurrentTimeText => $"{TimeSpan.FromSeconds(CompletePlayer.Position):mm\\:ss} / {TimeSpan.FromSeconds(CompletePlayer.Length):mm\\:ss}";
 
         public BaseTrack? SelectedTrack
         {
@@ -129,15 +149,17 @@ namespace Salamandra.ViewModel
         public PlayerViewModel(CompletePlayer completePlayer)
         {
             CompletePlayer = completePlayer;
-            PlayerHistory = new WpfObservableRangeCollection<PlayerHistoryEntry>();
             searchText = string.Empty;
+            volume = 1;
             playerHistoryVisible = true;
             playlistSortDirection = SortDirection.Ascending;
 
             CompletePlayer.PlaylistManager.NextTrackChanged += PlaylistManager_NextTrackChanged;
+            CompletePlayer.PropertyChanged += CompletePlayer_PropertyChanged;
+            CompletePlayer.PlayerHistory.CollectionChanged += PlayerHistory_CollectionChanged;
 
             SelectedTrackDoubleClickCommand = new RelayCommand(p => PlaySelectedTrack(), p => SelectedTrack != null);
-            PauseCommand = new RelayCommand(p => CompletePlayer.TogglePause());
+            PauseCommand = CompletePlayer.TogglePauseCommand;
             TalkOverCommand = new RelayCommand(p => CompletePlayer.ToggleTalkOver(CompletePlayer.ApplicationSettings.SoundSettings.TalkOverParameters[TalkOverParameterType.Default]));
             SearchCommand = new RelayCommand(p => SearchTrack());
             FocusSearchCommand = new RelayCommand(p => FocusSearchTextBox?.Invoke());
@@ -246,10 +268,19 @@ namespace Salamandra.ViewModel
             RefreshPlaylistAdorners?.Invoke();
         }
 
-        public void AddHistoryEntry(PlayerHistoryEntry entry)
+        /// <summary>
+        /// The history list scrolls to each entry added.
+        /// </summary>
+        private void PlayerHistory_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            PlayerHistory.Add(entry);
-            FocusOnHistoryEntry?.Invoke(entry);
+            if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems?[0] is PlayerHistoryEntry entry)
+                FocusOnHistoryEntry?.Invoke(entry);
+        }
+
+        private void CompletePlayer_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(CompletePlayer.Position) || e.PropertyName == nameof(CompletePlayer.Length))
+                OnPropertyChanged(nameof(CurrentTimeText));
         }
 
         private void PlaylistManager_NextTrackChanged(object? sender, EventArgs e)

@@ -6,11 +6,13 @@ namespace Salamandra.Engine.Domain.Settings
     {
         public bool ShowContributionsWindowOnStartup { get; set; }
         public ViewLanguage ViewLanguage { get; set; }
+        public List<RecentFileInfo> RecentFiles { get; set; }
 
         public GeneralSettings()
         {
             ShowContributionsWindowOnStartup = true;
             ViewLanguage = ViewLanguage.English;
+            RecentFiles = new List<RecentFileInfo>();
         }
     }
 }
