@@ -163,7 +163,7 @@ namespace Salamandra.ViewModel
 
             NowPlayingService = new NowPlayingService(applicationLogManager);
             WeatherUpdaterService = new WeatherUpdaterService(ApplicationSettings.WeatherDataSettings, applicationLogManager);
-            GithubApiService = new GithubApiService();
+            GithubApiService = new GithubApiService(ApplicationSettings.UpdateCheckSettings);
 
             ShellExplorerService = new ShellExplorerService();
             ShellExplorerService.SupportedFiles = SoundEngine.SupportedAudioFormats.Concat(PlaylistManager.SupportedPlaylistFormats).ToList();
@@ -220,7 +220,7 @@ namespace Salamandra.ViewModel
             RefreshingSettings?.Invoke();
             SyncToggleButtons?.Invoke();
 
-            await CheckForUpdates();
+            _ = CheckForUpdates();
         }
 
         /// <summary>
@@ -310,9 +310,6 @@ namespace Salamandra.ViewModel
 
         private async Task CheckForUpdates()
         {
-            if (!ApplicationSettings.UpdateCheckSettings.CheckForUpdates)
-                return;
-
             try
             {
                 ReleaseInfo releaseInfo = await GithubApiService.GetLatestReleaseName();

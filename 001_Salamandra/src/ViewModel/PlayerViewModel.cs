@@ -163,7 +163,7 @@ namespace Salamandra.ViewModel
             TalkOverCommand = new RelayCommand(p => CompletePlayer.ToggleTalkOver(CompletePlayer.ApplicationSettings.SoundSettings.TalkOverParameters[TalkOverParameterType.Default]));
             SearchCommand = new RelayCommand(p => SearchTrack());
             FocusSearchCommand = new RelayCommand(p => FocusSearchTextBox?.Invoke());
-            SortPlaylistCommand = new RelayCommand(p => SortPlaylist((PlaylistSortCriteria)p!), p => p is PlaylistSortCriteria);
+            SortPlaylistCommand = new RelayCommand(p => { if (p is PlaylistSortCriteria criteria) SortPlaylist(criteria); });
             TogglePlayerHistoryCommand = new RelayCommand(p => TogglePlayerHistory());
             TogglePlaylistIndexCommand = new RelayCommand(p => PlaylistIndexVisible = !PlaylistIndexVisible);
         }
