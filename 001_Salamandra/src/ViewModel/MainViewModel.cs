@@ -6,6 +6,7 @@ using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Events;
+using Salamandra.Engine.Extensions;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
 using Salamandra.Services;
@@ -45,7 +46,6 @@ namespace Salamandra.ViewModel
         private ShellExplorerItem? selectedShellItem;
         private bool enableSweepers;
         private bool shellIsFavoritePath;
-        private PreListenService? preListenService;
         private Dictionary<string, KeyBinding>? keyBindings;
         private Timer? updateTimer;
         private SynchronizationContext? synchronizationContext;
@@ -78,11 +78,6 @@ namespace Salamandra.ViewModel
 
         public PlayerViewModel PlayerViewModel { get; }
         public ObservableCollection<PlayerViewModel> AuxPlayers { get; }
-
-        /// <summary>
-        /// Made on first use: its windows need the running program.
-        /// </summary>
-        public PreListenService PreListenService => preListenService ??= new PreListenService(ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
 
         public bool ShowAuxiliaryPlayers => AuxPlayers.Count > 0;
 
@@ -244,7 +239,7 @@ namespace Salamandra.ViewModel
             updateTimer?.Dispose();
             updateTimer = null;
 
-            preListenService?.CloseAllPlayers();
+            ClosePreListenPlayers();
 
             SaveSettings();
 
@@ -333,6 +328,8 @@ namespace Salamandra.ViewModel
         }
 
         partial void ShowNewRelease(ReleaseInfo releaseInfo);
+
+        partial void ClosePreListenPlayers();
 
         #endregion
 

@@ -1,9 +1,10 @@
-// MainWindow imports Salamandra.Windows.Utils.Wpf (and Salamandra.AudioConversion) but uses nothing from
-// them; these declarations only make the namespaces exist.
+// MainWindow imports Salamandra.Windows.Utils.Wpf and Salamandra.AudioConversion, and PlaylistView
+// imports Salamandra.Engine.Helpers, but nothing from them is used; these declarations only make
+// the namespaces exist.
 namespace Salamandra.Windows.Utils.Wpf
 {
 }
 
-namespace Salamandra.AudioConversion
+namespace Salamandra.Engine.Helpers
 {
 }
