@@ -66,7 +66,9 @@ namespace Salamandra
             // before layout.
             await this.mainViewModel.Loading();
             this.ApplyVisualSettings(this.mainViewModel.ApplicationSettings.VisualSettings);
-            this.ApplyKeyBindings();
+
+            if (!_windowHotkeysActive)
+                this.ApplyKeyBindings();
         }
 
         private void UpcomingEventsListView_MouseDown(object sender, MouseButtonEventArgs e)

@@ -45,7 +45,6 @@ namespace Salamandra.ViewModel
 
         private ShellExplorerItem? selectedShellItem;
         private bool enableSweepers;
-        private bool shellIsFavoritePath;
         private Dictionary<string, KeyBinding>? keyBindings;
         private Timer? updateTimer;
         private SynchronizationContext? synchronizationContext;
@@ -95,11 +94,10 @@ namespace Salamandra.ViewModel
             set { if (enableSweepers == value) return; enableSweepers = value; OnPropertyChanged(nameof(EnableSweepers)); SyncToggleButtons?.Invoke(); }
         }
 
-        public bool ShellIsFavoritePath
-        {
-            get { return shellIsFavoritePath; }
-            private set { if (shellIsFavoritePath == value) return; shellIsFavoritePath = value; OnPropertyChanged(nameof(ShellIsFavoritePath)); }
-        }
+        /// <summary>
+        /// No favourite folders are kept, so the explorer's folder is never one.
+        /// </summary>
+        public bool ShellIsFavoritePath => false;
 
         public double WindowWidth { get; private set; }
         public double WindowHeight { get; private set; }
@@ -118,7 +116,6 @@ namespace Salamandra.ViewModel
         public ICommand ShellGoBackCommand { get; }
         public ICommand ToggleEventsCommand { get; }
         public ICommand ToggleSweepersCommand { get; }
-        public ICommand ToggleShellFavoriteCommand { get; }
         public ICommand OpenAuxPlayerCommand { get; }
         public ICommand CloseAuxPlayerCommand { get; }
 
@@ -176,7 +173,6 @@ namespace Salamandra.ViewModel
             ShellGoBackCommand = new RelayCommand(async p => await ShellExplorerService.GoBack());
             ToggleEventsCommand = new RelayCommand(p => { ScheduleManager.EnableEvents = !ScheduleManager.EnableEvents; SyncToggleButtons?.Invoke(); });
             ToggleSweepersCommand = new RelayCommand(p => EnableSweepers = !EnableSweepers);
-            ToggleShellFavoriteCommand = new RelayCommand(p => ToggleShellFavorite());
             OpenAuxPlayerCommand = new RelayCommand(p => OpenAuxPlayer(), p => AuxPlayers.Count < 4);
             CloseAuxPlayerCommand = new RelayCommand(p => CloseAuxPlayer(), p => ShowAuxiliaryPlayers);
         }
@@ -273,6 +269,20 @@ namespace Salamandra.ViewModel
             {
                 ApplicationLogManager?.Error(ViewsTexts.MainWindow_Error_SavingSettings, "Application", ex);
             }
+        }
+
+        /// <summary>
+        /// After the settings dialog: the players and the window (logo) take the new settings.
+        /// </summary>
+        public void RefreshSettings()
+        {
+            PlayerViewModel.CompletePlayer.RefreshSettings(ApplicationSettings);
+
+            foreach (var auxPlayer in AuxPlayers)
+                auxPlayer.CompletePlayer.RefreshSettings(ApplicationSettings);
+
+            RefreshingSettings?.Invoke();
+            SyncToggleButtons?.Invoke();
         }
 
         public void WindowSizeChanged(double width, double height)
@@ -394,7 +404,6 @@ namespace Salamandra.ViewModel
             if (item.Type != ShellItemType.File)
             {
                 await ShellExplorerService.ExploreItem(item);
-                UpdateShellIsFavoritePath();
                 return;
             }
 
@@ -444,17 +453,6 @@ namespace Salamandra.ViewModel
         private void ReadTags(IEnumerable<BaseTrack> tracks)
         {
             TrackTagsReaderService.AddTracksToRead(tracks.OfType<AudioFileTrack>().Select(x => x.Filename).ToList());
-        }
-
-        private void ToggleShellFavorite()
-        {
-            // TODO favourites
-            UpdateShellIsFavoritePath();
-            SyncToggleButtons?.Invoke();
-        }
-
-        private void UpdateShellIsFavoritePath()
-        {
         }
 
         private void TrackTagsReaderService_TagsReaded(object? sender, TrackTagsReadedEventArgs e)
