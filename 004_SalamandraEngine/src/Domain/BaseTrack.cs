@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using PropertyChanged;
+using Salamandra.Engine.Services.Interfaces;
 
 namespace Salamandra.Engine.Domain;
 
@@ -8,7 +9,7 @@ namespace Salamandra.Engine.Domain;
 /// Base for playlist tracks. Each subclass decides through HasTrackFinished when playback is over.
 /// </summary>
 [AddINotifyPropertyChangedInterface]
-public abstract class BaseTrack : INotifyPropertyChanged
+public abstract class BaseTrack : INotifyPropertyChanged, ITokenizable
 {
     #region Constructors
 
@@ -81,12 +82,22 @@ public abstract class BaseTrack : INotifyPropertyChanged
 
     #region Methods
 
+    public Dictionary<string, string> GetTokens() => new() { { "%friendlyname%", FriendlyName } };
+
     /// <summary>
     /// ToString shows FriendlyName, while ListFriendlyName is kept as separate text.
     /// </summary>
     public override string ToString()
     {
         return FriendlyName;
+    }
+
+    /// <summary>
+    /// Raises PropertyChanged; PropertyChanged.Fody calls it from the properties it weaves.
+    /// </summary>
+    protected void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        PropertyChanged?.Invoke(this, e);
     }
 
     #endregion Methods
