@@ -5,8 +5,14 @@ namespace Salamandra.Engine.Domain
     /// </summary>
     public class BlacklistInfo
     {
+        /// <summary>
+        /// Files played recently, the newest last.
+        /// </summary>
+        public List<string> Filenames { get; set; }
+
         public BlacklistInfo()
         {
+            Filenames = new List<string>();
         }
     }
 }

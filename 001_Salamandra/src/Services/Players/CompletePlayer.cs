@@ -190,6 +190,8 @@ namespace Salamandra.Services.Players
         {
             PlaylistManager = playlistManager;
             AppLogger = appLogger;
+            ScheduleManager = new ScheduleManager(trackBuilder);
+            PlayingNextTrack += (s, e) => e.ExternalTrack ??= ScheduleManager.GetDueTrack(DateTime.Now);
 
             // Starting is allowed only when there is a next track. Stop, skip and the stop-after
             // toggle require playback in progress, and all of them are blocked while the controls

@@ -13,6 +13,22 @@ namespace Salamandra.Engine.Domain.Events
         public bool UseCustomFriendlyName { get; set; }
         public TrackScheduleType TrackScheduleType { get; set; }
 
+        /// <summary>
+        /// When it plays: this date and time once, or its day and time every month (UseAnyMonth,
+        /// the day given by StartingDayType) or its month, day and time every year (UseAnyYear).
+        /// </summary>
+        public DateTime StartingDateTime { get; set; }
+        public ScheduledEventDayType StartingDayType { get; set; }
+        public bool UseAnyMonth { get; set; }
+        public bool UseAnyYear { get; set; }
+
+        /// <summary>
+        /// An occurrence not started by its expiration (same pattern) is dropped.
+        /// </summary>
+        public bool UseExpirationDateTime { get; set; }
+        public DateTime ExpirationDateTime { get; set; }
+        public ScheduledEventDayType ExpiringDayType { get; set; }
+
         public ScheduledEvent()
         {
             Filename = string.Empty;

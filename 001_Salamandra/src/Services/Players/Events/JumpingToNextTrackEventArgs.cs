@@ -1,0 +1,8 @@
+using System;
+
+namespace Salamandra.Services.Players.Events
+{
+    public class JumpingToNextTrackEventArgs : EventArgs
+    {
+    }
+}
