@@ -1,9 +1,12 @@
 using Salamandra.Services;
+using System.Collections.Generic;
+using System.Windows.Input;
 
 namespace Salamandra.ViewModel
 {
     /// <summary>
-    /// Pre-listen and voice-over players (in the build with PreListenService).
+    /// Pre-listen and voice-over players (in the build with PreListenService and the sweepers and
+    /// cartwall part).
     /// </summary>
     public partial class MainViewModel
     {
@@ -14,9 +17,27 @@ namespace Salamandra.ViewModel
         /// </summary>
         public PreListenService PreListenService => preListenService ??= new PreListenService(ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
 
+        partial void StartVoiceOvers()
+        {
+            InitializeVoiceOvers();
+        }
+
         partial void ClosePreListenPlayers()
         {
             preListenService?.CloseAllPlayers();
+        }
+
+        /// <summary>
+        /// The sweeper list and cartwall windows, and Ctrl+1 to Ctrl+9 and Ctrl+0 for the first ten
+        /// carts of the current group.
+        /// </summary>
+        partial void AddVoiceOverKeyBindings(Dictionary<string, KeyBinding> bindings)
+        {
+            bindings.Add("SweeperList", new KeyBinding(OpenSweeperListCommand, Key.W, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("CartwallGroups", new KeyBinding(OpenCartwallGroupsListCommand, Key.C, ModifierKeys.Control | ModifierKeys.Shift));
+
+            for (int i = 0; i < 10; i++)
+                bindings.Add($"Cart{i + 1}", new KeyBinding(PlayCartwallAudioCommand, i < 9 ? Key.D1 + i : Key.D0, ModifierKeys.Control) { CommandParameter = i });
         }
     }
 }

@@ -22,8 +22,6 @@ namespace Salamandra.ViewModel
             bindings.Add("Settings", new KeyBinding(new RelayCommand(p => OpenSettings()), Key.O, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("FileTypes", new KeyBinding(new RelayCommand(p => ShowDialog(new FileTypesWindow(new FileTypesViewModel(ApplicationSettings.FileTypeSettings)))), Key.T, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("SoundProcessing", new KeyBinding(new RelayCommand(p => ShowDialog(new SoundProcessingWindow(new SoundProcessingViewModel(ApplicationSettings, AllPlayers().Select(x => x.CompletePlayer.SoundEngine))))), Key.P, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService)))), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings)))), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("NewEvent", new KeyBinding(new RelayCommand(p => OpenEvent()), Key.E, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("ReplaceEventFile", new KeyBinding(new RelayCommand(p => OpenReplaceEventFile()), Key.R, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("AddWebTrack", new KeyBinding(new RelayCommand(p => OpenAddWebTrack()), Key.U, ModifierKeys.Control | ModifierKeys.Shift));

@@ -193,6 +193,7 @@ namespace Salamandra.ViewModel
             TrackTagsReaderService.StartWorking();
 
             PlayerViewModel.CompletePlayer.Initialize(ApplicationSettings);
+            StartVoiceOvers();
 
             if (File.Exists(EventsFilename))
                 ScheduleManager.LoadEvents(EventsFilename);
@@ -340,6 +341,8 @@ namespace Salamandra.ViewModel
         partial void ShowNewRelease(ReleaseInfo releaseInfo);
 
         partial void ClosePreListenPlayers();
+
+        partial void StartVoiceOvers();
 
         #endregion
 
@@ -494,11 +497,14 @@ namespace Salamandra.ViewModel
             };
 
             AddWindowOpenerKeyBindings(bindings);
+            AddVoiceOverKeyBindings(bindings);
 
             return bindings;
         }
 
         partial void AddWindowOpenerKeyBindings(Dictionary<string, KeyBinding> bindings);
+
+        partial void AddVoiceOverKeyBindings(Dictionary<string, KeyBinding> bindings);
 
         #endregion
 
