@@ -157,6 +157,7 @@ namespace Salamandra.ViewModel
             CompletePlayer.PlaylistManager.NextTrackChanged += PlaylistManager_NextTrackChanged;
             CompletePlayer.PropertyChanged += CompletePlayer_PropertyChanged;
             CompletePlayer.PlayerHistory.CollectionChanged += PlayerHistory_CollectionChanged;
+            CompletePlayer.PlaylistManager.Tracks.CollectionChanged += Tracks_CollectionChanged;
 
             SelectedTrackDoubleClickCommand = new RelayCommand(p => PlaySelectedTrack(), p => SelectedTrack != null);
             PauseCommand = CompletePlayer.TogglePauseCommand;
@@ -275,6 +276,17 @@ namespace Salamandra.ViewModel
         {
             if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems?[0] is PlayerHistoryEntry entry)
                 FocusOnHistoryEntry?.Invoke(entry);
+        }
+
+        /// <summary>
+        /// TrackId is the track's place in the list (1 = first), shown in the index column.
+        /// </summary>
+        private void Tracks_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+        {
+            int index = 1;
+
+            foreach (var track in CompletePlayer.PlaylistManager.Tracks)
+                track.TrackId = index++;
         }
 
         private void CompletePlayer_PropertyChanged(object? sender, PropertyChangedEventArgs e)
