@@ -17,7 +17,7 @@ public partial class UpdateChangelogWindow
         _releaseInfo = releaseInfo;
 
         ChangelogText.Text = releaseInfo.Body;
-        UpdateChangesTextBlock.Text = ViewsTexts.UpdateChangelogWindow_TextBlock_UpdateChanges.PlaceholderFormat(releaseInfo.Name);
+        UpdateChangesTextBlock.Text = (ViewsTexts.UpdateChangelogWindow_TextBlock_ThereIsNewUpdate + " {0}").PlaceholderFormat(releaseInfo.Name);
     }
 
     /// <summary>
