@@ -938,10 +938,11 @@ namespace Salamandra.Audio.Services
         {
             // A device failure closes the whole engine: streams, mixer and possibly the device.
             // IsInitialized must be brought back with Initialize before anything can play again.
+            var outputDevice = OutputDevice;
             Closing();
             SoundError?.Invoke(this, new SoundErrorEventArgs()
             {
-                SoundErrorException = new SoundDeviceException($"Device {OutputDevice} stopped working.")
+                SoundErrorException = new SoundDeviceException($"Device {outputDevice} stopped working.")
             });
         }
 
@@ -1259,7 +1260,7 @@ namespace Salamandra.Audio.Services
             // The Slided sync is registered before the slide starts so its completion is not
             // missed. If the slide does not start, the sync is removed and VolumeSlided is raised
             // at once, so callers always get exactly one event.
-            var syncId = Bass.ChannelSetSync(MixerStream.Source, SyncFlags.Slided, 0, GetSyncProcedure((channel, data) =>
+            var syncId = Bass.ChannelSetSync(MixerStream.Source, SyncFlags.Slided | SyncFlags.Onetime, 0, GetSyncProcedure((channel, data) =>
             {
                 if (data == (int)ChannelAttribute.Volume)
                 {
@@ -1285,7 +1286,7 @@ namespace Salamandra.Audio.Services
             if (stream == null)
                 return false;
 
-            var syncId = BassMix.ChannelSetSync(stream.Source, SyncFlags.Slided, 0, GetSyncProcedure((channel, data) =>
+            var syncId = BassMix.ChannelSetSync(stream.Source, SyncFlags.Slided | SyncFlags.Onetime, 0, GetSyncProcedure((channel, data) =>
             {
                 if (data == (int)ChannelAttribute.Volume)
                 {

@@ -22,9 +22,9 @@ namespace ManagedBass
     }
 
     [Flags]
-    public enum SyncFlags : uint
+    public enum SyncFlags
     {
-        Position = 0, End = 2, Slided = 5, Stop = 14, DeviceFail = 14, Onetime = 0x80000000
+        Position = 0, End = 2, Slided = 5, Stop = 14, DeviceFail = 14, Onetime = int.MinValue
     }
 
     public enum ChannelAttribute { Volume = 2 }
