@@ -8,6 +8,8 @@ namespace Salamandra.Engine.Domain
     /// </summary>
     public class MultiTrackData
     {
+        private bool _loaded;
+
         public string Filename { get; set; }
         public List<PlaylistEntryInfo> Entries { get; set; }
         public int CurrentEntryIndex { get; set; }
@@ -22,8 +24,9 @@ namespace Salamandra.Engine.Domain
         }
 
         /// <summary>
-        /// Reads the entries and the next index from the file. False when the file doesn't exist;
-        /// a malformed file throws.
+        /// Reads the entries from the file, and the position on the first load (later loads keep
+        /// the cached position while it still points at an entry). False when the file doesn't
+        /// exist; a malformed file throws.
         /// </summary>
         public bool LoadFromFile()
         {
@@ -32,7 +35,11 @@ namespace Salamandra.Engine.Domain
 
             var loader = new RotPlaylistLoader();
             Entries = loader.Load(Filename);
-            CurrentEntryIndex = loader.NextIndex;
+
+            if (!_loaded || CurrentEntryIndex >= Entries.Count)
+                CurrentEntryIndex = loader.NextIndex;
+
+            _loaded = true;
 
             return true;
         }
