@@ -62,6 +62,10 @@ namespace Salamandra
 
             MainWindow = new MainWindow(applicationLogManager, settingsLoader, applicationSettings, settingsService, e.Args);
             MainWindow.Show();
+
+            // The contributions window shows at each start until its "don't show again" is ticked.
+            if (applicationSettings.GeneralSettings.ShowContributionsWindowOnStartup)
+                new Views.ContributionsWindow(applicationSettings.GeneralSettings) { Owner = MainWindow }.ShowDialog();
         }
     }
 }

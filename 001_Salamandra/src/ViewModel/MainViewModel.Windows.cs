@@ -21,7 +21,7 @@ namespace Salamandra.ViewModel
         {
             bindings.Add("Settings", new KeyBinding(new RelayCommand(p => OpenSettings()), Key.O, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("FileTypes", new KeyBinding(new RelayCommand(p => ShowDialog(new FileTypesWindow(new FileTypesViewModel(ApplicationSettings.FileTypeSettings)))), Key.T, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("SoundProcessing", new KeyBinding(new RelayCommand(p => ShowDialog(new SoundProcessingWindow(new SoundProcessingViewModel(ApplicationSettings, AllPlayers().Select(x => x.CompletePlayer.SoundEngine))))), Key.P, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("SoundProcessing", new KeyBinding(new RelayCommand(p => OpenSoundProcessing()), Key.P, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService)))), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings)))), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("NewEvent", new KeyBinding(new RelayCommand(p => OpenEvent()), Key.E, ModifierKeys.Control | ModifierKeys.Shift));
@@ -45,18 +45,31 @@ namespace Salamandra.ViewModel
                 RefreshSettings();
         }
 
+        private void OpenSoundProcessing()
+        {
+            var viewModel = new SoundProcessingViewModel(ApplicationSettings, new[] { PlayerViewModel }.Concat(AuxPlayers).Select(x => x.CompletePlayer.SoundEngine));
+
+            if (ShowDialog(new SoundProcessingWindow(viewModel)) == true)
+                viewModel.Apply();
+        }
+
         private void OpenEvent()
         {
-            ShowDialog(new EventWindow(new EventViewModel(ScheduleManager.Events, ApplicationSettings.ScheduledEventSettings.EventsFilename)));
-            ScheduleManager.Reload();
+            // The view model saves the events file; the schedule then lists the events again.
+            if (ShowDialog(new EventWindow(new EventViewModel(ScheduleManager.Events, EventsFilename))) == true)
+                ScheduleManager.SetEvents(ScheduleManager.Events);
         }
 
         private void OpenReplaceEventFile()
         {
             var window = new ReplaceEventFileWindow();
+            window.Title = string.Format(ViewsTexts.ReplaceEventFileWindow_WindowTitle, ScheduleManager.Events.Count);
 
-            if (ShowDialog(window) == true)
-                ScheduleManager.ReplaceEventsFile(window.OldPath, window.NewPath);
+            if (ShowDialog(window) == true && EventViewModel.ReplaceEventFile(ScheduleManager.Events, window.OldPath, window.NewPath) > 0)
+            {
+                ScheduleManager.SaveEvents(EventsFilename);
+                ScheduleManager.SetEvents(ScheduleManager.Events);
+            }
         }
 
         private void OpenAddWebTrack()
@@ -88,7 +101,10 @@ namespace Salamandra.ViewModel
             var window = new FontPickerWindow(PlayerViewModel.GetPlaylistFont() ?? new FontInfo());
 
             if (ShowDialog(window) == true)
+            {
+                ApplicationSettings.VisualSettings.PlaylistFont = window.FontInfo;
                 PlayerViewModel.SetPlaylistFont(window.FontInfo);
+            }
         }
 
         partial void ShowNewRelease(ReleaseInfo releaseInfo)

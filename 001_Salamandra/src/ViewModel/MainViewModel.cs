@@ -205,6 +205,13 @@ namespace Salamandra.ViewModel
 
             if (playlistFile != null)
                 OpenPlaylist(playlistFile);
+            else if (ApplicationSettings.GeneralSettings.OpenDefaultPlaylistOnStartup && File.Exists(ApplicationSettings.GeneralSettings.DefaultPlaylist))
+                OpenPlaylist(ApplicationSettings.GeneralSettings.DefaultPlaylist);
+
+            ApplyServiceSettings();
+
+            if (ApplicationSettings.VisualSettings.PlaylistFont != null)
+                PlayerViewModel.SetPlaylistFont(ApplicationSettings.VisualSettings.PlaylistFont);
 
             updateTimer = new Timer(UpdateTimer_Tick, null, UpdateTickInterval, UpdateTickInterval);
 
@@ -276,6 +283,8 @@ namespace Salamandra.ViewModel
         /// </summary>
         public void RefreshSettings()
         {
+            ApplyServiceSettings();
+
             PlayerViewModel.CompletePlayer.RefreshSettings(ApplicationSettings);
 
             foreach (var auxPlayer in AuxPlayers)
@@ -283,6 +292,24 @@ namespace Salamandra.ViewModel
 
             RefreshingSettings?.Invoke();
             SyncToggleButtons?.Invoke();
+        }
+
+        /// <summary>
+        /// The settings window's values that the services hold: announcement folders, the name
+        /// pattern and the now-playing file (an empty output file turns the export off).
+        /// </summary>
+        private void ApplyServiceSettings()
+        {
+            var general = ApplicationSettings.GeneralSettings;
+            FileTypeManager.TimeAnnouncementFolderPath = general.TimeAnnouncementFilesPath;
+            FileTypeManager.TemperatureAnnouncementFolderPath = general.TemperatureAnnouncementFilesPath;
+            FileTypeManager.HumidityAnnouncementFolderPath = general.HumidityAnnouncementFilesPath;
+            TrackBuilder.TagsAsFriendlyName = general.EnableFriendlyNamePattern;
+            TrackBuilder.TagsPattern = general.FriendlyNamePattern;
+
+            var nowPlaying = ApplicationSettings.NowPlayingSettings;
+            NowPlayingService.OutputFile = nowPlaying.EnableNowPlayingFile ? nowPlaying.OutputFile : string.Empty;
+            NowPlayingService.OutputFileEncoding = nowPlaying.OutputFileEncoding;
         }
 
         public void WindowSizeChanged(double width, double height)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using Salamandra.Audio.Services;
 using Salamandra.Common.Extensions;
@@ -11,12 +10,10 @@ namespace Salamandra.ViewModel
     /// View model for the sound processing window: the mixing settings (fades and overlap) edited on
     /// a copy, which Apply puts into the settings and hands to every sound engine.
     /// </summary>
-    public class SoundProcessingViewModel : INotifyPropertyChanged
+    public class SoundProcessingViewModel
     {
         private readonly ApplicationSettings _applicationSettings;
         private readonly List<SoundEngine> _soundEngines;
-
-        public event PropertyChangedEventHandler? PropertyChanged;
 
         public MixingSettings MixingSettings { get; }
 

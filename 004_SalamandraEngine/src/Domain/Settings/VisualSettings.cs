@@ -22,6 +22,11 @@ namespace Salamandra.Engine.Domain.Settings
         public double CartWindowTop { get; set; }
         public double CartWindowLeft { get; set; }
 
+        /// <summary>
+        /// The playlist's font (FontPickerWindow); null keeps the view's own.
+        /// </summary>
+        public FontInfo? PlaylistFont { get; set; }
+
         public VisualSettings()
         {
             Theme = ThemeType.Light;
