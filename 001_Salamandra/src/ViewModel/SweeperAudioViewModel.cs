@@ -351,7 +351,7 @@ namespace Salamandra.ViewModel
                 case SweeperTargetType.InPlaylistPath:
                     var openFileDialog = new Microsoft.Win32.OpenFileDialog
                     {
-                        Filter = SoundEngine.SupportedAudioFormats.GetOpenFilterFromArray(ViewsTexts.FileFormats_Audio)
+                        Filter = SoundEngine.SupportedAudioFormats.GetOpenFilterFromArray(ViewsTexts.FileFormats_Audio.Split('|')[0])
                     };
 
                     if (openFileDialog.ShowDialog() == true)
@@ -386,7 +386,7 @@ namespace Salamandra.ViewModel
                 case SweeperAudioType.LocalFile:
                     var openFileDialog = new Microsoft.Win32.OpenFileDialog
                     {
-                        Filter = SoundEngine.SupportedAudioFormats.GetOpenFilterFromArray(ViewsTexts.FileFormats_Audio)
+                        Filter = SoundEngine.SupportedAudioFormats.GetOpenFilterFromArray(ViewsTexts.FileFormats_Audio.Split('|')[0])
                     };
 
                     if (openFileDialog.ShowDialog() == true)

@@ -1,0 +1,74 @@
+#nullable enable
+
+using Salamandra.Audio.Events;
+using Salamandra.Engine.Domain;
+using Salamandra.Engine.Domain.Enums;
+using Salamandra.Engine.Services;
+using System;
+
+namespace Salamandra.Services.Players
+{
+    /// <summary>
+    /// The player of a pre-listen or voice-over window: one track at a given volume, over the
+    /// program (no log), stopped at once or with a fade. PlaybackStopped tells when it stopped.
+    /// </summary>
+    public class OverlayTrackPlayer : TrackPlayer
+    {
+        private int _fadingStreamIndex = -1;
+
+        public event EventHandler? PlaybackStopped;
+
+        public OverlayTrackPlayer(AudioPlayerType audioPlayerType, FileTypeManager fileTypeManager, MediaLibraryScanner mediaLibraryScanner, MultiTrackManager multiTrackManager, TrackBuilder trackBuilder, SettingsService settingsService, DeviceManager deviceManager)
+            : base(audioPlayerType, fileTypeManager, mediaLibraryScanner, multiTrackManager, trackBuilder, settingsService, deviceManager)
+        {
+            IsOverlay = true;
+        }
+
+        public void PlayVoiceOver(BaseTrack track, float volume)
+        {
+            StartPlayback(track, true);
+
+            if (SoundEngine.SoundStreams.TryGetValue(SoundStreamIndex, out var stream))
+                stream.SlideVolume(volume, 0);
+        }
+
+        /// <summary>
+        /// Slides the sound down and stops when it is silent; false when there is no sound to fade.
+        /// </summary>
+        public bool StopWithFade(double seconds)
+        {
+            if (seconds <= 0 || !SoundEngine.SlideStreamVolume(SoundStreamIndex, 0, seconds))
+                return false;
+
+            _fadingStreamIndex = SoundStreamIndex;
+            return true;
+        }
+
+        protected override void OnInitializeSoundEngine()
+        {
+            SoundEngine.StreamSlided += SoundEngine_StreamSlided;
+
+            base.OnInitializeSoundEngine();
+        }
+
+        protected override void OnTerminating()
+        {
+            SoundEngine.StreamSlided -= SoundEngine_StreamSlided;
+
+            base.OnTerminating();
+        }
+
+        protected override void OnStoppedPlayback(bool manual)
+        {
+            base.OnStoppedPlayback(manual);
+
+            PlaybackStopped?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void SoundEngine_StreamSlided(object? sender, StreamSlidedEventArgs e)
+        {
+            if (e.StreamId == _fadingStreamIndex && e.StreamId == SoundStreamIndex)
+                StopPlayback(true);
+        }
+    }
+}
