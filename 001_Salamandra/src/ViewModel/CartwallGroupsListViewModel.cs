@@ -62,10 +62,10 @@ namespace Salamandra.ViewModel
             ApplicationSettings = applicationSettings;
 
             NewGroupCommand = new RelayCommand(p => NewGroup());
-            DeleteGroupCommand = new RelayCommand(p => DeleteGroup(), p => SelectedGroup != null);
-            NewCartwallAudioCommand = new RelayCommand(p => EditCartwallAudio(null), p => SelectedGroup != null && SelectedGroup.Audios.Count < CartwallManager.MaxAudiosInGroup);
-            EditCartwallAudioCommand = new RelayCommand(p => EditCartwallAudio(SelectedAudio), p => SelectedAudio != null);
-            DeleteCartwallAudioCommand = new RelayCommand(p => DeleteCartwallAudio(), p => SelectedAudio != null);
+            DeleteGroupCommand = new RelayCommand(p => DeleteGroup());
+            NewCartwallAudioCommand = new RelayCommand(p => NewCartwallAudio());
+            EditCartwallAudioCommand = new RelayCommand(p => { if (SelectedAudio != null) EditCartwallAudio(SelectedAudio); });
+            DeleteCartwallAudioCommand = new RelayCommand(p => DeleteCartwallAudio());
         }
 
         #region Methods
@@ -121,6 +121,12 @@ namespace Salamandra.ViewModel
             Groups.Remove(SelectedGroup);
             SelectedGroup = Groups.FirstOrDefault();
             _changed = true;
+        }
+
+        private void NewCartwallAudio()
+        {
+            if (SelectedGroup != null && SelectedGroup.Audios.Count < CartwallManager.MaxAudiosInGroup)
+                EditCartwallAudio(null);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Salamandra.ViewModel
             ApplicationSettings = applicationSettings;
             PreListenService = preListenService;
 
-            EditSweeperCommand = new RelayCommand(p => EditSweeper(), p => SelectedSweeper != null);
+            EditSweeperCommand = new RelayCommand(p => EditSweeper());
             SortSweepersCommand = new RelayCommand(p => SortSweepers((SweeperSortCriteria)p));
         }
 
