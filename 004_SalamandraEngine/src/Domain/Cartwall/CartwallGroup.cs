@@ -5,10 +5,12 @@ namespace Salamandra.Engine.Domain.Cartwall
     /// </summary>
     public class CartwallGroup : BaseRecord
     {
+        public string Name { get; set; }
         public List<CartwallAudio> Audios { get; set; }
 
         public CartwallGroup()
         {
+            Name = string.Empty;
             Audios = new List<CartwallAudio>();
         }
     }
