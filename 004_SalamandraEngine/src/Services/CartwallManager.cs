@@ -1,4 +1,6 @@
+using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Cartwall;
+using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services.Loaders.Cartwall;
 using System;
 using System.Collections.Generic;
@@ -14,6 +16,7 @@ namespace Salamandra.Engine.Services
 
         public event PropertyChangedEventHandler PropertyChanged;
         public const int MaxAudiosInGroup = 20;
+        public const string CartIdPrefix = "cart_";
 
         WpfObservableRangeCollection<CartwallGroup> _groups;
         /// <summary>
@@ -63,6 +66,22 @@ namespace Salamandra.Engine.Services
             // Groups is replaced by a new collection rather than edited, so listeners get one
             // PropertyChanged for the whole swap.
             this.Groups = new WpfObservableRangeCollection<CartwallGroup>(groups);
+        }
+
+        /// <summary>
+        /// The voice-over that plays a cart; its id ("cart_group_audio") lets a cart be found while it plays.
+        /// </summary>
+        public VoiceOverAudio CreateVoiceOverAudio(CartwallGroup group, CartwallAudio audio)
+        {
+            return new VoiceOverAudio(new AudioFileTrack { Filename = audio.Filename, FriendlyName = audio.Name }, audio.Volume)
+            {
+                Id = $"{CartIdPrefix}{group.Id}_{audio.Id}",
+                EnableTalkOver = audio.EnableTalkOver,
+                WaitTalkOverEndToStart = audio.WaitTalkOverEndToStart,
+                UseTalkOverEndPos = audio.UseTalkOverEndPos,
+                TalkOverEndPos = audio.TalkOverEndPos,
+                EnableLoopMode = audio.EnableLoopMode
+            };
         }
 
         protected void RaisePropertyChanged(PropertyChangedEventArgs eventArgs)
