@@ -10,5 +10,7 @@ public enum AudioPlayerType
     AuxPlayer2,
     AuxPlayer3,
     AuxPlayer4,
-    CustomCart
+    CustomCart,
+    /// <summary>The pre-listen (cue) player.</summary>
+    PreListen
 }

@@ -1,0 +1,110 @@
+using Salamandra.Engine.Domain;
+using Salamandra.Engine.Services;
+using Salamandra.Views;
+using Salamandra.Windows.Commands;
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Salamandra.ViewModel
+{
+    /// <summary>
+    /// The sweepers and the cartwall of the main player: their files, their windows, and the
+    /// voice-overs they play through PreListenService.
+    /// </summary>
+    public partial class MainViewModel
+    {
+        private SweeperManager? sweeperManager;
+        private CartwallManager? cartwallManager;
+        private WindowLocationInfo? sweeperListLocation;
+        private WindowLocationInfo? cartwallGroupsListLocation;
+        private ICommand? openSweeperListCommand;
+        private ICommand? openCartwallGroupsListCommand;
+        private ICommand? playCartwallAudioCommand;
+
+        public SweeperManager SweeperManager => sweeperManager ??= new SweeperManager(TrackBuilder);
+        public CartwallManager CartwallManager => cartwallManager ??= new CartwallManager();
+
+        public ICommand OpenSweeperListCommand => openSweeperListCommand ??= new RelayCommand(p => OpenSweeperList());
+        public ICommand OpenCartwallGroupsListCommand => openCartwallGroupsListCommand ??= new RelayCommand(p => OpenCartwallGroupsList());
+
+        /// <summary>
+        /// Plays the cart at the index given (0 = first) of the current cartwall group.
+        /// </summary>
+        public ICommand PlayCartwallAudioCommand => playCartwallAudioCommand ??= new RelayCommand(p => PlayCartwallAudio(Convert.ToInt32(p)));
+
+        /// <summary>
+        /// Loads the sweepers and the cartwall (files in the settings folder unless the settings name
+        /// others) and joins the sweepers to the main player.
+        /// </summary>
+        private void InitializeVoiceOvers()
+        {
+            var sweeperSettings = ApplicationSettings.SweeperSettings;
+            var cartwallSettings = ApplicationSettings.CartwallSettings;
+
+            if (string.IsNullOrWhiteSpace(sweeperSettings.SweepersFilename))
+                sweeperSettings.SweepersFilename = Path.Combine(ApplicationManager.Instance.SettingsPath, "Sweepers.json");
+
+            if (string.IsNullOrWhiteSpace(cartwallSettings.CartwallFilename))
+                cartwallSettings.CartwallFilename = Path.Combine(ApplicationManager.Instance.SettingsPath, $"Cartwall{CartwallManager.SupportedCartwallFormats[0]}");
+
+            try
+            {
+                if (File.Exists(sweeperSettings.SweepersFilename))
+                    SweeperManager.LoadFromFile(sweeperSettings.SweepersFilename);
+
+                if (File.Exists(cartwallSettings.CartwallFilename))
+                    CartwallManager.LoadFromFile(cartwallSettings.CartwallFilename);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Error("Error loading the sweepers or the cartwall.", "Application", ex);
+            }
+
+            var player = PlayerViewModel.CompletePlayer;
+
+            SweeperManager.EnableSweepers = EnableSweepers;
+            PropertyChanged += (s, e) => { if (e.PropertyName == nameof(EnableSweepers)) SweeperManager.EnableSweepers = EnableSweepers; };
+            player.PlayingToggleSweepersTrack += (s, e) => EnableSweepers = e.TargetState;
+            player.PlayingAudio += (s, e) => SweeperManager.CheckSweepers(player.SoundEngine, e);
+            SweeperManager.PlayingSweeper += audio => PreListenService.PlayVoiceOverAudio(PlayerViewModel, audio, VoiceOverPlayerMode.VoiceOver);
+        }
+
+        private void PlayCartwallAudio(int index)
+        {
+            var group = CartwallManager.Groups.FirstOrDefault(x => x.Id == ApplicationSettings.CartwallSettings.CurrentGroupId) ?? CartwallManager.Groups.FirstOrDefault();
+            var audio = group?.Audios.ElementAtOrDefault(index);
+
+            if (group == null || audio == null)
+                return;
+
+            PreListenService.PlayVoiceOverAudio(PlayerViewModel, CartwallManager.CreateVoiceOverAudio(group, audio), VoiceOverPlayerMode.Cartwall);
+        }
+
+        private void OpenSweeperList()
+        {
+            var window = new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService))
+            {
+                Owner = Application.Current.MainWindow,
+                WindowLocation = sweeperListLocation!
+            };
+
+            window.ShowDialog();
+            sweeperListLocation = window.WindowLocation;
+        }
+
+        private void OpenCartwallGroupsList()
+        {
+            var window = new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings))
+            {
+                Owner = Application.Current.MainWindow,
+                WindowLocationInfo = cartwallGroupsListLocation!
+            };
+
+            window.ShowDialog();
+            cartwallGroupsListLocation = window.WindowLocationInfo;
+        }
+    }
+}
