@@ -23,7 +23,7 @@ namespace Salamandra.ViewModel
 
         public ICommand ValidateAndCloseCommand { get; }
 
-        public event Action<bool> CloseWindow;
+        public event Action<bool>? CloseWindow;
 
         public CartwallAudioViewModel(CartwallAudio cartwallAudio)
         {

@@ -24,20 +24,20 @@ namespace Salamandra.ViewModel
         #region Fields, Properties
 
         private bool _changed;
-        private CartwallGroup selectedGroup;
+        private CartwallGroup? selectedGroup;
 
         public CartwallManager CartwallManager { get; }
         public ApplicationSettings ApplicationSettings { get; }
 
         public WpfObservableRangeCollection<CartwallGroup> Groups { get; } = new();
 
-        public CartwallGroup SelectedGroup
+        public CartwallGroup? SelectedGroup
         {
             get { return selectedGroup; }
             set { if (Equals(selectedGroup, value)) return; selectedGroup = value; OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectedGroup))); }
         }
 
-        public CartwallAudio SelectedAudio { get; set; }
+        public CartwallAudio? SelectedAudio { get; set; }
 
         public ICommand NewGroupCommand { get; }
         public ICommand DeleteGroupCommand { get; }
@@ -49,10 +49,10 @@ namespace Salamandra.ViewModel
 
         #region Events
 
-        public event Action FocusNameTextBox;
-        public event Action HideWindow;
-        public event Action<bool?> CloseWindow;
-        public event PropertyChangedEventHandler PropertyChanged;
+        public event Action? FocusNameTextBox;
+        public event Action? HideWindow;
+        public event Action<bool?>? CloseWindow;
+        public event PropertyChangedEventHandler? PropertyChanged;
 
         #endregion
 
@@ -133,7 +133,7 @@ namespace Salamandra.ViewModel
         /// A new cart (null) or a copy of the selected one is edited; confirmed, it takes its place in
         /// the group. The group gets a new list so the view shows the change.
         /// </summary>
-        private void EditCartwallAudio(CartwallAudio cartwallAudio)
+        private void EditCartwallAudio(CartwallAudio? cartwallAudio)
         {
             var group = SelectedGroup;
             if (group == null)
@@ -149,7 +149,7 @@ namespace Salamandra.ViewModel
             if (isNew)
                 audios.Add(cartwallAudioViewModel.CartwallAudio);
             else
-                audios[audios.IndexOf(cartwallAudio)] = cartwallAudioViewModel.CartwallAudio;
+                audios[audios.IndexOf(cartwallAudio!)] = cartwallAudioViewModel.CartwallAudio;
 
             group.Audios = audios;
             _changed = true;

@@ -1,34 +1,24 @@
-using Salamandra.Engine.Domain;
 using Salamandra.Engine.Services;
-using Salamandra.Views;
 using Salamandra.Windows.Commands;
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Windows.Input;
 
 namespace Salamandra.ViewModel
 {
     /// <summary>
-    /// The sweepers and the cartwall of the main player: their files, their windows, and the
-    /// voice-overs they play through PreListenService.
+    /// The sweepers and the cartwall of the main player: their files, and the voice-overs they play
+    /// through PreListenService.
     /// </summary>
     public partial class MainViewModel
     {
         private SweeperManager? sweeperManager;
         private CartwallManager? cartwallManager;
-        private WindowLocationInfo? sweeperListLocation;
-        private WindowLocationInfo? cartwallGroupsListLocation;
-        private ICommand? openSweeperListCommand;
-        private ICommand? openCartwallGroupsListCommand;
         private ICommand? playCartwallAudioCommand;
 
         public SweeperManager SweeperManager => sweeperManager ??= new SweeperManager(TrackBuilder);
         public CartwallManager CartwallManager => cartwallManager ??= new CartwallManager();
-
-        public ICommand OpenSweeperListCommand => openSweeperListCommand ??= new RelayCommand(p => OpenSweeperList());
-        public ICommand OpenCartwallGroupsListCommand => openCartwallGroupsListCommand ??= new RelayCommand(p => OpenCartwallGroupsList());
 
         /// <summary>
         /// Plays the cart at the index given (0 = first) of the current cartwall group.
@@ -81,30 +71,6 @@ namespace Salamandra.ViewModel
                 return;
 
             PreListenService.PlayVoiceOverAudio(PlayerViewModel, CartwallManager.CreateVoiceOverAudio(group, audio), VoiceOverPlayerMode.Cartwall);
-        }
-
-        private void OpenSweeperList()
-        {
-            var window = new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService))
-            {
-                Owner = Application.Current.MainWindow,
-                WindowLocation = sweeperListLocation!
-            };
-
-            window.ShowDialog();
-            sweeperListLocation = window.WindowLocation;
-        }
-
-        private void OpenCartwallGroupsList()
-        {
-            var window = new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings))
-            {
-                Owner = Application.Current.MainWindow,
-                WindowLocationInfo = cartwallGroupsListLocation!
-            };
-
-            window.ShowDialog();
-            cartwallGroupsListLocation = window.WindowLocationInfo;
         }
     }
 }

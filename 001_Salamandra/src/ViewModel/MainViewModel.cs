@@ -197,6 +197,8 @@ namespace Salamandra.ViewModel
             if (File.Exists(EventsFilename))
                 ScheduleManager.LoadEvents(EventsFilename);
 
+            InitializeVoiceOvers();
+
             RecentFilesService.Initialize(ApplicationSettings.GeneralSettings.RecentFiles);
 
             await ShellExplorerService.LoadLogicalDrives();

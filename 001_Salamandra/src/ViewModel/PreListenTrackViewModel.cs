@@ -34,8 +34,8 @@ namespace Salamandra.ViewModel
 
         #region Events
 
-        public event EventHandler Closing;
-        public event Action CloseWindowAction;
+        public event EventHandler? Closing;
+        public event Action? CloseWindowAction;
 
         #endregion
 

@@ -31,7 +31,7 @@ namespace Salamandra.ViewModel
         public PreListenService PreListenService { get; }
 
         public WpfObservableRangeCollection<SweeperAudio> Sweepers { get; } = new();
-        public SweeperAudio SelectedSweeper { get; set; }
+        public SweeperAudio? SelectedSweeper { get; set; }
 
         public SweeperSortCriteria? SweeperSortCriteria { get; private set; }
         public SortDirection SweeperSortDirection { get; private set; }
@@ -41,7 +41,7 @@ namespace Salamandra.ViewModel
 
         #endregion
 
-        public event Action RefreshListAdorners;
+        public event Action? RefreshListAdorners;
 
         public SweeperListViewModel(SweeperManager sweeperManager, ApplicationSettings applicationSettings, PreListenService preListenService)
         {
@@ -50,7 +50,7 @@ namespace Salamandra.ViewModel
             PreListenService = preListenService;
 
             EditSweeperCommand = new RelayCommand(p => EditSweeper());
-            SortSweepersCommand = new RelayCommand(p => SortSweepers((SweeperSortCriteria)p));
+            SortSweepersCommand = new RelayCommand(p => SortSweepers((SweeperSortCriteria)p!));
         }
 
         #region Methods

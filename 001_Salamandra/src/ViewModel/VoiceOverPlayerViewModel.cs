@@ -34,7 +34,7 @@ namespace Salamandra.ViewModel
         public ApplicationSettings ApplicationSettings { get; }
         public OverlayTrackPlayer TrackPlayer { get; }
 
-        public Action SoundEndedAction { get; set; }
+        public Action? SoundEndedAction { get; set; }
 
         /// <summary>
         /// Seconds from the start of the sound; -1 means none.
@@ -48,10 +48,10 @@ namespace Salamandra.ViewModel
 
         #region Events
 
-        public event Func<double> GetWindowTopAction;
-        public event Func<double> GetWindowLeftAction;
-        public event Action CloseWindowAction;
-        public event EventHandler<VoiceOverPlayerClosingEventArgs> Closing;
+        public event Func<double>? GetWindowTopAction;
+        public event Func<double>? GetWindowLeftAction;
+        public event Action? CloseWindowAction;
+        public event EventHandler<VoiceOverPlayerClosingEventArgs>? Closing;
 
         #endregion
 
@@ -153,7 +153,7 @@ namespace Salamandra.ViewModel
             SoundEndedAction?.Invoke();
         }
 
-        private void TrackPlayer_PlaybackStopped(object sender, EventArgs e)
+        private void TrackPlayer_PlaybackStopped(object? sender, EventArgs e)
         {
             OnSoundEnded();
 
