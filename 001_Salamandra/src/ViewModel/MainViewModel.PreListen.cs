@@ -1,12 +1,13 @@
 using Salamandra.Services;
+using Salamandra.Views;
+using Salamandra.Windows.Commands;
 using System.Collections.Generic;
 using System.Windows.Input;
 
 namespace Salamandra.ViewModel
 {
     /// <summary>
-    /// Pre-listen and voice-over players (in the build with PreListenService and the sweepers and
-    /// cartwall part).
+    /// Pre-listen and voice-over players, the sweeper list and the cartwall.
     /// </summary>
     public partial class MainViewModel
     {
@@ -16,11 +17,6 @@ namespace Salamandra.ViewModel
         /// Made on first use: its windows need the running program.
         /// </summary>
         public PreListenService PreListenService => preListenService ??= new PreListenService(ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
-
-        partial void StartVoiceOvers()
-        {
-            InitializeVoiceOvers();
-        }
 
         partial void ClosePreListenPlayers()
         {
@@ -33,8 +29,8 @@ namespace Salamandra.ViewModel
         /// </summary>
         partial void AddVoiceOverKeyBindings(Dictionary<string, KeyBinding> bindings)
         {
-            bindings.Add("SweeperList", new KeyBinding(OpenSweeperListCommand, Key.W, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("CartwallGroups", new KeyBinding(OpenCartwallGroupsListCommand, Key.C, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService)))), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings)))), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
 
             for (int i = 0; i < 10; i++)
                 bindings.Add($"Cart{i + 1}", new KeyBinding(PlayCartwallAudioCommand, i < 9 ? Key.D1 + i : Key.D0, ModifierKeys.Control) { CommandParameter = i });

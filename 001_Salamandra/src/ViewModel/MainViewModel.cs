@@ -193,10 +193,11 @@ namespace Salamandra.ViewModel
             TrackTagsReaderService.StartWorking();
 
             PlayerViewModel.CompletePlayer.Initialize(ApplicationSettings);
-            StartVoiceOvers();
 
             if (File.Exists(EventsFilename))
                 ScheduleManager.LoadEvents(EventsFilename);
+
+            InitializeVoiceOvers();
 
             RecentFilesService.Initialize(ApplicationSettings.GeneralSettings.RecentFiles);
 
@@ -368,8 +369,6 @@ namespace Salamandra.ViewModel
         partial void ShowNewRelease(ReleaseInfo releaseInfo);
 
         partial void ClosePreListenPlayers();
-
-        partial void StartVoiceOvers();
 
         #endregion
 
