@@ -1,3 +1,4 @@
+using Xunit;
 using Salamandra.Engine.Comparer;
 using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Sweepers;

@@ -1,3 +1,4 @@
+using Xunit;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Cartwall;
 using Salamandra.Engine.Domain.Enums;

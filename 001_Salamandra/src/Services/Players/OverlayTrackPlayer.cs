@@ -22,6 +22,8 @@ namespace Salamandra.Services.Players
             : base(audioPlayerType, fileTypeManager, mediaLibraryScanner, multiTrackManager, trackBuilder, settingsService, deviceManager)
         {
             IsOverlay = true;
+            // The device is shared with the player it plays over: closing the overlay leaves it open.
+            SoundEngine.FreeDeviceOnClose = false;
         }
 
         public void PlayVoiceOver(BaseTrack track, float volume)
