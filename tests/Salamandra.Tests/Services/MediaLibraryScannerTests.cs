@@ -25,11 +25,11 @@ public class MediaLibraryScannerTests
         return new SongsRepository(session).GetAllByFolder(folder + Path.DirectorySeparatorChar);
     }
 
-    // Scans on a worker thread (no synchronization context, as a timer would) and waits for the end.
+    // Scans from a thread without synchronization context (as a timer would) and waits for the end.
     private void Scan(string folder)
     {
         _scanner.EnqueueFolder(folder);
-        Task.Run(_scanner.StartScan).Wait();
+        ServicesTestFiles.OnPlainThread(() => { _scanner.StartScan(); return 0; });
         Assert.True(SpinWait.SpinUntil(() => !_scanner.IsRunning, 10000));
     }
 
@@ -40,7 +40,7 @@ public class MediaLibraryScannerTests
         ServicesTestFiles.WriteWav(music, "a.wav", "Queen", "Bohemian");
         ServicesTestFiles.WriteWav(music, "Abba - Waterloo.wav");
         ServicesTestFiles.WriteWav(music, "c.wav");
-        Task.Run(_scanner.InitialScan).Wait();
+        ServicesTestFiles.OnPlainThread(() => { _scanner.InitialScan(); return 0; });
         Scan(music);
         return music;
     }

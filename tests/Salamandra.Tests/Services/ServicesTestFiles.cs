@@ -12,6 +12,17 @@ internal static class ServicesTestFiles
         return path;
     }
 
+    /// <summary>Runs on a new thread, which has no synchronization context (as a timer's or a worker's).</summary>
+    public static T OnPlainThread<T>(Func<T> func)
+    {
+        T result = default!;
+        Exception? error = null;
+        var thread = new Thread(() => { try { result = func(); } catch (Exception e) { error = e; } });
+        thread.Start();
+        thread.Join();
+        return error == null ? result : throw error;
+    }
+
     public static string WriteWav(string folder, string name, string? artist = null, string? title = null, int tenthsOfSecond = 2)
     {
         var path = Path.Combine(folder, name);

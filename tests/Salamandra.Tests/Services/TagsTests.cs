@@ -37,7 +37,7 @@ public class TagsTests
         using var done = new ManualResetEventSlim();
 
         // Created off the test's synchronization context, so the events come on a worker thread.
-        var service = Task.Run(() => new TrackTagsReaderService(new MediaLibraryScanner(connection, null!))).Result;
+        var service = ServicesTestFiles.OnPlainThread(() => new TrackTagsReaderService(new MediaLibraryScanner(connection, null!)));
         service.TagsReaded += (s, e) => { foreach (var t in e.FileTags) received[t.Key] = t.Value; };
         service.StoppedWorking += (s, e) => done.Set();
         service.AddTracksToRead(files);
