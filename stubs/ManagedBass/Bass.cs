@@ -57,6 +57,7 @@ namespace ManagedBass
             Channels.Remove(channel.Handle);
             channel.Mixer?.Sources.Remove(channel);
             channel.Mixer = null;
+            channel.Sources.ForEach(x => x.Mixer = null);
             channel.Decoder?.Dispose();
             channel.Input?.Dispose();
         }

@@ -58,7 +58,10 @@ namespace ManagedBass
                         mixer.Render(now, fired);
                 }
                 foreach (var (sync, channel, data) in fired)
-                    sync.Procedure(sync.Id, channel, data, sync.User);
+                {
+                    try { sync.Procedure(sync.Id, channel, data, sync.User); }
+                    catch (Exception ex) { Trace.WriteLine(ex); } // keeps the clock running, as BASS keeps playing
+                }
                 fired.Clear();
                 Thread.Sleep(5);
             }
@@ -92,7 +95,8 @@ namespace ManagedBass
                 if (src.Read != null)
                 {
                     got = 0;
-                    for (int read; got < buf.Length && (read = src.Read(buf, got, buf.Length - got)) > 0; got += read) { }
+                    try { for (int read; got < buf.Length && (read = src.Read(buf, got, buf.Length - got)) > 0; got += read) { } }
+                    catch (Exception ex) { Trace.WriteLine(ex); } // a damaged file ends where it breaks
                 }
                 var frames = got / src.Channels;
                 float left = 0, right = 0;

@@ -5,6 +5,7 @@ using System.Text;
 using NAudio.Wave;
 using Salamandra.Audio.Events;
 using Salamandra.Audio.Models.Enums;
+using Salamandra.Audio.Models.Settings;
 using Salamandra.Audio.Models.Streams;
 using Salamandra.Audio.Services;
 using Xunit;
@@ -156,6 +157,42 @@ namespace Salamandra.Tests.Audio
             Assert.True(_engine.SlideStreamVolume(id, 0.4, 0.2));
             Thread.Sleep(400);
             Assert.Equal(2, slided);
+
+            var mixerSlided = 0;
+            _engine.VolumeSlided += (s, e) => Interlocked.Increment(ref mixerSlided);
+            _engine.SlideMixerVolumeModifier(0.5, 0.2);
+            Thread.Sleep(350);
+            Assert.Equal(1, mixerSlided);
+            Assert.InRange(_engine.MixerStream.LevelLeft, 0.2 * 0.45 * 32768, 0.2 * 0.55 * 32768);
+        }
+
+        [Fact]
+        public void FadesInAndOut()
+        {
+            var info = _engine.SoundMixingInfo;
+            (info.EnableFadeIn, info.FadeInSeconds, info.EnableFadeOut, info.FadeOutSeconds) = (true, 0.4, true, 0.4);
+            var levels = new List<(double Time, int Level)>();
+            var stopped = NextStop();
+            _engine.PlayAudioFile(Wav(1.4, 0.5));
+
+            var (_, end) = Tick(stopped, onTick: () => levels.Add((_clock.Elapsed.TotalSeconds, _engine.MixerStream.LevelLeft)));
+            Assert.True(levels.First(x => x.Time > 0.05).Level < 11000, "starts quiet");
+            Assert.InRange(levels.Where(x => x.Time > 0.5 && x.Time < 0.9).Max(x => x.Level), 15500, 17000);
+            Assert.True(levels.Where(x => x.Time > end - 0.25).Min(x => x.Level) < 11000, "ends quiet");
+        }
+
+        [Fact]
+        public void RefreshMixingSettingsReplacesOnlySharedSettings()
+        {
+            var shared = _engine.PlayAudioFile(Wav(0.5, 0.5));
+            var own = new FileMixingInfo();
+            var typed = _engine.PlayAudioFile(Wav(0.5, 0.5), fileMixingInfo: own);
+
+            _engine.RefreshMixingSettings(new SoundMixingInfo { EnableOverlap = true, OverlapSeconds = 2 });
+            var refreshed = _engine.SoundStreams[shared].FileMixingInfo;
+            Assert.Equal(2, refreshed.OverlapSeconds);
+            Assert.NotSame(_engine.SoundMixingInfo, refreshed);
+            Assert.Same(own, _engine.SoundStreams[typed].FileMixingInfo);
         }
 
         [Fact]
