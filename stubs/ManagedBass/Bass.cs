@@ -16,7 +16,10 @@ namespace ManagedBass
         };
         private static readonly DeviceInfo[] inputs = { new() { Name = "Line in", IsEnabled = true, IsDefault = true } };
 
-        public static Errors LastError { get; private set; }
+        [ThreadStatic] private static Errors lastError;
+
+        /// <summary>Error of the latest call on this thread, as in BASS.</summary>
+        public static Errors LastError { get => lastError; private set => lastError = value; }
 
         public static int CurrentDevice { get; set; } = 1;
 
