@@ -16,7 +16,10 @@ namespace ManagedBass
         };
         private static readonly DeviceInfo[] inputs = { new() { Name = "Line in", IsEnabled = true, IsDefault = true } };
 
-        public static Errors LastError { get; private set; }
+        [ThreadStatic] private static Errors lastError;
+
+        /// <summary>Error of the latest call on this thread, as in BASS.</summary>
+        public static Errors LastError { get => lastError; private set => lastError = value; }
 
         public static int CurrentDevice { get; set; } = 1;
 
@@ -57,6 +60,7 @@ namespace ManagedBass
             Channels.Remove(channel.Handle);
             channel.Mixer?.Sources.Remove(channel);
             channel.Mixer = null;
+            channel.Sources.ForEach(x => x.Mixer = null);
             channel.Decoder?.Dispose();
             channel.Input?.Dispose();
         }
