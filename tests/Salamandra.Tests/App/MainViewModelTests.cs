@@ -12,10 +12,8 @@ namespace Salamandra.Tests.App;
 
 /// <summary>
 /// The main window's jobs through MainViewModel as the window drives it (its commands and the
-/// calls of MainWindow and PlaylistView), on a temp settings folder and the stand-in device
-/// (shared with the player tests, so not at the same time).
+/// calls of MainWindow and PlaylistView), on a temp settings folder and the stand-in device.
 /// </summary>
-[Collection("Sound device")]
 public class MainViewModelTests : IDisposable
 {
     private readonly string _folder = ServicesTestFiles.NewTempFolder();
