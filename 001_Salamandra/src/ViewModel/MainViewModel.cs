@@ -170,7 +170,7 @@ namespace Salamandra.ViewModel
 
             ShellItemDoubleClickCommand = new RelayCommand(async p => await ShellItemDoubleClick());
             AddToPlaylistFromShellCommand = new RelayCommand(p => AddToPlaylistFromShell((IList)p!), p => p is IList);
-            ShellGoBackCommand = new RelayCommand(async p => await ShellExplorerService.GoBack());
+            ShellGoBackCommand = new RelayCommand(async p => await ShellGoBack());
             ToggleEventsCommand = new RelayCommand(p => { ScheduleManager.EnableEvents = !ScheduleManager.EnableEvents; SyncToggleButtons?.Invoke(); });
             ToggleSweepersCommand = new RelayCommand(p => EnableSweepers = !EnableSweepers);
             OpenAuxPlayerCommand = new RelayCommand(p => OpenAuxPlayer(), p => AuxPlayers.Count < 4);
@@ -443,6 +443,24 @@ namespace Salamandra.ViewModel
             }
 
             AddFilesToPlaylist(new List<string>() { item.Path });
+        }
+
+        /// <summary>
+        /// Goes up one folder and selects the folder that was left.
+        /// </summary>
+        public async Task ShellGoBack()
+        {
+            string? previousPath = ShellExplorerService.CurrentItem?.Path.TrimEnd(Path.DirectorySeparatorChar);
+
+            await ShellExplorerService.GoBack();
+
+            ShellExplorerItem? item = ShellExplorerService.Items.FirstOrDefault(x => x.Path.TrimEnd(Path.DirectorySeparatorChar) == previousPath);
+
+            if (item != null)
+            {
+                SelectedShellItem = item;
+                FocusOnShellItem?.Invoke(item);
+            }
         }
 
         /// <summary>

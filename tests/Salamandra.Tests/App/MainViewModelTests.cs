@@ -104,6 +104,10 @@ public class MainViewModelTests : IDisposable
         viewModel.ShellItemDoubleClickCommand.Execute(null);
         Assert.Equal(new[] { "a", "b" }, viewModel.PlaylistManager.Tracks.Select(x => x.FriendlyName));
         Assert.Equal(Path.Combine(_music, "list.lst"), viewModel.PlaylistManager.Filename);
+
+        // Backspace goes up and selects the folder that was left.
+        await viewModel.ShellGoBack();
+        Assert.Equal("music", viewModel.SelectedShellItem?.FriendlyName);
     }
 
     [Fact]
