@@ -158,6 +158,7 @@ namespace Salamandra.ViewModel
             CompletePlayer.PropertyChanged += CompletePlayer_PropertyChanged;
             CompletePlayer.PlayerHistory.CollectionChanged += PlayerHistory_CollectionChanged;
             CompletePlayer.PlaylistManager.Tracks.CollectionChanged += Tracks_CollectionChanged;
+            CompletePlayer.PlaylistManager.PlaylistLoaded += (s, e) => FocusOnPlaylist?.Invoke();
 
             SelectedTrackDoubleClickCommand = new RelayCommand(p => PlaySelectedTrack(), p => SelectedTrack != null);
             PauseCommand = CompletePlayer.TogglePauseCommand;
