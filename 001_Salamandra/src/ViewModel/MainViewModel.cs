@@ -193,6 +193,8 @@ namespace Salamandra.ViewModel
             TrackTagsReaderService.StartWorking();
 
             PlayerViewModel.CompletePlayer.Initialize(ApplicationSettings);
+            ApplyServiceSettings();
+            PlaylistManager.LoadBlacklist(ApplicationManager.Instance.SettingsPath);
 
             if (File.Exists(EventsFilename))
                 ScheduleManager.LoadEvents(EventsFilename);
@@ -209,8 +211,6 @@ namespace Salamandra.ViewModel
                 OpenPlaylist(playlistFile);
             else if (ApplicationSettings.GeneralSettings.OpenDefaultPlaylistOnStartup && File.Exists(ApplicationSettings.GeneralSettings.DefaultPlaylist))
                 OpenPlaylist(ApplicationSettings.GeneralSettings.DefaultPlaylist);
-
-            ApplyServiceSettings();
 
             if (ApplicationSettings.VisualSettings.PlaylistFont != null)
                 PlayerViewModel.SetPlaylistFont(ApplicationSettings.VisualSettings.PlaylistFont);
@@ -273,6 +273,7 @@ namespace Salamandra.ViewModel
             {
                 SettingsLoader.SaveSettings(ApplicationSettings);
                 SettingsService.Save();
+                PlaylistManager.SaveBlacklist(ApplicationManager.Instance.SettingsPath);
             }
             catch (Exception ex)
             {
