@@ -35,8 +35,25 @@ namespace Salamandra.ViewModel
         public List<ThemeType> Themes { get; }
         public List<TextFileEncoding> Encodings { get; }
 
-        public bool OpenDefaultPlaylistOnStartup { get => openDefaultPlaylistOnStartup; set => Set(ref openDefaultPlaylistOnStartup, value); }
+        public bool OpenDefaultPlaylistOnStartup
+        {
+            get => openDefaultPlaylistOnStartup;
+            set
+            {
+                Set(ref openDefaultPlaylistOnStartup, value);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DoNothingOnStartup)));
+            }
+        }
         private bool openDefaultPlaylistOnStartup;
+
+        /// <summary>
+        /// The other choice of the startup radio buttons.
+        /// </summary>
+        public bool DoNothingOnStartup
+        {
+            get => !OpenDefaultPlaylistOnStartup;
+            set => OpenDefaultPlaylistOnStartup = !value;
+        }
 
         public string DefaultPlaylist { get => defaultPlaylist; set => Set(ref defaultPlaylist, value); }
         private string defaultPlaylist = string.Empty;
