@@ -46,8 +46,14 @@ namespace Salamandra.Services.Players
             return true;
         }
 
+        /// <summary>
+        /// The pre-listen player plays on the cue device.
+        /// </summary>
         protected override void OnInitializeSoundEngine()
         {
+            if (PlayerType == AudioPlayerType.PreListen)
+                DeviceManager.ApplyCueDevice(SoundEngine);
+
             SoundEngine.StreamSlided += SoundEngine_StreamSlided;
 
             base.OnInitializeSoundEngine();
