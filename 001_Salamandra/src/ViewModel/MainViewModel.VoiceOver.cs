@@ -16,6 +16,7 @@ namespace Salamandra.ViewModel
         private SweeperManager? sweeperManager;
         private CartwallManager? cartwallManager;
         private ICommand? playCartwallAudioCommand;
+        private ICommand? preListenSelectedTrackCommand;
 
         public SweeperManager SweeperManager => sweeperManager ??= new SweeperManager(TrackBuilder);
         public CartwallManager CartwallManager => cartwallManager ??= new CartwallManager();
@@ -24,6 +25,11 @@ namespace Salamandra.ViewModel
         /// Plays the cart at the index given (0 = first) of the current cartwall group.
         /// </summary>
         public ICommand PlayCartwallAudioCommand => playCartwallAudioCommand ??= new RelayCommand(p => PlayCartwallAudio(Convert.ToInt32(p)));
+
+        /// <summary>
+        /// Plays the selected playlist track in the pre-listen window.
+        /// </summary>
+        public ICommand PreListenSelectedTrackCommand => preListenSelectedTrackCommand ??= new RelayCommand(p => { if (PlayerViewModel.SelectedTrack != null) PreListenService.OpenPreListen(PlayerViewModel.SelectedTrack); });
 
         /// <summary>
         /// Loads the sweepers and the cartwall (files in the settings folder unless the settings name

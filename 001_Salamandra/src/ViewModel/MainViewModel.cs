@@ -495,6 +495,7 @@ namespace Salamandra.ViewModel
                 { "CloseAuxPlayer", new KeyBinding(CloseAuxPlayerCommand, Key.X, ModifierKeys.Control | ModifierKeys.Shift) },
             };
 
+            bindings.Add("PreListen", new KeyBinding(PreListenSelectedTrackCommand, Key.P, ModifierKeys.Control));
             for (int i = 0; i < 9; i++)
                 bindings.Add($"Cart{i + 1}", new KeyBinding(PlayCartwallAudioCommand, Key.D1 + i, ModifierKeys.Control) { CommandParameter = i });
 
