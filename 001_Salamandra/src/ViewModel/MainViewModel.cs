@@ -197,6 +197,8 @@ namespace Salamandra.ViewModel
             if (File.Exists(EventsFilename))
                 ScheduleManager.LoadEvents(EventsFilename);
 
+            InitializeVoiceOvers();
+
             RecentFilesService.Initialize(ApplicationSettings.GeneralSettings.RecentFiles);
 
             await ShellExplorerService.LoadLogicalDrives();
@@ -519,6 +521,10 @@ namespace Salamandra.ViewModel
                 { "OpenAuxPlayer", new KeyBinding(OpenAuxPlayerCommand, Key.A, ModifierKeys.Control | ModifierKeys.Shift) },
                 { "CloseAuxPlayer", new KeyBinding(CloseAuxPlayerCommand, Key.X, ModifierKeys.Control | ModifierKeys.Shift) },
             };
+
+            bindings.Add("PreListen", new KeyBinding(PreListenSelectedTrackCommand, Key.P, ModifierKeys.Control));
+            for (int i = 0; i < 9; i++)
+                bindings.Add($"Cart{i + 1}", new KeyBinding(PlayCartwallAudioCommand, Key.D1 + i, ModifierKeys.Control) { CommandParameter = i });
 
             AddWindowOpenerKeyBindings(bindings);
 
