@@ -332,11 +332,6 @@ namespace Salamandra.Engine.Services
             }
         }
 
-        public bool IsBlacklisted(string file)
-        {
-            return BlacklistInfo.Filenames.Contains(file);
-        }
-
         public void LoadBlacklist(string folder)
         {
             var file = Path.Combine(folder, BlacklistInfoLoader.DefaultFilename);
@@ -398,21 +393,16 @@ namespace Salamandra.Engine.Services
         {
             var entries = Tracks.Select(ToPlaylistEntry).ToList();
 
-            new LstPlaylistLoader().Save(file, entries);
+            try
+            {
+                new LstPlaylistLoader().Save(file, entries);
+            }
+            catch (Exception ex)
+            {
+                throw new PlaylistManagerException($"Unable to save playlist {file}: {ex.Message}", ex);
+            }
 
             Filename = file;
-            HasUnsavedChanges = false;
-        }
-
-        /// <summary>
-        /// Empties the playlist for a new one.
-        /// </summary>
-        public void NewPlaylist()
-        {
-            Tracks.Clear();
-            NextTrack = null;
-            UpdateDuration();
-            Filename = string.Empty;
             HasUnsavedChanges = false;
         }
 

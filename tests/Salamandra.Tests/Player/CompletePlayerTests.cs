@@ -146,9 +146,9 @@ public class CompletePlayerTests
         var events = Path.Combine(h.Dir, "events.json");
         new EventsJsonLoader().Save(events, new List<ScheduledEvent>
         {
-            new() { Id = 1, Filename = h.Wav("jingle", 0.3), TrackScheduleType = TrackScheduleType.AudioFileTrack, StartingDateTime = DateTime.Now.AddSeconds(0.5) }
+            new() { Id = 1, Filename = h.Wav("jingle", 0.3), TrackScheduleType = TrackScheduleType.AudioFileTrack, StartingDateTime = DateTime.Now.AddSeconds(0.8) }
         });
-        h.Load(h.Wav("song", 1), h.Wav("later", 0.3));
+        h.Load(h.Wav("song", 1.5), h.Wav("later", 0.3));
 
         h.Ui.Run(() => h.Player.ScheduleManager.LoadEvents(events));
         Assert.Equal(new[] { 1 }, h.Get(p => p.ScheduleManager.UpcomingEvents.Select(x => x.ScheduledEvent.Id).ToArray()));

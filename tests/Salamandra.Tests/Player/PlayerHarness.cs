@@ -1,3 +1,4 @@
+using Xunit;
 using System.Collections.Concurrent;
 using NAudio.Wave;
 using Salamandra.Engine.Domain;
@@ -115,4 +116,12 @@ internal sealed class PlayerHarness : IDisposable
         Ui.Dispose();
         try { Directory.Delete(Dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
+}
+
+/// <summary>
+/// Tests that open the stand-in sound device: it is one device for the whole process, so they run alone.
+/// </summary>
+[CollectionDefinition("Sound device", DisableParallelization = true)]
+public class SoundDeviceCollection
+{
 }
