@@ -6,7 +6,6 @@ using Salamandra.Services.Players;
 
 namespace Salamandra.Tests.Player;
 
-[Collection("Sound device")]
 public class CompletePlayerTests
 {
     [Fact]

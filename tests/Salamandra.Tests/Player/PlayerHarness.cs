@@ -1,4 +1,3 @@
-using Xunit;
 using System.Collections.Concurrent;
 using NAudio.Wave;
 using Salamandra.Engine.Domain;
@@ -111,17 +110,8 @@ internal sealed class PlayerHarness : IDisposable
 
     public void Dispose()
     {
-        // Leave the shared stand-in device open for the other tests.
-        Ui.Run(() => { Player.SoundEngine.FreeDeviceOnClose = false; Player.Terminate(); });
+        Ui.Run(() => Player.Terminate());
         Ui.Dispose();
         try { Directory.Delete(Dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
-}
-
-/// <summary>
-/// Tests that open the stand-in sound device: it is one device for the whole process, so they run alone.
-/// </summary>
-[CollectionDefinition("Sound device", DisableParallelization = true)]
-public class SoundDeviceCollection
-{
 }
