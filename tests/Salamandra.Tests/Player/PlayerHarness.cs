@@ -110,8 +110,7 @@ internal sealed class PlayerHarness : IDisposable
 
     public void Dispose()
     {
-        // Leave the shared stand-in device open for the other tests.
-        Ui.Run(() => { Player.SoundEngine.FreeDeviceOnClose = false; Player.Terminate(); });
+        Ui.Run(() => Player.Terminate());
         Ui.Dispose();
         try { Directory.Delete(Dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
