@@ -14,7 +14,6 @@ namespace Salamandra.Tests.VoiceOver;
 /// Voice-overs, carts, sweepers and pre-listen over the main player built as the program builds it
 /// (PlayerHarness), joined as PreListenService joins them (its windows can't be made here).
 /// </summary>
-[Collection("Sound device")]
 public class VoiceOverTests
 {
     private static VoiceOverPlayerViewModel VoiceOver(PlayerHarness h, VoiceOverAudio audio, VoiceOverPlayerMode mode)
