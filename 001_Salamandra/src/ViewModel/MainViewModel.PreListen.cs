@@ -24,11 +24,12 @@ namespace Salamandra.ViewModel
         }
 
         /// <summary>
-        /// The sweeper list and cartwall windows, and Ctrl+1 to Ctrl+9 and Ctrl+0 for the first ten
-        /// carts of the current group.
+        /// Pre-listen of the selected track, the sweeper list and cartwall windows, and Ctrl+1 to
+        /// Ctrl+9 and Ctrl+0 for the first ten carts of the current group.
         /// </summary>
         partial void AddVoiceOverKeyBindings(Dictionary<string, KeyBinding> bindings)
         {
+            bindings.Add("PreListen", new KeyBinding(PreListenSelectedTrackCommand, Key.P, ModifierKeys.Control));
             bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService)))), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings)))), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
 
