@@ -8,6 +8,7 @@ using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Events;
 using Salamandra.Engine.Extensions;
 using Salamandra.Engine.Services;
+using Salamandra.Engine.Services.Interfaces;
 using Salamandra.Engine.Services.Loaders;
 using Salamandra.Services;
 using Salamandra.Services.Players;
@@ -166,6 +167,7 @@ namespace Salamandra.ViewModel
             PlaylistManager.PlaylistAddedTracks += (s, e) => ReadTags(e.Tracks);
             PlaylistManager.PlaylistLoaded += (s, e) => ReadTags(PlaylistManager.Tracks);
             PlayerViewModel = new PlayerViewModel(CreatePlayer(AudioPlayerType.MainPlayer, PlaylistManager));
+            JoinMainPlayer(PlayerViewModel.CompletePlayer);
             AuxPlayers = new ObservableCollection<PlayerViewModel>();
 
             ShellItemDoubleClickCommand = new RelayCommand(async p => await ShellItemDoubleClick());
@@ -378,6 +380,57 @@ namespace Salamandra.ViewModel
         private CompletePlayer CreatePlayer(AudioPlayerType playerType, PlaylistManager playlistManager)
         {
             return new CompletePlayer(playerType, playlistManager, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager, ApplicationLogManager!);
+        }
+
+        /// <summary>
+        /// The main player's command tracks act on the program: a playlist file track opens that
+        /// playlist and plays on, a schedule file track loads those events, a silence-detector
+        /// track switches the detector; each played track goes to the now-playing file.
+        /// </summary>
+        private void JoinMainPlayer(CompletePlayer player)
+        {
+            var playingTrackTokens = new PlayingTrackTokens(player);
+            NowPlayingService.AddTokenizable(playingTrackTokens);
+
+            player.PlayingPlaylistFileTrack += (s, e) =>
+            {
+                OpenPlaylist(e.PlaylistFileTrack.Filename);
+                player.PlayNextTrackOrStop();
+            };
+            player.PlayingScheduleFileTrack += (s, e) => ScheduleManager.LoadEvents(e.ScheduleFileTrack.Filename);
+            player.PlayingToggleSilenceDetectorTrack += (s, e) => player.SoundEngine.EnableSilenceDetector = e.TargetState;
+            player.PlayingAudio += (s, e) =>
+            {
+                var fileType = FileTypeManager.DetectFileType(e.Filename, player.CurrentPlayingTrack is AudioWebTrack, playingTrackTokens.SongTags);
+                if (fileType?.UseCustomNowPlayingTemplate == true)
+                    NowPlayingService.ExportNowPlaying(fileType.NowPlayingTemplateType, fileType.NowPlayingTemplateFile);
+                else
+                    NowPlayingService.ExportNowPlaying(NowPlayingTemplateType.Default);
+            };
+        }
+
+        /// <summary>
+        /// The tokens of the track the player is playing: its friendly name and, for audio files,
+        /// its tags.
+        /// </summary>
+        private class PlayingTrackTokens : ITokenizable
+        {
+            private readonly CompletePlayer player;
+
+            public PlayingTrackTokens(CompletePlayer player)
+            {
+                this.player = player;
+            }
+
+            public SongTagsInfo? SongTags => (player.CurrentPlayingTrack as AudioFileTrack)?.SongTags;
+
+            public Dictionary<string, string> GetTokens()
+            {
+                var tokens = player.CurrentPlayingTrack?.GetTokens() ?? new Dictionary<string, string>();
+                foreach (var token in SongTags?.GetTokens() ?? new Dictionary<string, string>())
+                    tokens[token.Key] = token.Value;
+                return tokens;
+            }
         }
 
         private void OpenAuxPlayer()

@@ -157,6 +157,24 @@ public class MainViewModelTests : IDisposable
         Assert.Equal(expected, viewModel.RecentFilesService.RecentFileInfos.Select(x => x.Filename));
     }
 
+    [Fact]
+    public async Task CommandTracks_SwitchTheDetectorAndOpenTheirPlaylist_NowPlayingFollows()
+    {
+        var nowPlaying = Path.Combine(_folder, "now.txt");
+        var outer = Path.Combine(_music, "outer.lst");
+        File.WriteAllText(outer, $"2\n-1\t{Path.Combine(_music, "x.silencedetectenable")}\n-1\t{Path.Combine(_music, "list.lst")}");
+        var viewModel = await StartAsync(s => s.NowPlayingSettings = new NowPlayingSettings { EnableNowPlayingFile = true, OutputFile = nowPlaying }, outer);
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+
+        player.StartPlaybackCommand.Execute(null);
+
+        await WaitFor(() => player.PlayerHistory.Count == 3 && !player.IsPlaying);
+        Assert.Equal(new[] { "b", "a" }, player.PlayerHistory.Take(2).Select(x => x.Name));
+        Assert.True(player.SoundEngine.EnableSilenceDetector);
+        Assert.Equal(Path.Combine(_music, "list.lst"), viewModel.PlaylistManager.Filename);
+        Assert.Equal("b", File.ReadAllText(nowPlaying));
+    }
+
     public void Dispose()
     {
         foreach (var viewModel in _started)
