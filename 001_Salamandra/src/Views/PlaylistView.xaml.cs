@@ -55,6 +55,18 @@ namespace Salamandra.Views
             _playerViewModel.CalculateSelectedDuration(Playlist.SelectedItems);
         }
 
+        /// <summary>
+        /// Files and folders dropped on the list (for an auxiliary player, on its tab first) are
+        /// added to this player's playlist.
+        /// </summary>
+        private void Playlist_Drop(object sender, DragEventArgs e)
+        {
+            if (_playerViewModel != null && e.Data.GetData(DataFormats.FileDrop) is string[] files)
+            {
+                _playerViewModel.CompletePlayer.PlaylistManager.AddFiles(files);
+            }
+        }
+
         private void Playlist_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             UpdatePlaylistColumnsSize();
