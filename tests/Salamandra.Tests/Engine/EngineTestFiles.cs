@@ -5,12 +5,7 @@ namespace Salamandra.Tests.Engine;
 /// <summary>Temp folders and files for the engine tests.</summary>
 internal static class EngineTestFiles
 {
-    public static string NewTempFolder()
-    {
-        var path = Path.Combine(Path.GetTempPath(), "salamandra-engine-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(path);
-        return path;
-    }
+    public static string NewTempFolder() => Services.ServicesTestFiles.NewTempFolder();
 
     /// <summary>Writes the lines joined by Environment.NewLine (as the loaders save) in ISO-8859-1.</summary>
     public static string WriteLines(string folder, string name, params string[] lines)

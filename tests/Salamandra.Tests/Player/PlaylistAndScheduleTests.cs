@@ -58,7 +58,7 @@ public class PlaylistAndScheduleTests
     [Fact]
     public void SavedPlaylistLoadsBackWithItsMarkersAndStreams()
     {
-        var dir = Directory.CreateTempSubdirectory().FullName;
+        var dir = Services.ServicesTestFiles.NewTempFolder();
         var file = Path.Combine(dir, "list.lst");
         var builder = new TrackBuilder();
         var p = new PlaylistManager(builder);
@@ -84,7 +84,7 @@ public class PlaylistAndScheduleTests
     [Fact]
     public void PlaylistThatNamesItselfIsRefused()
     {
-        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "self.lst");
+        var file = Path.Combine(Services.ServicesTestFiles.NewTempFolder(), "self.lst");
         File.WriteAllText(file, $"1\n-1\t{file}");
 
         var ex = Assert.Throws<PlaylistRecursiveException>(() => new PlaylistManager(new TrackBuilder()).LoadPlaylist(file));

@@ -5,11 +5,17 @@ namespace Salamandra.Tests.Services;
 /// <summary>Temp folders and short WAV files (optionally tagged) for the services tests.</summary>
 internal static class ServicesTestFiles
 {
+    /// <summary>Every temp folder of a run lies under one root, removed when the run ends.</summary>
+    private static readonly string Root = Directory.CreateTempSubdirectory("salamandra-tests-").FullName;
+
+    static ServicesTestFiles()
+    {
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Root, true); } catch (IOException) { } };
+    }
+
     public static string NewTempFolder()
     {
-        var path = Path.Combine(Path.GetTempPath(), "salamandra-services-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(path);
-        return path;
+        return Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
     }
 
     /// <summary>Runs on a new thread, which has no synchronization context (as a timer's or a worker's).</summary>

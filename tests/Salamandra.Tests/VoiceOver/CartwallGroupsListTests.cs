@@ -24,7 +24,7 @@ public class CartwallGroupsListTests
     public void NewGroupAndCartConfirmedAreSavedToTheCartwallFile()
     {
         var settings = new ApplicationSettings();
-        settings.CartwallSettings.CartwallFilename = Path.Combine(Directory.CreateTempSubdirectory("salamandra-cartwall-").FullName, "carts.scar");
+        settings.CartwallSettings.CartwallFilename = Path.Combine(Services.ServicesTestFiles.NewTempFolder(), "carts.scar");
         var manager = new CartwallManager();
         var list = new EditingCartwallList(manager, settings);
         list.Loading();

@@ -61,7 +61,7 @@ public class SweeperListTests
     [Fact]
     public void SweeperEditedAndConfirmedIsSavedToTheSweepersFile()
     {
-        var file = Path.Combine(Directory.CreateTempSubdirectory("salamandra-sweepers-").FullName, "sweepers.json");
+        var file = Path.Combine(Services.ServicesTestFiles.NewTempFolder(), "sweepers.json");
         var settings = new ApplicationSettings();
         settings.SweeperSettings.SweepersFilename = file;
         var manager = Manager(("a.wav", "x.wav", 1), ("b.wav", "y.wav", 2));
