@@ -341,6 +341,9 @@ namespace Salamandra.ViewModel
 
             MediaLibraryScanner.UpdateTick();
             ScheduleManager.UpdateTick();
+            // While playing, the player takes due events as its next track; stopped, they start it.
+            if (!PlayerViewModel.CompletePlayer.IsPlaying && ScheduleManager.GetDueTrack(DateTime.Now) is BaseTrack dueTrack)
+                PlayerViewModel.CompletePlayer.StartPlaybackExternal(dueTrack);
             WeatherUpdaterService.UpdateWeather();
             MultiTrackManager.RemoveUnusedPlaylists();
         }
@@ -444,7 +447,10 @@ namespace Salamandra.ViewModel
             if (AuxPlayers.Count == 0)
                 OpeningFirstAuxPlayer?.Invoke();
 
-            var player = new PlayerViewModel(CreatePlayer(playerType.Value, new PlaylistManager(TrackBuilder)));
+            var playlistManager = new PlaylistManager(TrackBuilder);
+            playlistManager.PlaylistAddedTracks += (s, e) => ReadTags(e.Tracks);
+            playlistManager.PlaylistLoaded += (s, e) => ReadTags(playlistManager.Tracks);
+            var player = new PlayerViewModel(CreatePlayer(playerType.Value, playlistManager));
             player.CompletePlayer.Initialize(ApplicationSettings);
             AuxPlayers.Add(player);
 

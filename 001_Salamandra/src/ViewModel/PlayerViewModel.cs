@@ -221,7 +221,7 @@ namespace Salamandra.ViewModel
                 return;
 
             if (CompletePlayer.IsPlaying)
-                CompletePlayer.PlayTrack(SelectedTrack, true, true);
+                CompletePlayer.PlayTrackExternal(SelectedTrack);
             else
                 CompletePlayer.StartPlayback(SelectedTrack, true);
         }

@@ -1,4 +1,5 @@
 using Salamandra.Engine.Domain.Enums;
+using Salamandra.Engine.Domain.Events;
 using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
@@ -173,6 +174,21 @@ public class MainViewModelTests : IDisposable
         Assert.True(player.SoundEngine.EnableSilenceDetector);
         Assert.Equal(Path.Combine(_music, "list.lst"), viewModel.PlaylistManager.Filename);
         Assert.Equal("b", File.ReadAllText(nowPlaying));
+    }
+
+    [Fact]
+    public async Task DueEvent_StartsTheStoppedPlayer()
+    {
+        var viewModel = await StartAsync();
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+
+        viewModel.ScheduleManager.SetEvents(new List<ScheduledEvent>
+        {
+            new() { Id = 1, Filename = Path.Combine(_music, "b.wav"), StartingDateTime = DateTime.Now.AddSeconds(0.5) }
+        });
+
+        await WaitFor(() => player.PlayerHistory.Count == 1);
+        Assert.Equal("b", player.PlayerHistory[0].Name);
     }
 
     public void Dispose()

@@ -42,6 +42,19 @@ public class CompletePlayerTests
     }
 
     [Fact]
+    public void PlayingTheSelectedTrackWhilePlayingStopsTheCurrentOne()
+    {
+        using var h = new PlayerHarness();
+        h.Load(h.Wav("long", 5), h.Wav("picked", 5));
+        h.Start();
+
+        h.Ui.Run(() => new ViewModel.PlayerViewModel(h.Player) { SelectedTrack = h.Playlist.Tracks[1] }.SelectedTrackDoubleClickCommand.Execute(null));
+
+        Assert.Equal("picked", h.Get(p => p.CurrentPlayingTrack?.FriendlyName));
+        Assert.True(h.WaitFor(p => p.SoundEngine.SoundStreams.Count == 1, 3000));
+    }
+
+    [Fact]
     public void StopAfterCurrentStopsWhenTheTrackEnds()
     {
         using var h = new PlayerHarness();
