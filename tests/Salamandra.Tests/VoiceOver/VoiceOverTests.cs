@@ -1,10 +1,12 @@
 using Xunit;
+using Salamandra.Audio.Models.Streams;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Cartwall;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Sweepers;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
+using Salamandra.Services.Players;
 using Salamandra.Tests.Player;
 using Salamandra.ViewModel;
 
@@ -115,6 +117,19 @@ public class VoiceOverTests
         Assert.False(h.Get(_ => first.TrackPlayer.IsPlaying));
         Assert.True(h.Get(_ => second.TrackPlayer.IsPlaying));
         h.Ui.Run(second.Terminate);
+    }
+
+    [Fact]
+    public void LoopingCartKeepsItsVolumeOnEachRound()
+    {
+        using var h = new PlayerHarness();
+        var audio = new VoiceOverAudio(new AudioFileTrack { Filename = h.Wav("loop", 0.4) }, 0.5f) { EnableLoopMode = true };
+        var cart = h.Ui.Run(() => { var vm = VoiceOver(h, audio, VoiceOverPlayerMode.Cartwall); vm.Initialize(); return vm; });
+        Func<CompletePlayer, int> level = _ => ((SoundStream)cart.TrackPlayer.SoundEngine.MixerStream).LevelLeft;
+
+        Assert.True(h.WaitFor(_ => cart.TrackPlayer.PlayerHistory.Count == 2 && cart.TrackPlayer.Position > 0.1, 3000));
+        Assert.InRange(h.Get(level), 4000, 10000); // a 0.5 tone at 0.5 volume: about 8192 of 32768
+        h.Ui.Run(cart.Terminate);
     }
 
     [Fact]

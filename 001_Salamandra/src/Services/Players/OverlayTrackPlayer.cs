@@ -15,6 +15,7 @@ namespace Salamandra.Services.Players
     public class OverlayTrackPlayer : TrackPlayer
     {
         private int _fadingStreamIndex = -1;
+        private float _volume = 1;
 
         public event EventHandler? PlaybackStopped;
 
@@ -24,14 +25,14 @@ namespace Salamandra.Services.Players
             IsOverlay = true;
             // The device is shared with the player it plays over: closing the overlay leaves it open.
             SoundEngine.FreeDeviceOnClose = false;
+            // Every file it plays (the next of several, or the same again in loop mode) takes the volume.
+            PlayingAudio += (s, e) => { if (SoundEngine.SoundStreams.TryGetValue(e.StreamId, out var stream)) stream.SlideVolume(_volume, 0); };
         }
 
         public void PlayVoiceOver(BaseTrack track, float volume)
         {
+            _volume = volume;
             StartPlayback(track, true);
-
-            if (SoundEngine.SoundStreams.TryGetValue(SoundStreamIndex, out var stream))
-                stream.SlideVolume(volume, 0);
         }
 
         /// <summary>
