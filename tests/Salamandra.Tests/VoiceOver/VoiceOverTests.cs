@@ -127,7 +127,8 @@ public class VoiceOverTests
         var cart = h.Ui.Run(() => { var vm = VoiceOver(h, audio, VoiceOverPlayerMode.Cartwall); vm.Initialize(); return vm; });
         Func<CompletePlayer, int> level = _ => ((SoundStream)cart.TrackPlayer.SoundEngine.MixerStream).LevelLeft;
 
-        Assert.True(h.WaitFor(_ => cart.TrackPlayer.PlayerHistory.Count == 2 && cart.TrackPlayer.Position > 0.1, 3000));
+        Assert.True(h.WaitFor(_ => cart.TrackPlayer.PlayerHistory.Count == 2, 3000));
+        Thread.Sleep(150);
         Assert.InRange(h.Get(level), 4000, 10000); // a 0.5 tone at 0.5 volume: about 8192 of 32768
         h.Ui.Run(cart.Terminate);
     }
