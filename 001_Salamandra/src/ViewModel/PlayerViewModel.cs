@@ -189,14 +189,21 @@ namespace Salamandra.ViewModel
         }
 
         /// <summary>
-        /// Tags read in the background reach the playlist's audio tracks of those files.
+        /// Tags read in the background reach the playlist's audio tracks of those files (and their
+        /// names, when the names follow the tags).
         /// </summary>
         public void ApplyTags(Dictionary<string, SongTagsInfo> fileTags)
         {
             foreach (var track in CompletePlayer.PlaylistManager.Tracks.OfType<AudioFileTrack>())
             {
                 if (fileTags.TryGetValue(track.Filename, out SongTagsInfo? tags))
+                {
                     track.SongTags = tags;
+
+                    // The name pattern of the settings needs the tags, which come only now.
+                    if (CompletePlayer.TrackBuilder.TagsAsFriendlyName)
+                        CompletePlayer.TrackBuilder.SetTrackFriendlyName(track);
+                }
             }
 
             UpdateSelectedTrackTags();

@@ -145,6 +145,14 @@ public class MainViewModelTests : IDisposable
     }
 
     [Fact]
+    public async Task NamePatternOfTheSettings_NamesTheTracksOnceTheirTagsAreRead()
+    {
+        var viewModel = await StartAsync(s => s.GeneralSettings.EnableFriendlyNamePattern = true, Path.Combine(_music, "list.lst"));
+
+        await WaitFor(() => viewModel.PlaylistManager.Tracks.Select(x => x.FriendlyName).SequenceEqual(new[] { "Artist A - Title A", "Artist B - Title B" }));
+    }
+
+    [Fact]
     public async Task RecentFiles_KeepTheFiveNewest_NewestFirst()
     {
         var viewModel = await StartAsync();
