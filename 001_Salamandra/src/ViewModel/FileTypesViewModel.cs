@@ -11,6 +11,7 @@ using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Settings;
 using Salamandra.Strings;
 using Salamandra.Windows.Commands;
+using Salamandra.Windows.Extensions;
 
 namespace Salamandra.ViewModel
 {
@@ -57,11 +58,17 @@ namespace Salamandra.ViewModel
 
                 selectedFileType = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedFileType)));
+                new[] { DeleteTypeCommand, AddFolderCommand, DeleteFolderCommand }.RaiseCanExecuteChanged();
             }
         }
         private AudioFileType? selectedFileType;
 
-        public string? SelectedFolder { get; set; }
+        public string? SelectedFolder
+        {
+            get { return selectedFolder; }
+            set { selectedFolder = value; (DeleteFolderCommand as RelayCommand)?.RaiseCanExecuteChanged(); }
+        }
+        private string? selectedFolder;
 
         public ICommand NewTypeCommand { get; }
         public ICommand DeleteTypeCommand { get; }

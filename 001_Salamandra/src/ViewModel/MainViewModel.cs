@@ -584,7 +584,7 @@ namespace Salamandra.ViewModel
                 { "NextTrack", new KeyBinding(player.NextTrackCommand, Key.F8, ModifierKeys.None) },
                 { "StopAfterCurrentTrack", new KeyBinding(player.ToggleStopAfterCurrentTrackCommand, Key.F9, ModifierKeys.None) },
                 { "TalkOver", new KeyBinding(PlayerViewModel.TalkOverCommand, Key.T, ModifierKeys.Control) },
-                { "PlaySelectedTrack", new KeyBinding(PlayerViewModel.SelectedTrackDoubleClickCommand, Key.Enter, ModifierKeys.Control) },
+                { "PlaySelectedTrack", new KeyBinding(PlayerViewModel.SelectedTrackDoubleClickCommand, Key.F4, ModifierKeys.None) },
                 { "Search", new KeyBinding(PlayerViewModel.FocusSearchCommand, Key.F, ModifierKeys.Control) },
                 { "TogglePlayerHistory", new KeyBinding(PlayerViewModel.TogglePlayerHistoryCommand, Key.H, ModifierKeys.Control) },
                 { "TogglePlaylistIndex", new KeyBinding(PlayerViewModel.TogglePlaylistIndexCommand, Key.I, ModifierKeys.Control) },
