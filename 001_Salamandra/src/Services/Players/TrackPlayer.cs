@@ -551,7 +551,9 @@ namespace Salamandra.Services.Players
 
                 try
                 {
-                    MediaLibraryScanner?.RegisterSongPlayed(audioTrack.Filename, DateTime.Now);
+                    // A pre-listen is not a play.
+                    if (PlayerType != AudioPlayerType.PreListen)
+                        MediaLibraryScanner?.RegisterSongPlayed(audioTrack.Filename, DateTime.Now);
                 }
                 catch (Exception)
                 {
