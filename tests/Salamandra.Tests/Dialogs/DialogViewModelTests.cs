@@ -22,13 +22,7 @@ namespace Salamandra.Tests.Dialogs
 
         public void Dispose() => Directory.Delete(_folder, true);
 
-        private string WriteWav(string name)
-        {
-            string path = Path.Combine(_folder, name);
-            using (var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 1)))
-                writer.Write(new byte[16000], 0, 16000);
-            return path;
-        }
+        private string WriteWav(string name) => Services.ServicesTestFiles.WriteWav(_folder, name, tenthsOfSecond: 10);
 
         private SettingsViewModel NewSettingsViewModel(ApplicationSettings settings, out SettingsLoader<ApplicationSettings> loader)
         {
