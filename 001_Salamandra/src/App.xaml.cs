@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace Salamandra
 {
@@ -16,6 +17,7 @@ namespace Salamandra
         public const string SettingsFileName = "Settings.salamandra";
 
         private Mutex? _singleInstanceMutex;
+        private LogManager? _applicationLogManager;
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -39,6 +41,10 @@ namespace Salamandra
 
             Directory.CreateDirectory(applicationManager.SettingsPath);
 
+            // Made before the settings are read, so that an error in them is logged too.
+            var applicationLogManager = _applicationLogManager = new LogManager(Path.Combine(applicationManager.SettingsPath, "Logs"), "Salamandra Application Log - ", true);
+            applicationLogManager.InitializeLog();
+
             var settingsLoader = new SettingsLoader<ApplicationSettings>(applicationManager.SettingsPath, SettingsFileName);
             ApplicationSettings applicationSettings = settingsLoader.LoadSettings();
 
@@ -54,9 +60,6 @@ namespace Salamandra
                 return;
             }
 
-            var applicationLogManager = new LogManager(Path.Combine(applicationManager.SettingsPath, "Logs"), "Salamandra Application Log - ", true);
-            applicationLogManager.InitializeLog();
-
             var settingsService = new SettingsService(applicationLogManager);
             settingsService.Load();
 
@@ -66,6 +69,18 @@ namespace Salamandra
             // The contributions window shows at each start until its "don't show again" is ticked.
             if (applicationSettings.GeneralSettings.ShowContributionsWindowOnStartup)
                 new Views.ContributionsWindow(applicationSettings.GeneralSettings) { Owner = MainWindow }.ShowDialog();
+        }
+
+        /// <summary>
+        /// An error that nothing else caught, on the start (a damaged settings file or media library)
+        /// or later: it is logged and shown, and the program closes.
+        /// </summary>
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            e.Handled = true;
+            _applicationLogManager?.Fatal("Unexpected error.", "Application", e.Exception);
+            MessageBox.Show(ViewModel.MainViewModel.GetUnexpectedErrorMessage(e.Exception), ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            Shutdown();
         }
     }
 }

@@ -6,6 +6,7 @@ using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Events;
+using Salamandra.Engine.Exceptions;
 using Salamandra.Engine.Extensions;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Interfaces;
@@ -108,6 +109,11 @@ namespace Salamandra.ViewModel
         /// </summary>
         public Dictionary<string, KeyBinding> KeyBindings => keyBindings ??= CreateKeyBindings();
 
+        /// <summary>
+        /// Shows an error message; replaced where no window may be shown.
+        /// </summary>
+        public Action<string> ShowError { get; set; }
+
         #endregion
 
         #region Commands
@@ -143,6 +149,7 @@ namespace Salamandra.ViewModel
             ApplicationSettings = applicationSettings;
             SettingsService = settingsService;
             Args = args;
+            ShowError = text => MessageBox.Show(text, ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OK, MessageBoxImage.Error);
 
             DeviceManager = new DeviceManager(ApplicationSettings.DeviceSettings);
             FileTypeManager = new FileTypeManager(ApplicationSettings.FileTypeSettings);
@@ -196,10 +203,25 @@ namespace Salamandra.ViewModel
 
             PlayerViewModel.CompletePlayer.Initialize(ApplicationSettings);
             ApplyServiceSettings();
-            PlaylistManager.LoadBlacklist(ApplicationManager.Instance.SettingsPath);
 
-            if (File.Exists(EventsFilename))
-                ScheduleManager.LoadEvents(EventsFilename);
+            try
+            {
+                PlaylistManager.LoadBlacklist(ApplicationManager.Instance.SettingsPath);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Error("Error loading the playlist blacklist.", "Application", ex);
+            }
+
+            try
+            {
+                if (File.Exists(EventsFilename))
+                    ScheduleManager.LoadEvents(EventsFilename);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLogManager?.Error("Error loading the scheduled events.", "Application", ex);
+            }
 
             InitializeVoiceOvers();
 
@@ -372,6 +394,14 @@ namespace Salamandra.ViewModel
                 && version > (typeof(MainViewModel).Assembly.GetName().Version ?? new Version(0, 0));
         }
 
+        /// <summary>
+        /// The text that the program shows on an error that nothing else caught, before it closes.
+        /// </summary>
+        public static string GetUnexpectedErrorMessage(Exception ex)
+        {
+            return string.Format(ViewsTexts.Application_Info_UnexpectedErrorOccurred, ex.Message) + Environment.NewLine + Environment.NewLine + ViewsTexts.Application_Info_NormallyProgramWouldClose;
+        }
+
         partial void ShowNewRelease(ReleaseInfo releaseInfo);
 
         partial void ClosePreListenPlayers();
@@ -492,7 +522,15 @@ namespace Salamandra.ViewModel
 
             if (item.Type != ShellItemType.File)
             {
-                await ShellExplorerService.ExploreItem(item);
+                try
+                {
+                    await ShellExplorerService.ExploreItem(item);
+                }
+                catch (ShellExplorerException ex)
+                {
+                    ShowError(string.Format(ViewsTexts.Misc_Error_CouldntOpenRequestedFolder, ex.Message));
+                }
+
                 return;
             }
 
@@ -547,7 +585,9 @@ namespace Salamandra.ViewModel
             }
             catch (Exception ex)
             {
-                ApplicationLogManager?.Error(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, "Playlist", ex);
+                string message = string.Format(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, $"{filename}{Environment.NewLine}{ex.Message}");
+                ApplicationLogManager?.Error(message, "Playlist", ex);
+                ShowError(message);
                 return;
             }
 

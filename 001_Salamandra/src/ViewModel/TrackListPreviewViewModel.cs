@@ -9,6 +9,8 @@ using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders.Playlists;
+using Salamandra.Strings;
+using System.Windows;
 
 namespace Salamandra.ViewModel
 {
@@ -30,6 +32,11 @@ namespace Salamandra.ViewModel
         /// Set by the window: scrolls the list to the given track.
         /// </summary>
         public Action<BaseTrack>? FocusOnCurrentTrack { get; set; }
+
+        /// <summary>
+        /// Shows why the entries couldn't be read; replaced where no window may be shown.
+        /// </summary>
+        public Action<string> ShowError { get; set; }
 
         public ObservableCollection<BaseTrack> Tracks { get; }
 
@@ -58,24 +65,35 @@ namespace Salamandra.ViewModel
             _trackBuilder = trackBuilder;
             _multiTrackManager = multiTrackManager;
             Tracks = new ObservableCollection<BaseTrack>();
+            ShowError = text => MessageBox.Show(text, Title, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
         /// The entries come from the track when it holds them, else from its file. Then the current
-        /// entry is checked once a second.
+        /// entry is checked once a second. A file that can't be read shows the loader's message.
         /// </summary>
         public async Task Loading()
         {
             _context = SynchronizationContext.Current;
 
-            var tracks = await Task.Run(() =>
-            {
-                List<PlaylistEntryInfo> entries = _rotationTrack.Filenames;
-                if (entries == null || entries.Count == 0)
-                    entries = new RotPlaylistLoader().Load(_rotationTrack.Filename);
+            List<BaseTrack> tracks;
 
-                return entries.Select(x => _trackBuilder.CreateTrackFromPlaylistEntry(x)).ToList();
-            });
+            try
+            {
+                tracks = await Task.Run(() =>
+                {
+                    List<PlaylistEntryInfo> entries = _rotationTrack.Filenames;
+                    if (entries == null || entries.Count == 0)
+                        entries = new RotPlaylistLoader().Load(_rotationTrack.Filename);
+
+                    return entries.Select(x => _trackBuilder.CreateTrackFromPlaylistEntry(x)).ToList();
+                });
+            }
+            catch (Exception ex)
+            {
+                ShowError(string.Format(ViewsTexts.MainWindow_Error_PlaylistParsing, ex.Message));
+                return;
+            }
 
             foreach (var track in tracks)
                 Tracks.Add(track);

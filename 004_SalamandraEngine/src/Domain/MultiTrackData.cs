@@ -26,17 +26,20 @@ namespace Salamandra.Engine.Domain
         /// <summary>
         /// Reads the entries from the file, and the position on the first load (later loads keep
         /// the cached position while it still points at an entry). False when the file doesn't
-        /// exist; a malformed file throws.
+        /// exist; a malformed file throws, and is not written back until it loads again.
         /// </summary>
         public bool LoadFromFile()
         {
             if (!File.Exists(Filename))
                 return false;
 
+            bool reloading = _loaded;
+            _loaded = false;
+
             var loader = new RotPlaylistLoader();
             Entries = loader.Load(Filename);
 
-            if (!_loaded || CurrentEntryIndex >= Entries.Count)
+            if (!reloading || CurrentEntryIndex >= Entries.Count)
                 CurrentEntryIndex = loader.NextIndex;
 
             _loaded = true;
@@ -45,10 +48,13 @@ namespace Salamandra.Engine.Domain
         }
 
         /// <summary>
-        /// Writes the entries and the current position back to the file.
+        /// Writes the entries and the current position back to the file, when it was loaded.
         /// </summary>
         public void SaveToFile()
         {
+            if (!_loaded)
+                return;
+
             var loader = new RotPlaylistLoader
             {
                 NextIndex = CurrentEntryIndex

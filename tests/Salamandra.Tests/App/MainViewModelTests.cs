@@ -5,6 +5,8 @@ using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
+using Salamandra.Engine.Services.Loaders.Playlists;
+using Salamandra.Strings;
 using Salamandra.Tests.Services;
 using Salamandra.ViewModel;
 using Xunit;
@@ -197,6 +199,86 @@ public class MainViewModelTests : IDisposable
 
         await WaitFor(() => player.PlayerHistory.Count == 1);
         Assert.Equal("b", player.PlayerHistory[0].Name);
+    }
+
+    [Fact]
+    public async Task DamagedSettingsOrMediaLibrary_GiveTheUnexpectedErrorText()
+    {
+        var settingsPath = Path.Combine(_folder, "settings");
+        Directory.CreateDirectory(settingsPath);
+        var settingsFile = Path.Combine(settingsPath, "Settings.salamandra");
+
+        File.WriteAllText(settingsFile, "{\"GeneralSettings\": {");
+        var settingsError = await Assert.ThrowsAnyAsync<Exception>(() => StartAsync());
+        File.Delete(settingsFile);
+        File.WriteAllText(Path.Combine(settingsPath, MainViewModel.MediaLibraryDatabaseName), "This is not a database.");
+        var databaseError = await Assert.ThrowsAnyAsync<Exception>(() => StartAsync());
+
+        foreach (var error in new[] { settingsError, databaseError })
+        {
+            var text = MainViewModel.GetUnexpectedErrorMessage(error);
+            Assert.StartsWith(string.Format(ViewsTexts.Application_Info_UnexpectedErrorOccurred, error.Message), text);
+            Assert.EndsWith(ViewsTexts.Application_Info_NormallyProgramWouldClose, text);
+        }
+    }
+
+    [Fact]
+    public async Task TruncatedEventsAndBlacklist_TheStartGoesOn()
+    {
+        var settingsPath = Path.Combine(_folder, "settings");
+        Directory.CreateDirectory(settingsPath);
+        File.WriteAllText(Path.Combine(settingsPath, MainViewModel.EventsFileName), "[{\"Id\": 1, \"Filen");
+        File.WriteAllText(Path.Combine(settingsPath, BlacklistInfoLoader.DefaultFilename), "{\"Black");
+
+        var viewModel = await StartAsync(null, Path.Combine(_music, "list.lst"));
+
+        Assert.Equal(2, viewModel.PlaylistManager.Tracks.Count);
+        Assert.Empty(viewModel.ScheduleManager.Events);
+    }
+
+    [Fact]
+    public async Task RemovedFolderAndBrokenPlaylist_AreShownAndTheListsKept()
+    {
+        var viewModel = await StartAsync();
+        var errors = new List<string>();
+        viewModel.ShowError = errors.Add;
+        Directory.CreateDirectory(Path.Combine(_music, "gone"));
+        await viewModel.ShellExplorerService.ExplorePath(_music);
+        var listed = viewModel.ShellExplorerService.Items.ToList();
+
+        Directory.Delete(Path.Combine(_music, "gone"));
+        viewModel.SelectedShellItem = Item(viewModel, "gone");
+        await viewModel.ShellItemDoubleClick();
+
+        Assert.Equal(string.Format(ViewsTexts.Misc_Error_CouldntOpenRequestedFolder, "Directory doesn't exist."), errors.Single());
+        Assert.Equal(listed, viewModel.ShellExplorerService.Items);
+
+        var broken = Path.Combine(_music, "broken.lst");
+        File.WriteAllText(broken, "3\n1500\ta.wav");
+        viewModel.OpenPlaylist(broken);
+
+        Assert.Equal(string.Format(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, $"{broken}{Environment.NewLine}Track count is different than expected."), errors[1]);
+    }
+
+    [Fact]
+    public async Task RotationWithoutHeader_IsLeftAsItWasWhenPlayed_AndThePreviewShowsWhy()
+    {
+        var rotation = Path.Combine(_music, "r.rot");
+        File.WriteAllText(rotation, $"file0={Path.Combine(_music, "a.wav")}\nlength0=1500\nnumberofentries=1\nnextindex=0\n");
+        var bytes = File.ReadAllBytes(rotation);
+        var outer = Path.Combine(_music, "outer.lst");
+        File.WriteAllText(outer, $"2\n-1\t{rotation}\n2500\t{Path.Combine(_music, "b.wav")}");
+        var viewModel = await StartAsync(null, outer);
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+
+        player.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => player.PlayerHistory.Any(x => x.Name == "b"));
+
+        Assert.Equal(bytes, File.ReadAllBytes(rotation));
+        var errors = new List<string>();
+        var preview = new TrackListPreviewViewModel((RotationTrack)viewModel.PlaylistManager.Tracks[0], viewModel.TrackBuilder, viewModel.MultiTrackManager) { ShowError = errors.Add };
+        await preview.Loading();
+        Assert.Equal(string.Format(ViewsTexts.MainWindow_Error_PlaylistParsing, "Playlist header not found."), errors.Single());
     }
 
     public void Dispose()
