@@ -1578,7 +1578,7 @@ namespace Salamandra.Strings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Salamandra playlists (*.PLAYLIST-M3U)|*.PLAYLIST-M3U.
+        ///   Looks up a localized string similar to Salamandra playlists (*.LST)|*.LST.
         /// </summary>
         public static string FileFormats_Playlist {
             get {

@@ -30,8 +30,8 @@ namespace Salamandra.ViewModel
         partial void AddVoiceOverKeyBindings(Dictionary<string, KeyBinding> bindings)
         {
             bindings.Add("PreListen", new KeyBinding(PreListenSelectedTrackCommand, Key.P, ModifierKeys.Control));
-            bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService)))), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings)))), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("SweeperList", new KeyBinding(new RelayCommand(p => { if (CheckPassword("SweeperList")) ShowDialog(new SweeperListWindow(new SweeperListViewModel(SweeperManager, ApplicationSettings, PreListenService))); }), Key.W, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("CartwallGroups", new KeyBinding(new RelayCommand(p => { if (CheckPassword("CartwallSettings")) ShowDialog(new CartwallGroupsListWindow(new CartwallGroupsListViewModel(CartwallManager, ApplicationSettings))); }), Key.C, ModifierKeys.Control | ModifierKeys.Shift));
 
             for (int i = 0; i < 10; i++)
                 bindings.Add($"Cart{i + 1}", new KeyBinding(PlayCartwallAudioCommand, i < 9 ? Key.D1 + i : Key.D0, ModifierKeys.Control) { CommandParameter = i });

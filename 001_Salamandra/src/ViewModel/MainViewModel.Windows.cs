@@ -17,10 +17,30 @@ namespace Salamandra.ViewModel
     /// </summary>
     public partial class MainViewModel
     {
+        /// <summary>
+        /// Shows a message; replaced where no window may be shown.
+        /// </summary>
+        public Action<string> ShowWarning { get; set; } = text => MessageBox.Show(text, ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+
+        /// <summary>
+        /// Asks for the security password (null when cancelled); replaced where no window may be shown.
+        /// </summary>
+        public Func<string?> AskPassword { get; set; } = () => { var window = new InputPasswordWindow(); return ShowDialog(window) == true ? window.Password : null; };
+
+        /// <summary>
+        /// Asks for the .lst file the playlist is saved as (null when cancelled); replaced where no
+        /// window may be shown.
+        /// </summary>
+        public Func<string?> AskPlaylistFilename { get; set; } = () =>
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = $"{ViewsTexts.FileFormats_Playlist}|{ViewsTexts.FileFormats_All}", DefaultExt = ".lst" };
+            return dialog.ShowDialog(Application.Current.MainWindow) == true ? dialog.FileName : null;
+        };
+
         partial void AddWindowOpenerKeyBindings(Dictionary<string, KeyBinding> bindings)
         {
             bindings.Add("Settings", new KeyBinding(new RelayCommand(p => OpenSettings()), Key.O, ModifierKeys.Control | ModifierKeys.Shift));
-            bindings.Add("FileTypes", new KeyBinding(new RelayCommand(p => ShowDialog(new FileTypesWindow(new FileTypesViewModel(ApplicationSettings.FileTypeSettings)))), Key.T, ModifierKeys.Control | ModifierKeys.Shift));
+            bindings.Add("FileTypes", new KeyBinding(new RelayCommand(p => { if (CheckPassword("FileTypes")) ShowDialog(new FileTypesWindow(new FileTypesViewModel(ApplicationSettings.FileTypeSettings))); }), Key.T, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("SoundProcessing", new KeyBinding(new RelayCommand(p => OpenSoundProcessing()), Key.P, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("NewEvent", new KeyBinding(new RelayCommand(p => OpenEvent()), Key.E, ModifierKeys.Control | ModifierKeys.Shift));
             bindings.Add("ReplaceEventFile", new KeyBinding(new RelayCommand(p => OpenReplaceEventFile()), Key.R, ModifierKeys.Control | ModifierKeys.Shift));
@@ -37,14 +57,39 @@ namespace Salamandra.ViewModel
             return window.ShowDialog();
         }
 
+        /// <summary>
+        /// While security is enabled, an action ticked in the Security tab (SecurityViewModel's
+        /// keys) needs the password: false, and its window stays closed, when it is cancelled or wrong.
+        /// </summary>
+        public bool CheckPassword(string action)
+        {
+            var securitySettings = ApplicationSettings.SecuritySettings;
+
+            if (!securitySettings.EnableSecurity || !securitySettings.Actions.Contains(action))
+                return true;
+
+            string? password = AskPassword();
+
+            if (password != null && password != securitySettings.Password)
+                ShowWarning(ViewsTexts.Misc_WrongPassword);
+
+            return password == securitySettings.Password;
+        }
+
         private void OpenSettings()
         {
+            if (!CheckPassword("Settings"))
+                return;
+
             if (ShowDialog(new SettingsWindow(new SettingsViewModel(ApplicationSettings, SettingsLoader))) == true)
                 RefreshSettings();
         }
 
         private void OpenSoundProcessing()
         {
+            if (!CheckPassword("SoundProcessing"))
+                return;
+
             var viewModel = new SoundProcessingViewModel(ApplicationSettings, new[] { PlayerViewModel }.Concat(AuxPlayers).Select(x => x.CompletePlayer.SoundEngine));
 
             if (ShowDialog(new SoundProcessingWindow(viewModel)) == true)

@@ -96,9 +96,15 @@ namespace Salamandra.ViewModel
         }
 
         /// <summary>
-        /// No favourite folders are kept, so the explorer's folder is never one.
+        /// The file browser's current folder is one of the favourites.
         /// </summary>
-        public bool ShellIsFavoritePath => false;
+        public bool ShellIsFavoritePath => ShellCurrentPath != null && ShellExplorerService.FavoritePaths.Contains(ShellCurrentPath);
+
+        /// <summary>
+        /// The file browser's current folder as favourites keep it (no closing separator); null at
+        /// the top level.
+        /// </summary>
+        private string? ShellCurrentPath => ShellExplorerService.CurrentItem == null ? null : Path.TrimEndingDirectorySeparator(ShellExplorerService.CurrentItem.Path);
 
         public double WindowWidth { get; private set; }
         public double WindowHeight { get; private set; }
@@ -117,6 +123,7 @@ namespace Salamandra.ViewModel
         public ICommand ShellGoBackCommand { get; }
         public ICommand ToggleEventsCommand { get; }
         public ICommand ToggleSweepersCommand { get; }
+        public ICommand ToggleShellFavoriteCommand { get; }
         public ICommand OpenAuxPlayerCommand { get; }
         public ICommand CloseAuxPlayerCommand { get; }
 
@@ -160,6 +167,7 @@ namespace Salamandra.ViewModel
 
             ShellExplorerService = new ShellExplorerService();
             ShellExplorerService.SupportedFiles = SoundEngine.SupportedAudioFormats.Concat(PlaylistManager.SupportedPlaylistFormats).ToList();
+            ShellExplorerService.FavoritePaths = ApplicationSettings.ShellExplorerSettings.FavoritePaths;
 
             RecentFilesService = new RecentFilesService();
 
@@ -175,6 +183,7 @@ namespace Salamandra.ViewModel
             ShellGoBackCommand = new RelayCommand(async p => await ShellGoBack());
             ToggleEventsCommand = new RelayCommand(p => { ScheduleManager.EnableEvents = !ScheduleManager.EnableEvents; SyncToggleButtons?.Invoke(); });
             ToggleSweepersCommand = new RelayCommand(p => EnableSweepers = !EnableSweepers);
+            ToggleShellFavoriteCommand = new RelayCommand(p => ToggleShellFavorite());
             OpenAuxPlayerCommand = new RelayCommand(p => OpenAuxPlayer(), p => AuxPlayers.Count < 4);
             CloseAuxPlayerCommand = new RelayCommand(p => CloseAuxPlayer(), p => ShowAuxiliaryPlayers);
         }
@@ -480,8 +489,9 @@ namespace Salamandra.ViewModel
         #region Playlist and explorer
 
         /// <summary>
-        /// A folder or drive opens; an audio file is added to the playlist; a playlist file is
-        /// opened in the playlist; a rotation or sequential playlist is added as one track.
+        /// A folder or drive opens (a favourite whose folder is gone is dropped); an audio file is
+        /// added to the playlist; a playlist file is opened in the playlist; a rotation or
+        /// sequential playlist is added as one track.
         /// </summary>
         public async Task ShellItemDoubleClick()
         {
@@ -490,9 +500,18 @@ namespace Salamandra.ViewModel
             if (item == null)
                 return;
 
+            if (item.Type != ShellItemType.File && ShellExplorerService.FavoritePaths.Contains(item.Path) && !Directory.Exists(item.Path))
+            {
+                ShowWarning(ViewsTexts.MainWindow_Dialog_DeleteShellFavoriteDoesntExist);
+                ShellExplorerService.FavoritePaths.Remove(item.Path);
+                ShellExplorerService.Items.Remove(item);
+                return;
+            }
+
             if (item.Type != ShellItemType.File)
             {
                 await ShellExplorerService.ExploreItem(item);
+                SyncToggleButtons?.Invoke();
                 return;
             }
 
@@ -513,6 +532,7 @@ namespace Salamandra.ViewModel
             string? previousPath = ShellExplorerService.CurrentItem?.Path.TrimEnd(Path.DirectorySeparatorChar);
 
             await ShellExplorerService.GoBack();
+            SyncToggleButtons?.Invoke();
 
             ShellExplorerItem? item = ShellExplorerService.Items.FirstOrDefault(x => x.Path.TrimEnd(Path.DirectorySeparatorChar) == previousPath);
 
@@ -521,6 +541,17 @@ namespace Salamandra.ViewModel
                 SelectedShellItem = item;
                 FocusOnShellItem?.Invoke(item);
             }
+        }
+
+        /// <summary>
+        /// Marks or unmarks the file browser's current folder as a favourite.
+        /// </summary>
+        private void ToggleShellFavorite()
+        {
+            if (ShellCurrentPath is string path && !ShellExplorerService.FavoritePaths.Remove(path))
+                ShellExplorerService.FavoritePaths.Add(path);
+
+            SyncToggleButtons?.Invoke();
         }
 
         /// <summary>
@@ -548,6 +579,30 @@ namespace Salamandra.ViewModel
             catch (Exception ex)
             {
                 ApplicationLogManager?.Error(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, "Playlist", ex);
+                return;
+            }
+
+            RecentFilesService.UpsertFileInfo(new RecentFileInfo() { Filename = filename, LastOpenedDate = DateTime.Now });
+        }
+
+        /// <summary>
+        /// Writes the playlist to its file; Save as, or a playlist without a file, asks for one
+        /// first. The saved file goes into the recent files; a failure is shown.
+        /// </summary>
+        public void SavePlaylist(bool saveAs)
+        {
+            string? filename = saveAs || string.IsNullOrEmpty(PlaylistManager.Filename) ? AskPlaylistFilename() : PlaylistManager.Filename;
+
+            if (filename == null)
+                return;
+
+            try
+            {
+                PlaylistManager.SavePlaylist(filename);
+            }
+            catch (Exception ex)
+            {
+                ShowWarning(string.Format(ViewsTexts.MainWindow_Error_PlaylistSaveGeneric, filename, ex.Message));
                 return;
             }
 
@@ -596,6 +651,8 @@ namespace Salamandra.ViewModel
                 { "TogglePlaylistIndex", new KeyBinding(PlayerViewModel.TogglePlaylistIndexCommand, Key.I, ModifierKeys.Control) },
                 { "ToggleEvents", new KeyBinding(ToggleEventsCommand, Key.E, ModifierKeys.Control) },
                 { "ToggleSweepers", new KeyBinding(ToggleSweepersCommand, Key.W, ModifierKeys.Control) },
+                { "SavePlaylist", new KeyBinding(new RelayCommand(p => SavePlaylist(false)), Key.S, ModifierKeys.Control) },
+                { "SavePlaylistAs", new KeyBinding(new RelayCommand(p => SavePlaylist(true)), Key.S, ModifierKeys.Control | ModifierKeys.Shift) },
                 { "OpenAuxPlayer", new KeyBinding(OpenAuxPlayerCommand, Key.A, ModifierKeys.Control | ModifierKeys.Shift) },
                 { "CloseAuxPlayer", new KeyBinding(CloseAuxPlayerCommand, Key.X, ModifierKeys.Control | ModifierKeys.Shift) },
             };

@@ -53,6 +53,11 @@ public class ShellExplorerService : INotifyPropertyChanged
         }
     }
 
+    /// <summary>
+    /// Favourite folders, listed after the drives.
+    /// </summary>
+    public List<string> FavoritePaths { get; set; } = new();
+
     private ShellExplorerItem? _currentItem;
     private WpfObservableRangeCollection<ShellExplorerItem> _shellExplorerItems;
     private List<string> _supportedFiles;
@@ -112,6 +117,8 @@ public class ShellExplorerService : INotifyPropertyChanged
 
             Items.Add(item);
         }
+
+        Items.AddRange(FavoritePaths.Select(x => new ShellExplorerItem(ShellItemType.Folder, x, x)));
     }
 
     public async Task ExplorePath(string path)

@@ -5,6 +5,7 @@ using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
+using Salamandra.Strings;
 using Salamandra.Tests.Services;
 using Salamandra.ViewModel;
 using Xunit;
@@ -197,6 +198,85 @@ public class MainViewModelTests : IDisposable
 
         await WaitFor(() => player.PlayerHistory.Count == 1);
         Assert.Equal("b", player.PlayerHistory[0].Name);
+    }
+
+    [Fact]
+    public async Task SavePlaylist_WritesTheChangeToItsFile_SaveAsWritesANewFile()
+    {
+        var playlist = Path.Combine(_music, "list.lst");
+        var copy = Path.Combine(_music, "copy.lst");
+        var viewModel = await StartAsync(null, playlist);
+        viewModel.AddFilesToPlaylist(new List<string> { Path.Combine(_music, "a.wav") });
+
+        // Ctrl+S writes the open playlist to its own file.
+        viewModel.SavePlaylist(false);
+        Assert.False(viewModel.PlaylistManager.HasUnsavedChanges);
+        viewModel.OpenPlaylist(playlist);
+        Assert.Equal(new[] { "a", "b", "a" }, viewModel.PlaylistManager.Tracks.Select(x => x.FriendlyName));
+
+        // Ctrl+Shift+S asks for a new file, which the playlist and the recent files then name.
+        viewModel.AskPlaylistFilename = () => copy;
+        viewModel.SavePlaylist(true);
+        Assert.Equal(copy, viewModel.PlaylistManager.Filename);
+        Assert.Equal(copy, viewModel.RecentFilesService.RecentFileInfos[0].Filename);
+        viewModel.OpenPlaylist(copy);
+        Assert.Equal(3, viewModel.PlaylistManager.Tracks.Count);
+    }
+
+    [Fact]
+    public async Task Security_TickedSettingsNeedThePassword_WrongOrCancelledKeepsTheWindowClosed()
+    {
+        var viewModel = await StartAsync(s => s.SecuritySettings = new SecuritySettings { EnableSecurity = true, Password = "secret", Actions = new List<string> { "Settings" } });
+        var warnings = new List<string>();
+        viewModel.ShowWarning = warnings.Add;
+
+        // The check Ctrl+Shift+O makes before the settings window opens.
+        viewModel.AskPassword = () => "wrong";
+        Assert.False(viewModel.CheckPassword("Settings"));
+        Assert.Equal(ViewsTexts.Misc_WrongPassword, Assert.Single(warnings));
+        viewModel.AskPassword = () => null;
+        Assert.False(viewModel.CheckPassword("Settings"));
+        viewModel.AskPassword = () => "secret";
+        Assert.True(viewModel.CheckPassword("Settings"));
+
+        // An action not ticked opens without asking.
+        viewModel.AskPassword = () => throw new InvalidOperationException();
+        Assert.True(viewModel.CheckPassword("FileTypes"));
+    }
+
+    [Fact]
+    public async Task ShellFavorite_ListedBesideTheDrivesAfterARestart_UnmarkedIsGone_MissingIsDropped()
+    {
+        var gone = Path.Combine(_folder, "gone");
+        Directory.CreateDirectory(gone);
+        var viewModel = await StartAsync();
+        foreach (var folder in new[] { _music, gone })
+        {
+            await viewModel.ShellExplorerService.ExplorePath(folder);
+            viewModel.ToggleShellFavoriteCommand.Execute(null);
+            Assert.True(viewModel.ShellIsFavoritePath);
+        }
+        viewModel.SaveSettings();
+
+        viewModel = await StartAsync();
+        Assert.Equal(new[] { _music, gone }, viewModel.ShellExplorerService.Items.TakeLast(2).Select(x => x.Path));
+        viewModel.SelectedShellItem = Item(viewModel, _music);
+        await viewModel.ShellItemDoubleClick();
+        Assert.True(viewModel.ShellIsFavoritePath);
+        viewModel.ToggleShellFavoriteCommand.Execute(null);
+        Assert.False(viewModel.ShellIsFavoritePath);
+        viewModel.SaveSettings();
+
+        Directory.Delete(gone);
+        viewModel = await StartAsync();
+        var warnings = new List<string>();
+        viewModel.ShowWarning = warnings.Add;
+        Assert.DoesNotContain(viewModel.ShellExplorerService.Items, x => x.Path == _music);
+        viewModel.SelectedShellItem = Item(viewModel, gone);
+        await viewModel.ShellItemDoubleClick();
+        Assert.Equal(ViewsTexts.MainWindow_Dialog_DeleteShellFavoriteDoesntExist, Assert.Single(warnings));
+        Assert.DoesNotContain(viewModel.ShellExplorerService.Items, x => x.Path == gone);
+        Assert.Empty(viewModel.ApplicationSettings.ShellExplorerSettings.FavoritePaths);
     }
 
     public void Dispose()
