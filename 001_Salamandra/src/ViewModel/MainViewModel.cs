@@ -97,9 +97,15 @@ namespace Salamandra.ViewModel
         }
 
         /// <summary>
-        /// No favourite folders are kept, so the explorer's folder is never one.
+        /// The file browser's current folder is one of the favourites.
         /// </summary>
-        public bool ShellIsFavoritePath => false;
+        public bool ShellIsFavoritePath => ShellCurrentPath != null && ShellExplorerService.FavoritePaths.Contains(ShellCurrentPath);
+
+        /// <summary>
+        /// The file browser's current folder as favourites keep it (no closing separator); null at
+        /// the top level.
+        /// </summary>
+        private string? ShellCurrentPath => ShellExplorerService.CurrentItem == null ? null : Path.TrimEndingDirectorySeparator(ShellExplorerService.CurrentItem.Path);
 
         public double WindowWidth { get; private set; }
         public double WindowHeight { get; private set; }
@@ -108,11 +114,6 @@ namespace Salamandra.ViewModel
         /// The window's hotkeys, made on first use.
         /// </summary>
         public Dictionary<string, KeyBinding> KeyBindings => keyBindings ??= CreateKeyBindings();
-
-        /// <summary>
-        /// Shows an error message; replaced where no window may be shown.
-        /// </summary>
-        public Action<string> ShowError { get; set; }
 
         #endregion
 
@@ -123,6 +124,7 @@ namespace Salamandra.ViewModel
         public ICommand ShellGoBackCommand { get; }
         public ICommand ToggleEventsCommand { get; }
         public ICommand ToggleSweepersCommand { get; }
+        public ICommand ToggleShellFavoriteCommand { get; }
         public ICommand OpenAuxPlayerCommand { get; }
         public ICommand CloseAuxPlayerCommand { get; }
 
@@ -149,7 +151,6 @@ namespace Salamandra.ViewModel
             ApplicationSettings = applicationSettings;
             SettingsService = settingsService;
             Args = args;
-            ShowError = text => MessageBox.Show(text, ViewsTexts.Misc_ApplicationTitle, MessageBoxButton.OK, MessageBoxImage.Error);
 
             DeviceManager = new DeviceManager(ApplicationSettings.DeviceSettings);
             FileTypeManager = new FileTypeManager(ApplicationSettings.FileTypeSettings);
@@ -167,6 +168,7 @@ namespace Salamandra.ViewModel
 
             ShellExplorerService = new ShellExplorerService();
             ShellExplorerService.SupportedFiles = SoundEngine.SupportedAudioFormats.Concat(PlaylistManager.SupportedPlaylistFormats).ToList();
+            ShellExplorerService.FavoritePaths = ApplicationSettings.ShellExplorerSettings.FavoritePaths;
 
             RecentFilesService = new RecentFilesService();
 
@@ -182,6 +184,7 @@ namespace Salamandra.ViewModel
             ShellGoBackCommand = new RelayCommand(async p => await ShellGoBack());
             ToggleEventsCommand = new RelayCommand(p => { ScheduleManager.EnableEvents = !ScheduleManager.EnableEvents; SyncToggleButtons?.Invoke(); });
             ToggleSweepersCommand = new RelayCommand(p => EnableSweepers = !EnableSweepers);
+            ToggleShellFavoriteCommand = new RelayCommand(p => ToggleShellFavorite());
             OpenAuxPlayerCommand = new RelayCommand(p => OpenAuxPlayer(), p => AuxPlayers.Count < 4);
             CloseAuxPlayerCommand = new RelayCommand(p => CloseAuxPlayer(), p => ShowAuxiliaryPlayers);
         }
@@ -510,8 +513,9 @@ namespace Salamandra.ViewModel
         #region Playlist and explorer
 
         /// <summary>
-        /// A folder or drive opens; an audio file is added to the playlist; a playlist file is
-        /// opened in the playlist; a rotation or sequential playlist is added as one track.
+        /// A folder or drive opens (a favourite whose folder is gone is dropped); an audio file is
+        /// added to the playlist; a playlist file is opened in the playlist; a rotation or
+        /// sequential playlist is added as one track.
         /// </summary>
         public async Task ShellItemDoubleClick()
         {
@@ -519,6 +523,14 @@ namespace Salamandra.ViewModel
 
             if (item == null)
                 return;
+
+            if (item.Type != ShellItemType.File && ShellExplorerService.FavoritePaths.Contains(item.Path) && !Directory.Exists(item.Path))
+            {
+                ShowWarning(ViewsTexts.MainWindow_Dialog_DeleteShellFavoriteDoesntExist);
+                ShellExplorerService.FavoritePaths.Remove(item.Path);
+                ShellExplorerService.Items.Remove(item);
+                return;
+            }
 
             if (item.Type != ShellItemType.File)
             {
@@ -528,8 +540,10 @@ namespace Salamandra.ViewModel
                 }
                 catch (ShellExplorerException ex)
                 {
-                    ShowError(string.Format(ViewsTexts.Misc_Error_CouldntOpenRequestedFolder, ex.Message));
+                    ShowWarning(string.Format(ViewsTexts.Misc_Error_CouldntOpenRequestedFolder, ex.Message));
                 }
+
+                SyncToggleButtons?.Invoke();
 
                 return;
             }
@@ -551,6 +565,7 @@ namespace Salamandra.ViewModel
             string? previousPath = ShellExplorerService.CurrentItem?.Path.TrimEnd(Path.DirectorySeparatorChar);
 
             await ShellExplorerService.GoBack();
+            SyncToggleButtons?.Invoke();
 
             ShellExplorerItem? item = ShellExplorerService.Items.FirstOrDefault(x => x.Path.TrimEnd(Path.DirectorySeparatorChar) == previousPath);
 
@@ -559,6 +574,17 @@ namespace Salamandra.ViewModel
                 SelectedShellItem = item;
                 FocusOnShellItem?.Invoke(item);
             }
+        }
+
+        /// <summary>
+        /// Marks or unmarks the file browser's current folder as a favourite.
+        /// </summary>
+        private void ToggleShellFavorite()
+        {
+            if (ShellCurrentPath is string path && !ShellExplorerService.FavoritePaths.Remove(path))
+                ShellExplorerService.FavoritePaths.Add(path);
+
+            SyncToggleButtons?.Invoke();
         }
 
         /// <summary>
@@ -587,7 +613,31 @@ namespace Salamandra.ViewModel
             {
                 string message = string.Format(ViewsTexts.MainWindow_Error_PlaylistOpenGeneric, $"{filename}{Environment.NewLine}{ex.Message}");
                 ApplicationLogManager?.Error(message, "Playlist", ex);
-                ShowError(message);
+                ShowWarning(message);
+                return;
+            }
+
+            RecentFilesService.UpsertFileInfo(new RecentFileInfo() { Filename = filename, LastOpenedDate = DateTime.Now });
+        }
+
+        /// <summary>
+        /// Writes the playlist to its file; Save as, or a playlist without a file, asks for one
+        /// first. The saved file goes into the recent files; a failure is shown.
+        /// </summary>
+        public void SavePlaylist(bool saveAs)
+        {
+            string? filename = saveAs || string.IsNullOrEmpty(PlaylistManager.Filename) ? AskPlaylistFilename() : PlaylistManager.Filename;
+
+            if (filename == null)
+                return;
+
+            try
+            {
+                PlaylistManager.SavePlaylist(filename);
+            }
+            catch (Exception ex)
+            {
+                ShowWarning(string.Format(ViewsTexts.MainWindow_Error_PlaylistSaveGeneric, filename, ex.Message));
                 return;
             }
 
@@ -636,6 +686,8 @@ namespace Salamandra.ViewModel
                 { "TogglePlaylistIndex", new KeyBinding(PlayerViewModel.TogglePlaylistIndexCommand, Key.I, ModifierKeys.Control) },
                 { "ToggleEvents", new KeyBinding(ToggleEventsCommand, Key.E, ModifierKeys.Control) },
                 { "ToggleSweepers", new KeyBinding(ToggleSweepersCommand, Key.W, ModifierKeys.Control) },
+                { "SavePlaylist", new KeyBinding(new RelayCommand(p => SavePlaylist(false)), Key.S, ModifierKeys.Control) },
+                { "SavePlaylistAs", new KeyBinding(new RelayCommand(p => SavePlaylist(true)), Key.S, ModifierKeys.Control | ModifierKeys.Shift) },
                 { "OpenAuxPlayer", new KeyBinding(OpenAuxPlayerCommand, Key.A, ModifierKeys.Control | ModifierKeys.Shift) },
                 { "CloseAuxPlayer", new KeyBinding(CloseAuxPlayerCommand, Key.X, ModifierKeys.Control | ModifierKeys.Shift) },
             };

@@ -36,7 +36,7 @@ namespace Salamandra.ViewModel
         /// <summary>
         /// Shows why the entries couldn't be read; replaced where no window may be shown.
         /// </summary>
-        public Action<string> ShowError { get; set; }
+        public Action<string> ShowWarning { get; set; }
 
         public ObservableCollection<BaseTrack> Tracks { get; }
 
@@ -65,7 +65,7 @@ namespace Salamandra.ViewModel
             _trackBuilder = trackBuilder;
             _multiTrackManager = multiTrackManager;
             Tracks = new ObservableCollection<BaseTrack>();
-            ShowError = text => MessageBox.Show(text, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            ShowWarning = text => MessageBox.Show(text, Title, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Salamandra.ViewModel
             }
             catch (Exception ex)
             {
-                ShowError(string.Format(ViewsTexts.MainWindow_Error_PlaylistParsing, ex.Message));
+                ShowWarning(string.Format(ViewsTexts.MainWindow_Error_PlaylistParsing, ex.Message));
                 return;
             }
 
