@@ -16,7 +16,8 @@ namespace Salamandra.Controls
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
-            Value += e.Delta > 0 ? SmallChange : -SmallChange;
+            // A current value, not a local one: a binding (a seek bar's to the position) stays in force.
+            SetCurrentValue(ValueProperty, Value + (e.Delta > 0 ? SmallChange : -SmallChange));
             e.Handled = true;
         }
     }

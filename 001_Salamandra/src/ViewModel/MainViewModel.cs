@@ -451,6 +451,8 @@ namespace Salamandra.ViewModel
             playlistManager.PlaylistAddedTracks += (s, e) => ReadTags(e.Tracks);
             playlistManager.PlaylistLoaded += (s, e) => ReadTags(playlistManager.Tracks);
             var player = new PlayerViewModel(CreatePlayer(playerType.Value, playlistManager));
+            // The device is shared with the main player, which frees it when the program quits.
+            player.CompletePlayer.SoundEngine.FreeDeviceOnClose = false;
             player.CompletePlayer.Initialize(ApplicationSettings);
             AuxPlayers.Add(player);
 

@@ -39,7 +39,8 @@ namespace Salamandra.ViewModel
         public CompletePlayer CompletePlayer { get; }
 
         /// <summary>
-        /// The current stream's volume (0 to 1), applied at once to the playing track.
+        /// The player's volume (0 to 1), applied at once to the playing track and kept for the
+        /// tracks that follow.
         /// </summary>
         public double Volume
         {
@@ -48,6 +49,7 @@ namespace Salamandra.ViewModel
             {
                 if (volume == value) return;
                 volume = value;
+                CompletePlayer.Volume = volume;
                 CompletePlayer.SoundEngine.SlideStreamVolume(CompletePlayer.SoundStreamIndex, volume, 0.05);
                 OnPropertyChanged(nameof(Volume));
             }

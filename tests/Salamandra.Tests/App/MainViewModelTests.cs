@@ -5,6 +5,7 @@ using Salamandra.Engine.Domain.Settings;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
+using Salamandra.Services.Players;
 using Salamandra.Tests.Services;
 using Salamandra.ViewModel;
 using Xunit;
@@ -197,6 +198,24 @@ public class MainViewModelTests : IDisposable
 
         await WaitFor(() => player.PlayerHistory.Count == 1);
         Assert.Equal("b", player.PlayerHistory[0].Name);
+    }
+
+    [Fact]
+    public async Task AuxPlayer_OpenedPlayedAndClosed_LeavesTheDeviceToTheMainPlayer()
+    {
+        var viewModel = await StartAsync(null, Path.Combine(_music, "list.lst"));
+        viewModel.OpenAuxPlayerCommand.Execute(null);
+        var aux = viewModel.AuxPlayers.Single().CompletePlayer;
+        aux.PlaylistManager.AddFiles(new[] { Path.Combine(_music, "a.wav") });
+        aux.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => aux.PlayerHistory.Count == 1 && !aux.IsPlaying);
+        viewModel.CloseAuxPlayerCommand.Execute(null);
+
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+        player.StartPlaybackCommand.Execute(null);
+
+        await WaitFor(() => player.PlayerHistory.Count == 2 && !player.IsPlaying);
+        Assert.All(player.PlayerHistory, x => Assert.Equal(PlayerLogStatus.OK, x.Status));
     }
 
     public void Dispose()

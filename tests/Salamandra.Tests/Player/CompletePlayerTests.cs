@@ -55,6 +55,21 @@ public class CompletePlayerTests
     }
 
     [Fact]
+    public void VolumeHoldsForTheTracksThatFollow()
+    {
+        using var h = new PlayerHarness();
+        var player = h.Ui.Run(() => new ViewModel.PlayerViewModel(h.Player));
+        h.Load(h.Wav("first", 0.4), h.Wav("second", 3));
+        h.Start();
+        h.Ui.Run(() => player.Volume = 0.5);
+
+        Assert.True(h.WaitFor(p => p.CurrentPlayingTrack?.FriendlyName == "second" && p.Position > 0.2, 3000));
+        // The loudest of a few reads (a short block of the clock may read 0): a 0.5 tone at 0.5 volume is about 8192.
+        var level = Enumerable.Range(0, 5).Max(_ => { Thread.Sleep(20); return h.Get(p => p.SoundEngine.MixerStream.LevelLeft); });
+        Assert.InRange(level, 4000, 10000);
+    }
+
+    [Fact]
     public void StopAfterCurrentStopsWhenTheTrackEnds()
     {
         using var h = new PlayerHarness();

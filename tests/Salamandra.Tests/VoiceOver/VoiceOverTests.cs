@@ -134,6 +134,30 @@ public class VoiceOverTests
     }
 
     [Fact]
+    public void LoopingCartStoppedWithAFadeIsSilentAndClosedAtTheFadesEnd()
+    {
+        using var h = new PlayerHarness();
+        var audio = new VoiceOverAudio(new AudioFileTrack { Filename = h.Wav("loop", 0.4) }, 1) { EnableLoopMode = true };
+        var closed = false;
+        var cart = h.Ui.Run(() => { var vm = VoiceOver(h, audio, VoiceOverPlayerMode.Cartwall); vm.Closing += (s, e) => closed = true; vm.Initialize(); return vm; });
+        Assert.True(h.WaitFor(_ => cart.TrackPlayer.Position > 0.1, 2000));
+
+        h.Ui.Run(() => cart.StopWithFadeCommand.Execute(null)); // the settings' 1 s fade
+        var fade = System.Diagnostics.Stopwatch.StartNew();
+        var lateLevel = 0;
+        for (var done = false; !done && fade.Elapsed.TotalSeconds < 3; Thread.Sleep(20))
+        {
+            var late = fade.Elapsed.TotalSeconds > 0.7;
+            (done, var level) = h.Get(_ => (closed, ((SoundStream)cart.TrackPlayer.SoundEngine.MixerStream).LevelLeft));
+            if (late) lateLevel = Math.Max(lateLevel, level);
+        }
+
+        Assert.True(h.Get(_ => closed));
+        Assert.InRange(fade.Elapsed.TotalSeconds, 0.8, 3);
+        Assert.InRange(lateLevel, 0, 8000); // full volume is about 16384; past 0.7 s the fade is below 0.3
+    }
+
+    [Fact]
     public void SweeperPlaysOverItsTargetAtItsPositionOnlyWhileSweepersAreEnabled()
     {
         using var h = new PlayerHarness();

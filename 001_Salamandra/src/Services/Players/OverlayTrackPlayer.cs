@@ -15,6 +15,8 @@ namespace Salamandra.Services.Players
     public class OverlayTrackPlayer : TrackPlayer
     {
         private int _fadingStreamIndex = -1;
+        private double _fadeSeconds;
+        private DateTime _fadeEnd;
         private float _volume = 1;
 
         public event EventHandler? PlaybackStopped;
@@ -25,8 +27,18 @@ namespace Salamandra.Services.Players
             IsOverlay = true;
             // The device is shared with the player it plays over: closing the overlay leaves it open.
             SoundEngine.FreeDeviceOnClose = false;
-            // Every file it plays (the next of several, or the same again in loop mode) takes the volume.
-            PlayingAudio += (s, e) => { if (SoundEngine.SoundStreams.TryGetValue(e.StreamId, out var stream)) stream.SlideVolume(_volume, 0); };
+            // Every file it plays (the next of several, or the same again in loop mode) takes the volume;
+            // one that starts during a stop with fade goes on with the fade, to silence at its end.
+            PlayingAudio += (s, e) =>
+            {
+                if (!SoundEngine.SoundStreams.TryGetValue(e.StreamId, out var stream)) return;
+                if (_fadingStreamIndex == -1) { stream.SlideVolume(_volume, 0); return; }
+
+                var seconds = Math.Max((_fadeEnd - DateTime.Now).TotalSeconds, 0.001);
+                stream.SlideVolume(_volume * seconds / _fadeSeconds, 0);
+                _fadingStreamIndex = e.StreamId;
+                SoundEngine.SlideStreamVolume(e.StreamId, 0, seconds);
+            };
         }
 
         public void PlayVoiceOver(BaseTrack track, float volume)
@@ -44,6 +56,8 @@ namespace Salamandra.Services.Players
                 return false;
 
             _fadingStreamIndex = SoundStreamIndex;
+            _fadeSeconds = seconds;
+            _fadeEnd = DateTime.Now.AddSeconds(seconds);
             return true;
         }
 

@@ -100,6 +100,11 @@ namespace Salamandra.Services.Players
         /// </summary>
         public int SoundStreamIndex { get; protected set; }
 
+        /// <summary>
+        /// The volume (0 to 1) of each file, web stream or line-in the player starts.
+        /// </summary>
+        public double Volume { get; set; } = 1;
+
         public ApplicationSettings ApplicationSettings
         {
             get { return applicationSettings; }
@@ -542,12 +547,12 @@ namespace Salamandra.Services.Players
             if (audioTrack is AudioWebTrack webTrack)
             {
                 var mixing = GetFileMixingInfo(FileTypeManager.DetectFileType(webTrack.Filename, true));
-                SoundStreamIndex = SoundEngine.PlayWebStream(webTrack.Filename, webTrack.Duration?.TotalSeconds ?? 0, 1, mixing!);
+                SoundStreamIndex = SoundEngine.PlayWebStream(webTrack.Filename, webTrack.Duration?.TotalSeconds ?? 0, Volume, mixing!);
             }
             else
             {
                 var mixing = GetFileMixingInfo(FileTypeManager.DetectFileType(audioTrack.Filename, false, audioTrack.SongTags));
-                SoundStreamIndex = SoundEngine.PlayAudioFile(audioTrack.Filename, 1, mixing);
+                SoundStreamIndex = SoundEngine.PlayAudioFile(audioTrack.Filename, Volume, mixing);
 
                 try
                 {
@@ -706,7 +711,7 @@ namespace Salamandra.Services.Players
 
                 case LineInTrack lineInTrack:
                     var lineInMixing = GetFileMixingInfo(FileTypeManager.GetLineInFileType());
-                    SoundStreamIndex = SoundEngine.PlayLineInStream((int)lineInTrack.InputDeviceType, lineInTrack.Duration?.TotalSeconds ?? 0, 1, lineInMixing!);
+                    SoundStreamIndex = SoundEngine.PlayLineInStream((int)lineInTrack.InputDeviceType, lineInTrack.Duration?.TotalSeconds ?? 0, Volume, lineInMixing!);
                     playedSuccessfully = true;
                     break;
 
