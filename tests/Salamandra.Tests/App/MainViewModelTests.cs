@@ -6,6 +6,7 @@ using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
 using Salamandra.Engine.Services.Loaders.Playlists;
+using Salamandra.Services.Players;
 using Salamandra.Strings;
 using Salamandra.Tests.Services;
 using Salamandra.ViewModel;
@@ -358,6 +359,24 @@ public class MainViewModelTests : IDisposable
         Assert.Equal(ViewsTexts.MainWindow_Dialog_DeleteShellFavoriteDoesntExist, Assert.Single(warnings));
         Assert.DoesNotContain(viewModel.ShellExplorerService.Items, x => x.Path == gone);
         Assert.Empty(viewModel.ApplicationSettings.ShellExplorerSettings.FavoritePaths);
+    }
+
+    [Fact]
+    public async Task AuxPlayer_OpenedPlayedAndClosed_LeavesTheDeviceToTheMainPlayer()
+    {
+        var viewModel = await StartAsync(null, Path.Combine(_music, "list.lst"));
+        viewModel.OpenAuxPlayerCommand.Execute(null);
+        var aux = viewModel.AuxPlayers.Single().CompletePlayer;
+        aux.PlaylistManager.AddFiles(new[] { Path.Combine(_music, "a.wav") });
+        aux.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => aux.PlayerHistory.Count == 1 && !aux.IsPlaying);
+        viewModel.CloseAuxPlayerCommand.Execute(null);
+
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+        player.StartPlaybackCommand.Execute(null);
+
+        await WaitFor(() => player.PlayerHistory.Count == 2 && !player.IsPlaying);
+        Assert.All(player.PlayerHistory, x => Assert.Equal(PlayerLogStatus.OK, x.Status));
     }
 
     public void Dispose()
