@@ -7,7 +7,6 @@ using Salamandra.Windows.Commands;
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
@@ -24,6 +23,11 @@ namespace Salamandra.ViewModel
         public ICommand ValidateAndCloseCommand { get; }
 
         public event Action<bool>? CloseWindow;
+
+        /// <summary>
+        /// Shows a validation message; replaced where no window may be shown.
+        /// </summary>
+        public Action<string> ShowWarning { get; set; } = message => MessageBox.Show(message, ViewsTexts.CartwallAudioWindow_WindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 
         public CartwallAudioViewModel(CartwallAudio cartwallAudio)
         {
@@ -83,12 +87,6 @@ namespace Salamandra.ViewModel
             }
 
             CloseWindow?.Invoke(true);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void ShowWarning(string message)
-        {
-            MessageBox.Show(message, ViewsTexts.CartwallAudioWindow_WindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 }

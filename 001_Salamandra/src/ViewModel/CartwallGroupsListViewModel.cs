@@ -74,13 +74,14 @@ namespace Salamandra.ViewModel
         {
             Groups.Clear();
             Groups.AddRange(CartwallManager.Groups.Select(x => x.DeepCopy()));
-            SelectedGroup = Groups.FirstOrDefault();
+            SelectedGroup = Groups.FirstOrDefault(x => x.Id == ApplicationSettings.CartwallSettings.CurrentGroupId) ?? Groups.FirstOrDefault();
             _changed = false;
         }
 
         /// <summary>
         /// Confirmed: the groups go to the manager and are saved to the cartwall file (false keeps
-        /// the window open when that fails). Not confirmed: changes are dropped if the user agrees.
+        /// the window open when that fails), and the selected group becomes the one the cart keys
+        /// play (kept with the settings). Not confirmed: changes are dropped if the user agrees.
         /// </summary>
         public bool Closing(bool confirmed)
         {
@@ -98,6 +99,9 @@ namespace Salamandra.ViewModel
                 ShowError($"{ViewsTexts.CartwallGroupsListWindow_Error_SaveCartwall} {ex.Message}");
                 return false;
             }
+
+            if (SelectedGroup != null)
+                ApplicationSettings.CartwallSettings.CurrentGroupId = SelectedGroup.Id;
 
             _changed = false;
             return true;

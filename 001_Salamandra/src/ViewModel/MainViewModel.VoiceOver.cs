@@ -1,3 +1,4 @@
+using Salamandra.Engine.Domain;
 using Salamandra.Engine.Services;
 using Salamandra.Windows.Commands;
 using System;
@@ -17,6 +18,7 @@ namespace Salamandra.ViewModel
         private CartwallManager? cartwallManager;
         private ICommand? playCartwallAudioCommand;
         private ICommand? preListenSelectedTrackCommand;
+        private Action<VoiceOverAudio, VoiceOverPlayerMode>? playVoiceOverAudio;
 
         public SweeperManager SweeperManager => sweeperManager ??= new SweeperManager(TrackBuilder);
         public CartwallManager CartwallManager => cartwallManager ??= new CartwallManager();
@@ -25,6 +27,16 @@ namespace Salamandra.ViewModel
         /// Plays the cart at the index given (0 = first) of the current cartwall group.
         /// </summary>
         public ICommand PlayCartwallAudioCommand => playCartwallAudioCommand ??= new RelayCommand(p => PlayCartwallAudio(Convert.ToInt32(p)));
+
+        /// <summary>
+        /// Plays a sweeper's or a cart's voice-over over the main player in its PreListenService
+        /// window; replaced where no window may be shown.
+        /// </summary>
+        public Action<VoiceOverAudio, VoiceOverPlayerMode> PlayVoiceOverAudio
+        {
+            get => playVoiceOverAudio ??= (audio, mode) => PreListenService.PlayVoiceOverAudio(PlayerViewModel, audio, mode);
+            set => playVoiceOverAudio = value;
+        }
 
         /// <summary>
         /// Plays the selected playlist track in the pre-listen window.
@@ -65,7 +77,7 @@ namespace Salamandra.ViewModel
             PropertyChanged += (s, e) => { if (e.PropertyName == nameof(EnableSweepers)) SweeperManager.EnableSweepers = EnableSweepers; };
             player.PlayingToggleSweepersTrack += (s, e) => EnableSweepers = e.TargetState;
             player.PlayingAudio += (s, e) => SweeperManager.CheckSweepers(player.SoundEngine, e);
-            SweeperManager.PlayingSweeper += audio => PreListenService.PlayVoiceOverAudio(PlayerViewModel, audio, VoiceOverPlayerMode.VoiceOver);
+            SweeperManager.PlayingSweeper += audio => PlayVoiceOverAudio(audio, VoiceOverPlayerMode.VoiceOver);
         }
 
         private void PlayCartwallAudio(int index)
@@ -76,7 +88,7 @@ namespace Salamandra.ViewModel
             if (group == null || audio == null)
                 return;
 
-            PreListenService.PlayVoiceOverAudio(PlayerViewModel, CartwallManager.CreateVoiceOverAudio(group, audio), VoiceOverPlayerMode.Cartwall);
+            PlayVoiceOverAudio(CartwallManager.CreateVoiceOverAudio(group, audio), VoiceOverPlayerMode.Cartwall);
         }
     }
 }

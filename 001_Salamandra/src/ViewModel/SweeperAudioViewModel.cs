@@ -8,9 +8,11 @@ using Salamandra.Engine.Services;
 using Salamandra.Services;
 using Salamandra.Strings;
 using Salamandra.Windows.Commands;
+using Salamandra.Windows.Extensions;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
@@ -336,6 +338,9 @@ namespace Salamandra.ViewModel
         {
             UpdateSweeperRequiresPath();
             UpdateSweeperCanUseTalkOver();
+
+            // The pre-listen buttons follow the types and paths as they are edited.
+            SweeperAudio.PropertyChanged += (s, e) => new[] { OpenTargetPreListenCommand, OpenAudioPreListenCommand }.RaiseCanExecuteChanged();
         }
 
         private void Closing()
@@ -464,7 +469,7 @@ namespace Salamandra.ViewModel
         {
             if (string.IsNullOrWhiteSpace(SweeperAudio.TargetPath))
             {
-                MessageBox.Show(ViewsTexts.SweeperAudioWindow_Validation_EmptyTargetFile, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowWarning(ViewsTexts.SweeperAudioWindow_Validation_EmptyTargetFile);
                 return;
             }
 
@@ -472,13 +477,13 @@ namespace Salamandra.ViewModel
             // case-insensitive suffix match against the supported formats.
             if (SweeperAudio.SweeperTargetType == SweeperTargetType.InPlaylistPath && SoundEngine.SupportedAudioFormats.Any(x => SweeperAudio.TargetPath.EndsWith(x, StringComparison.OrdinalIgnoreCase)) == false)
             {
-                MessageBox.Show(ViewsTexts.SweeperAudioWindow_Validation_TargetFileFormat, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowWarning(ViewsTexts.SweeperAudioWindow_Validation_TargetFileFormat);
                 return;
             }
 
             if (SweeperRequiresPath && string.IsNullOrWhiteSpace(SweeperAudio.AudioPath))
             {
-                MessageBox.Show(ViewsTexts.SweeperAudioWindow_Validation_EmptyAudioPath, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowWarning(ViewsTexts.SweeperAudioWindow_Validation_EmptyAudioPath);
                 return;
             }
 
@@ -486,7 +491,7 @@ namespace Salamandra.ViewModel
             // check above has already returned on a blank one.
             if (SweeperAudio.SweeperAudioType == SweeperAudioType.LocalFile && SoundEngine.SupportedAudioFormats.Any(x => SweeperAudio.AudioPath.EndsWith(x, StringComparison.OrdinalIgnoreCase)) == false)
             {
-                MessageBox.Show(ViewsTexts.SweeperAudioWindow_Validation_AudioPathFormat, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowWarning(ViewsTexts.SweeperAudioWindow_Validation_AudioPathFormat);
                 return;
             }
 
@@ -498,7 +503,7 @@ namespace Salamandra.ViewModel
                 // (0), every value fails.
                 if (SweeperAudio.TalkOverEndPos <= 0 || SweeperAudio.TalkOverEndPos >= SweeperAudio.LengthInMilisseconds)
                 {
-                    MessageBox.Show(ViewsTexts.SweeperAudioWindow_Validation_TalkOverEndPosRange, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    ShowWarning(ViewsTexts.SweeperAudioWindow_Validation_TalkOverEndPosRange);
                     return;
                 }
             }
@@ -510,6 +515,12 @@ namespace Salamandra.ViewModel
             // Without a CloseWindow action, validation still passes but nothing is closed.
             if (CloseWindow != null)
                 CloseWindow(true);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowWarning(string message)
+        {
+            MessageBox.Show(message, ViewsTexts.SweeperAudioWindow_Window_Title, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         private void OpenTargetPreListen()

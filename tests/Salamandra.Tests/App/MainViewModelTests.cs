@@ -1,10 +1,15 @@
+using Salamandra.Engine.Domain;
+using Salamandra.Engine.Domain.Cartwall;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Events;
 using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
+using Salamandra.Engine.Domain.Sweepers;
 using Salamandra.Engine.Domain.Tracks;
 using Salamandra.Engine.Services;
 using Salamandra.Engine.Services.Loaders;
+using Salamandra.Engine.Services.Loaders.Sweepers;
+using Salamandra.Strings;
 using Salamandra.Tests.Services;
 using Salamandra.ViewModel;
 using Xunit;
@@ -197,6 +202,148 @@ public class MainViewModelTests : IDisposable
 
         await WaitFor(() => player.PlayerHistory.Count == 1);
         Assert.Equal("b", player.PlayerHistory[0].Name);
+    }
+
+    /// <summary>
+    /// The list as Ctrl+Shift+W opens it (with no PreListenService: it can't be made here), and the
+    /// sweeper window's part as its bindings and handlers drive the view model: the folder target's
+    /// radio button, the folder typed (and left), the position, talk-over on, OK.
+    /// </summary>
+    private class SweeperWindowList(MainViewModel main, string folder) : SweeperListViewModel(main.SweeperManager, main.ApplicationSettings, null!)
+    {
+        protected override bool? ShowSweeperAudioDialog(SweeperAudioViewModel dialog)
+        {
+            bool? result = null;
+            dialog.CloseWindow += r => result = r;
+            dialog.Loading();
+            dialog.SweeperAudio.SweeperTargetType = SweeperTargetType.LocalPath;
+            dialog.TargetTypeChangedCommand.Execute(null);
+            dialog.SweeperAudio.TargetPath = folder;
+            dialog.RefreshTargetAudioPosition();
+            dialog.SweeperAudio.TargetPosInSeconds = 1;
+            dialog.SweeperAudio.EnableTalkOver = true;
+            dialog.ValidateAndCloseCommand.Execute(null);
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// The list as Ctrl+Shift+C opens it, and the cart window's part as its bindings drive the view
+    /// model: the name emptied (OK is refused), then a new name and loop mode, OK.
+    /// </summary>
+    private class CartWindowList(MainViewModel main, List<string> warnings) : CartwallGroupsListViewModel(main.CartwallManager, main.ApplicationSettings)
+    {
+        protected override bool? ShowCartwallAudioDialog(CartwallAudioViewModel dialog)
+        {
+            bool? result = null;
+            dialog.CloseWindow += r => result = r;
+            dialog.ShowWarning = warnings.Add;
+            dialog.Loading();
+            dialog.CartwallAudio.Name = "";
+            dialog.ValidateAndCloseCommand.Execute(null);
+            Assert.Null(result);
+            dialog.CartwallAudio.Name = "Loop bed";
+            dialog.CartwallAudio.EnableLoopMode = true;
+            dialog.ValidateAndCloseCommand.Execute(null);
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// A cartwall file of one group per file, each with that file as its one cart.
+    /// </summary>
+    private string WriteCartwall(params string[] files)
+    {
+        var cartwall = new CartwallManager();
+        for (int i = 0; i < files.Length; i++)
+            cartwall.Groups.Add(new CartwallGroup { Id = i + 1, Name = $"Group {i + 1}", Audios = { new CartwallAudio { Id = 1, Name = Path.GetFileNameWithoutExtension(files[i]), Filename = files[i] } } });
+
+        var path = Path.Combine(_folder, "carts.scar");
+        cartwall.SaveToFile(path);
+        return path;
+    }
+
+    [Fact]
+    public async Task Sweeper_EditedInItsWindow_IsSavedAndPlaysAtItsPositionWithTalkOver()
+    {
+        var target = ServicesTestFiles.WriteWav(_music, "long.wav", tenthsOfSecond: 20);
+        var jingle = ServicesTestFiles.WriteWav(_folder, "jingle.wav");
+        var sweepers = Path.Combine(_folder, "sweepers.json");
+        new SweepersJsonLoader().Save(sweepers, new List<SweeperAudio> { new() { Id = 1, TargetPath = Path.Combine(_folder, "other.wav"), AudioPath = jingle, EnableTalkOver = false } });
+        var viewModel = await StartAsync(s => s.SweeperSettings.SweepersFilename = sweepers);
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+        var played = new List<(double Position, VoiceOverAudio Audio)>();
+        viewModel.PlayVoiceOverAudio = (audio, mode) => { lock (played) played.Add((player.SoundEngine.SoundStreams[player.SoundStreamIndex].Position, audio)); };
+
+        var list = new SweeperWindowList(viewModel, _music);
+        list.Loading();
+        list.SelectedSweeper = list.Sweepers[0];
+        list.EditSweeperCommand.Execute(null);
+        Assert.True(list.Closing(true));
+        var saved = Assert.Single(new SweepersJsonLoader().Load(sweepers));
+        Assert.Equal((SweeperTargetType.LocalPath, 1d, true), (saved.SweeperTargetType, saved.TargetPosInSeconds, saved.EnableTalkOver));
+
+        viewModel.ToggleSweepersCommand.Execute(null);
+        viewModel.AddToPlaylistFromShellCommand.Execute(new List<ShellExplorerItem> { new(ShellItemType.File, target, "long.wav") });
+        player.StartPlaybackCommand.Execute(null);
+
+        await WaitFor(() => { lock (played) return played.Count == 1; });
+        var (position, voiceOver) = played[0];
+        Assert.InRange(position, 0.95, 1.3);
+        Assert.Equal(jingle, ((AudioFileTrack)voiceOver.Track).Filename);
+        Assert.True(voiceOver.EnableTalkOver);
+    }
+
+    [Fact]
+    public async Task Cart_EmptyNameIsRefusedWithItsText_RenamedLoopingCartIsSavedAndLoops()
+    {
+        var carts = WriteCartwall(ServicesTestFiles.WriteWav(_music, "bed.wav", tenthsOfSecond: 5));
+        var viewModel = await StartAsync(s => s.CartwallSettings.CartwallFilename = carts);
+        var warnings = new List<string>();
+
+        var list = new CartWindowList(viewModel, warnings);
+        list.Loading();
+        list.SelectedAudio = list.SelectedGroup!.Audios[0];
+        list.EditCartwallAudioCommand.Execute(null);
+        Assert.True(list.Closing(true));
+        Assert.Equal(new[] { ViewsTexts.CartwallAudioWindow_Validation_Name }, warnings);
+        var saved = new CartwallManager();
+        saved.LoadFromFile(carts);
+        Assert.Equal(("Loop bed", true), (saved.Groups[0].Audios[0].Name, saved.Groups[0].Audios[0].EnableLoopMode));
+
+        // Ctrl+1, the cart played as PreListenService opens it and its window starts it.
+        VoiceOverPlayerViewModel? cart = null;
+        viewModel.PlayVoiceOverAudio = (audio, mode) =>
+        {
+            cart = new VoiceOverPlayerViewModel(audio, mode, AudioPlayerType.CustomCart, viewModel.ApplicationSettings, viewModel.FileTypeManager,
+                viewModel.MediaLibraryScanner, viewModel.MultiTrackManager, viewModel.TrackBuilder, viewModel.SettingsService, viewModel.DeviceManager);
+            cart.Initialize();
+        };
+        viewModel.PlayCartwallAudioCommand.Execute(0);
+
+        await WaitFor(() => cart!.TrackPlayer.PlayerHistory.Count == 2);
+        cart!.Terminate();
+    }
+
+    [Fact]
+    public async Task CartKeys_PlayTheGroupConfirmedInTheCartwallList_KeptWithTheSettings()
+    {
+        var carts = WriteCartwall(Path.Combine(_music, "a.wav"), Path.Combine(_music, "b.wav"));
+        var viewModel = await StartAsync(s => s.CartwallSettings.CartwallFilename = carts);
+        var played = new List<VoiceOverAudio>();
+        viewModel.PlayVoiceOverAudio = (audio, mode) => played.Add(audio);
+
+        var list = new CartwallGroupsListViewModel(viewModel.CartwallManager, viewModel.ApplicationSettings); // as Ctrl+Shift+C opens it
+        list.Loading();
+        list.SelectedGroup = list.Groups[1];
+        Assert.True(list.Closing(true));
+        viewModel.PlayCartwallAudioCommand.Execute(0); // Ctrl+1
+
+        Assert.Equal(Path.Combine(_music, "b.wav"), ((AudioFileTrack)Assert.Single(played).Track).Filename);
+        viewModel.SaveSettings();
+        Assert.Equal(2, viewModel.SettingsLoader.LoadSettings().CartwallSettings.CurrentGroupId);
+        list.Loading(); // opened again, at the current group
+        Assert.Equal(2, list.SelectedGroup?.Id);
     }
 
     public void Dispose()
