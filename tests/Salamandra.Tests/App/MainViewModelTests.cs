@@ -381,6 +381,8 @@ public class MainViewModelTests : IDisposable
 
         await WaitFor(() => player.PlayerHistory.Count == 2 && !player.IsPlaying);
         Assert.All(player.PlayerHistory, x => Assert.Equal(PlayerLogStatus.OK, x.Status));
+    }
+
     /// <summary>
     /// The list as Ctrl+Shift+W opens it (with no PreListenService: it can't be made here), and the
     /// sweeper window's part as its bindings and handlers drive the view model: the folder target's
