@@ -151,6 +151,10 @@ namespace Salamandra.ViewModel
             {
                 string? message = null;
 
+                // The window's custom template is a template file.
+                if (fileType.UseCustomNowPlayingTemplate && fileType.NowPlayingTemplateType == NowPlayingTemplateType.Default)
+                    fileType.NowPlayingTemplateType = NowPlayingTemplateType.TextFile;
+
                 if (string.IsNullOrWhiteSpace(fileType.Name))
                     message = ViewsTexts.CartwallAudioWindow_Validation_Name;
                 else if (string.IsNullOrWhiteSpace(fileType.Identifier) && fileType.Folders.Count == 0)

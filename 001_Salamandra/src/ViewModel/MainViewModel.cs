@@ -555,11 +555,13 @@ namespace Salamandra.ViewModel
         }
 
         /// <summary>
-        /// The tags of the audio files among the tracks are read in the background.
+        /// The tags of the audio files among the tracks are read in the background; the reader
+        /// is started again, as it stops polling once its queue is empty.
         /// </summary>
         private void ReadTags(IEnumerable<BaseTrack> tracks)
         {
             TrackTagsReaderService.AddTracksToRead(tracks.OfType<AudioFileTrack>().Select(x => x.Filename).ToList());
+            TrackTagsReaderService.StartWorking();
         }
 
         private void TrackTagsReaderService_TagsReaded(object? sender, TrackTagsReadedEventArgs e)

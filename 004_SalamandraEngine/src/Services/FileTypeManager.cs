@@ -5,6 +5,7 @@ using System.Linq;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Settings;
+using Salamandra.Engine.Extensions;
 
 namespace Salamandra.Engine.Services
 {
@@ -81,8 +82,8 @@ namespace Salamandra.Engine.Services
                 var folder = ReplaceTokens(folderPattern);
 
                 // Blank patterns are skipped. Otherwise this is a case-insensitive prefix test on
-                // the path.
-                if (!string.IsNullOrWhiteSpace(folder) && filename.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                // the path, up to a separator: only the folder itself and its subfolders match.
+                if (!string.IsNullOrWhiteSpace(folder) && filename.StartsWith(folder.EnsureHasDirectorySeparatorChar(), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

@@ -85,7 +85,8 @@ namespace Salamandra.Engine.Services
         }
 
         /// <summary>
-        /// Lists the occurrences that came into the window since the last look.
+        /// Lists the occurrences that came into the window since the last look; those whose
+        /// expiration has passed are not listed.
         /// </summary>
         public void UpdateUpcomingEvents(DateTime now)
         {
@@ -96,10 +97,14 @@ namespace Salamandra.Engine.Services
             var added = Events
                 .SelectMany(ev => GetOccurrences(ev, ev.StartingDateTime, ev.StartingDayType, from, until)
                     .Select(at => new UpcomingEvent(ev, at, GetExpiration(ev, at))))
+                .Where(x => x.ExpirationDateTime >= now)
                 .OrderBy(x => x.StartDateTime).ThenBy(x => x.ScheduledEvent.Id)
                 .ToList();
 
             listedUntil = until;
+
+            foreach (var expired in UpcomingEvents.Where(x => x.ExpirationDateTime < now).ToList())
+                UpcomingEvents.Remove(expired);
 
             if (added.Count == 0) return;
 

@@ -1,3 +1,5 @@
+using Salamandra.DataAccess.Models;
+using Salamandra.DataAccess.Repositories;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Events;
 using Salamandra.Engine.Domain.Explorer;
@@ -150,6 +152,71 @@ public class MainViewModelTests : IDisposable
         var viewModel = await StartAsync(s => s.GeneralSettings.EnableFriendlyNamePattern = true, Path.Combine(_music, "list.lst"));
 
         await WaitFor(() => viewModel.PlaylistManager.Tracks.Select(x => x.FriendlyName).SequenceEqual(new[] { "Artist A - Title A", "Artist B - Title B" }));
+    }
+
+    [Fact]
+    public async Task Tags_AreReadForFilesAddedAndPlaylistsOpenedWellAfterTheStart()
+    {
+        var viewModel = await StartAsync();
+        await Task.Delay(1500);
+
+        viewModel.AddFilesToPlaylist(new List<string> { Path.Combine(_music, "b.wav") });
+        await WaitFor(() => viewModel.PlaylistManager.Tracks.Cast<AudioFileTrack>().All(x => x.SongTags?.Artist == "Artist B"));
+        await Task.Delay(1500);
+
+        viewModel.OpenPlaylist(Path.Combine(_music, "list.lst"));
+        await WaitFor(() => viewModel.PlaylistManager.Tracks.Cast<AudioFileTrack>().All(x => x.SongTags?.Title != null));
+        Assert.Equal(new[] { "Title A", "Title B" }, viewModel.PlaylistManager.Tracks.Cast<AudioFileTrack>().Select(x => x.SongTags!.Title));
+    }
+
+    [Fact]
+    public async Task RandomFolderTrack_TheLibraryScansItsFolder_AndTheNextPickComesFromTheLibrary()
+    {
+        var folder = Path.Combine(_folder, "random");
+        Directory.CreateDirectory(folder);
+        ServicesTestFiles.WriteWav(folder, "r1.wav");
+        ServicesTestFiles.WriteWav(folder, "r2.wav");
+        var viewModel = await StartAsync();
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+        viewModel.AddFilesToPlaylist(new List<string> { folder + ".dir" });
+        List<SongModel> Songs()
+        {
+            using var session = viewModel.ConnectionManager.Connect();
+            return new SongsRepository(session).GetAllByFolder(folder + Path.DirectorySeparatorChar);
+        }
+
+        player.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => player.PlayerHistory.Count == 1 && !player.IsPlaying);
+        await WaitFor(() => Songs().Count == 2 && !viewModel.MediaLibraryScanner.IsRunning);
+        Assert.DoesNotContain(Songs(), x => x.RandomPicked);
+
+        player.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => player.PlayerHistory.Count == 2 && !player.IsPlaying);
+        Assert.Single(Songs(), x => x.RandomPicked);
+    }
+
+    [Fact]
+    public async Task CustomTemplateTickedInFileTypes_WritesTheNowPlayingFile()
+    {
+        var nowPlaying = Path.Combine(_folder, "now.txt");
+        var template = Path.Combine(_folder, "template.txt");
+        File.WriteAllText(template, "On air: %artist% / %friendlyname%");
+        var viewModel = await StartAsync(s => s.NowPlayingSettings = new NowPlayingSettings { EnableNowPlayingFile = true, OutputFile = nowPlaying }, Path.Combine(_music, "list.lst"));
+        var player = viewModel.PlayerViewModel.CompletePlayer;
+        await WaitFor(() => viewModel.PlaylistManager.Tracks.Cast<AudioFileTrack>().All(x => x.SongTags != null));
+
+        // The File Types window's view model over the settings, as MainViewModel opens it.
+        var fileTypes = new FileTypesViewModel(viewModel.ApplicationSettings.FileTypeSettings) { PickFolder = () => _music };
+        fileTypes.NewTypeCommand.Execute(null);
+        fileTypes.SelectedFileType!.Name = "Music";
+        fileTypes.AddFolderCommand.Execute(null);
+        fileTypes.SelectedFileType.UseCustomNowPlayingTemplate = true;
+        fileTypes.SelectedFileType.NowPlayingTemplateFile = template;
+        Assert.True(fileTypes.Validate());
+
+        player.StartPlaybackCommand.Execute(null);
+        await WaitFor(() => player.PlayerHistory.Count == 2 && !player.IsPlaying);
+        Assert.Equal("On air: Artist B / b", File.ReadAllText(nowPlaying));
     }
 
     [Fact]

@@ -25,4 +25,16 @@ public class FileTypeManagerTests
         Assert.Null(manager.DetectFileType($"{sep}music{sep}promo 2.mp3", songTagsInfo: new SongTagsInfo()));
         Assert.Same(queen, manager.DetectFileType($"{sep}music{sep}track.mp3", songTagsInfo: new SongTagsInfo { Artist = "Queen" }));
     }
+
+    [Fact]
+    public void DetectFileType_FolderTakesItsOwnFilesAndSubfolders_NotASiblingNamedAlike()
+    {
+        var sep = Path.DirectorySeparatorChar;
+        var ads = new AudioFileType { Name = "Ads", Folders = new ObservableCollection<string> { $"{sep}radio{sep}ads" } };
+        var manager = new FileTypeManager(new FileTypeSettings { FileTypes = { ads } });
+
+        Assert.Same(ads, manager.DetectFileType($"{sep}radio{sep}ads{sep}x.wav"));
+        Assert.Same(ads, manager.DetectFileType($"{sep}radio{sep}ads{sep}2024{sep}x.wav"));
+        Assert.Null(manager.DetectFileType($"{sep}radio{sep}ads-old{sep}x.wav"));
+    }
 }

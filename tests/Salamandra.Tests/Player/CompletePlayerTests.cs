@@ -152,6 +152,25 @@ public class CompletePlayerTests
     }
 
     [Fact]
+    public void TemperatureAnnouncementPlaysNoClipWhileNoWeatherWasRead()
+    {
+        using var h = new PlayerHarness();
+        var clips = Directory.CreateDirectory(Path.Combine(h.Dir, "temperature")).FullName;
+        File.Move(h.Wav("TMP000", 0.3), Path.Combine(clips, "TMP000.wav"));
+        var played = new List<string>();
+        h.Ui.Run(() =>
+        {
+            h.Player.FileTypeManager.TemperatureAnnouncementFolderPath = clips;
+            h.Player.PlayingAudio += (s, e) => played.Add(Path.GetFileName(e.Filename));
+        });
+        h.Load(Path.Combine(h.Dir, "now.temperature"), h.Wav("after", 0.3));
+        h.Start();
+
+        Assert.True(h.WaitFor(p => !p.IsPlaying));
+        Assert.Equal(new[] { "after.wav" }, h.Get(p => played.ToArray()));
+    }
+
+    [Fact]
     public void DueEventIsListedThenPlaysNext()
     {
         using var h = new PlayerHarness();

@@ -127,4 +127,20 @@ public class PlaylistAndScheduleTests
         Assert.Null(schedule.GetDueTrack(at.AddSeconds(31)));
         Assert.Empty(schedule.UpcomingEvents);
     }
+
+    [Fact]
+    public void EventWhoseExpirationHasPassedIsNotListed()
+    {
+        var now = DateTime.Now;
+        var schedule = new ScheduleManager(new TrackBuilder());
+        schedule.SetEvents(new List<ScheduledEvent>
+        {
+            new() { Id = 1, Filename = "a.wav", StartingDateTime = now.AddHours(1), UseExpirationDateTime = true, ExpirationDateTime = now.AddMinutes(-1) },
+            new() { Id = 2, Filename = "b.wav", StartingDateTime = now.AddHours(1), UseExpirationDateTime = true, ExpirationDateTime = now.AddMinutes(1) }
+        });
+        Assert.Equal(2, schedule.UpcomingEvents.Single().ScheduledEvent.Id);
+
+        schedule.UpdateUpcomingEvents(now.AddMinutes(2));
+        Assert.Empty(schedule.UpcomingEvents);
+    }
 }

@@ -699,6 +699,8 @@ namespace Salamandra.Services.Players
                     break;
 
                 case RandomFileTrack randomTrack:
+                    // The folder is queued for the library scan, so later picks come from the library.
+                    MediaLibraryScanner?.EnqueueFolder(randomTrack.Filename);
                     var randomFile = MediaLibraryScanner?.GetRandomFileFromLibraryFolder(randomTrack.Filename)
                         ?? MediaLibraryScanner?.GetRandomFileFromSystemFolder(randomTrack.Filename);
                     playedSuccessfully = PlayInnerFile(randomFile);

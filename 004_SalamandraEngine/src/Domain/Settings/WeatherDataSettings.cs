@@ -7,16 +7,17 @@ namespace Salamandra.Engine.Domain.Settings
     }
 
     /// <summary>
-    /// The weather file and the last values read from it (by WeatherUpdaterService).
+    /// The weather file and the last values read from it (by WeatherUpdaterService); null until
+    /// a value is read.
     /// </summary>
     public class WeatherDataSettings
     {
         public string WeatherFilePath { get; set; }
         public DateTime WeatherFileLastWriteTime { get; set; }
         public TemperatureScale TemperatureScale { get; set; }
-        public int Temperature { get; set; }
+        public int? Temperature { get; set; }
         public DateTime LastTemperatureUpdate { get; set; }
-        public int Humidity { get; set; }
+        public int? Humidity { get; set; }
         public DateTime LastHumidityUpdate { get; set; }
 
         public WeatherDataSettings()
@@ -24,9 +25,9 @@ namespace Salamandra.Engine.Domain.Settings
             WeatherFilePath = string.Empty;
             WeatherFileLastWriteTime = DateTime.MinValue;
             TemperatureScale = TemperatureScale.celsius;
-            Temperature = 0;
+            Temperature = null;
             LastTemperatureUpdate = DateTime.MinValue;
-            Humidity = 0;
+            Humidity = null;
             LastHumidityUpdate = DateTime.MinValue;
         }
     }
