@@ -1,7 +1,7 @@
-using Salamandra.Engine.Domain;
-using Salamandra.Engine.Domain.Cartwall;
 using Salamandra.DataAccess.Models;
 using Salamandra.DataAccess.Repositories;
+using Salamandra.Engine.Domain;
+using Salamandra.Engine.Domain.Cartwall;
 using Salamandra.Engine.Domain.Enums;
 using Salamandra.Engine.Domain.Events;
 using Salamandra.Engine.Domain.Explorer;
