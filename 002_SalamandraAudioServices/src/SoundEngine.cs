@@ -8,6 +8,7 @@ using Salamandra.Audio.Models.Streams.Actionables;
 using Salamandra.Common.Extensions;
 using Salamandra.Common.Utils;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -60,7 +61,7 @@ namespace Salamandra.Audio.Services
         /// <summary>
         /// Lista com todas as streams actualmente abertas.
         /// </summary>
-        public Dictionary<int, PlayableStream> SoundStreams { get; private set; }
+        public ConcurrentDictionary<int, PlayableStream> SoundStreams { get; private set; }
 
         /// <summary>
         /// Coluna com o ultimo identificador de stream aberto.
@@ -145,7 +146,7 @@ namespace Salamandra.Audio.Services
             IsInitialized = false;
             FreeDeviceOnClose = true;
             MixerStream = new MixerStream();
-            SoundStreams = new Dictionary<int, PlayableStream>();
+            SoundStreams = new ConcurrentDictionary<int, PlayableStream>();
             SoundMixingInfo = new();
 
             EnableSilenceDetector = false;
@@ -391,7 +392,8 @@ namespace Salamandra.Audio.Services
 
         /// <summary>
         /// The lock covers picking the id and inserting it together, so two threads cannot claim
-        /// the same free id. Other readers of SoundStreams do not take this lock.
+        /// the same free id. Other readers of SoundStreams, and the end syncs that remove streams on
+        /// BASS threads, do not take this lock; the dictionary itself is safe across threads.
         /// </summary>
         private int AddStream(PlayableStream stream)
         {
@@ -399,7 +401,7 @@ namespace Salamandra.Audio.Services
             {
                 var nextId = GetNextId();
                 stream.Id = nextId;
-                SoundStreams.Add(nextId, stream);
+                SoundStreams.TryAdd(nextId, stream);
                 return nextId;
             }
         }
@@ -453,7 +455,9 @@ namespace Salamandra.Audio.Services
             var mixerResult = BassMix.MixerAddChannel(MixerStream.Source, stream.Source, BassFlags.MixerChanDownMix | BassFlags.AutoFree | BassFlags.MixerChanPause);
             if (!mixerResult)
             {
-                throw new SoundStreamException($"Unable to add stream to the mixer: {Bass.LastError}");
+                var error = Bass.LastError;
+                stream.CloseStream();
+                throw new SoundStreamException($"Unable to add stream to the mixer: {error}");
             }
 
             // These syncs are set through BassMix, so the positions and the end they react to
@@ -461,12 +465,16 @@ namespace Salamandra.Audio.Services
             // raises SoundStopped.
             if (BassMix.ChannelSetSync(stream.Source, SyncFlags.End, 0, GetSyncProcedure((channel, data) => { SoundEndedHandler(stream); }), IntPtr.Zero) == 0)
             {
-                throw new SoundStreamException($"Unable to set EndHandler on track: {Bass.LastError}");
+                var error = Bass.LastError;
+                stream.CloseStream();
+                throw new SoundStreamException($"Unable to set EndHandler on track: {error}");
             }
 
             if (BassMix.ChannelSetSync(stream.Source, SyncFlags.DeviceFail, 0, GetSyncProcedure((channel, data) => { StreamErrorHandler(stream); }), IntPtr.Zero) == 0)
             {
-                throw new SoundStreamException($"Unable to set ErrorHandler on track: {Bass.LastError}");
+                var error = Bass.LastError;
+                stream.CloseStream();
+                throw new SoundStreamException($"Unable to set ErrorHandler on track: {error}");
             }
 
             if (stream.ApplyOverlapSettings)
@@ -519,8 +527,9 @@ namespace Salamandra.Audio.Services
 
             // Stop can be requested while the connection is still being made. In that case the
             // ready or failed callback only detaches the handlers and closes the stream, and it is
-            // never added to the mixer.
-            if (stream.HasStopped)
+            // never added to the mixer. The ready callback does the same for a stream that Closing
+            // freed (Ended) meanwhile, as the engine has no output device any more.
+            if (stream.HasStopped || stream.StreamState == SoundStreamState.Ended)
             {
                 // O utilizador deu stop it.
                 ReleaseWebStream(stream);
@@ -670,7 +679,9 @@ namespace Salamandra.Audio.Services
             var mixerResult = BassMix.MixerAddChannel(MixerStream.Source, stream.Source, BassFlags.MixerChanDownMix | BassFlags.AutoFree);
             if (!mixerResult)
             {
-                throw new SoundStreamException($"Unable to add stream to the mixer: {Bass.LastError}");
+                var error = Bass.LastError;
+                stream.CloseStream();
+                throw new SoundStreamException($"Unable to add stream to the mixer: {error}");
             }
 
             BassMix.ChannelSetSync(stream.Source, SyncFlags.End, 0, GetSyncProcedure((channel, data) => { SoundEndedHandler(stream); }), IntPtr.Zero);
@@ -1023,7 +1034,7 @@ namespace Salamandra.Audio.Services
                 webSoundStream.StreamState = SoundStreamState.Ended;
             }
 
-            SoundStreams.Remove(stream.Id);
+            SoundStreams.TryRemove(stream.Id, out _);
         }
 
         private void InvokeSoundStopped(PlayableStream stream)

@@ -201,26 +201,42 @@ namespace Salamandra.Tests.Audio
             var wav = File.ReadAllBytes(Wav(1.5, 0.5));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            var answer = new ManualResetEventSlim(true);
             _ = Task.Run(() =>
             {
-                using var client = listener.AcceptTcpClient();
-                using var stream = client.GetStream();
-                using var request = new StreamReader(stream, leaveOpen: true);
-                while (!string.IsNullOrEmpty(request.ReadLine())) { }
-                stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: audio/wav\r\nContent-Length: {wav.Length}\r\nConnection: close\r\n\r\n"));
-                stream.Write(wav);
+                while (true)
+                {
+                    using var client = listener.AcceptTcpClient();
+                    using var stream = client.GetStream();
+                    using var request = new StreamReader(stream, leaveOpen: true);
+                    while (!string.IsNullOrEmpty(request.ReadLine())) { }
+                    answer.Wait();
+                    stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: audio/wav\r\nContent-Length: {wav.Length}\r\nConnection: close\r\n\r\n"));
+                    stream.Write(wav);
+                }
             });
+            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/live";
             var stopped = NextStop();
             var peak = 0;
-            var id = _engine.PlayWebStream($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/live", 0.6);
+            var id = _engine.PlayWebStream(url, 0.6);
 
             var stream = (WebSoundStream)_engine.SoundStreams[id];
 
             var (args, _) = Tick(stopped, onTick: () => peak = Math.Max(peak, _engine.MixerStream.LevelLeft));
-            listener.Stop();
             Assert.Equal(id, args.StreamId);
             Assert.InRange((DateTime.Now - stream.StartTime).TotalSeconds, 0.55, 1.0);
             Assert.InRange(peak, 15000, 17000);
+
+            // The engine closed while a stream connects: once connected, the stream is only let go.
+            answer.Reset();
+            var connecting = (WebSoundStream)_engine.SoundStreams[_engine.PlayWebStream(url, 0.6)];
+            var ready = new TaskCompletionSource();
+            connecting.ReadyToPlayback += (s, e) => ready.TrySetResult();
+            _engine.Closing();
+            answer.Set();
+            Assert.True(ready.Task.Wait(3000), "the engine's ready handler failed");
+            Assert.Equal(0, connecting.Source);
+            listener.Stop();
         }
 
         [Fact]
