@@ -153,9 +153,9 @@ namespace Salamandra
             }
 
             // Leaves the right side its MinWidth plus the splitter, e.g. 1000 - 300 - 5 = 695 px
-            // at most for the left column.
+            // at most for the left column; a narrower window still gives it its MinWidth.
             double maximumWidth = this.ListsGrid.ActualWidth - this.RightMainGrid.MinWidth - this.SplitterMainGrid.ActualWidth;
-            this.LeftMainGridColumn.Width = new GridLength(Math.Clamp(width, this.LeftMainGridColumn.MinWidth, maximumWidth), GridUnitType.Pixel);
+            this.LeftMainGridColumn.Width = new GridLength(Math.Clamp(width, this.LeftMainGridColumn.MinWidth, Math.Max(this.LeftMainGridColumn.MinWidth, maximumWidth)), GridUnitType.Pixel);
         }
 
         private void ApplyPlayerHistoryHeight(double height)
@@ -167,9 +167,9 @@ namespace Salamandra
             }
 
             // Leaves the events list its MinHeight, the splitter and 8 px, e.g. 600 - 200 - 5 - 8
-            // = 387 px at most.
+            // = 387 px at most; a shorter window still gives the history its MinHeight.
             double maximumHeight = this.LeftMainGrid.ActualHeight - this.UpcomingEventsGrid.MinHeight - this.SplitterLeftGrid.ActualHeight - 8.0;
-            this.playerHistoryHeight = Math.Clamp(height, this.PlayerHistoryListViewGrid.MinHeight, maximumHeight);
+            this.playerHistoryHeight = Math.Clamp(height, this.PlayerHistoryListViewGrid.MinHeight, Math.Max(this.PlayerHistoryListViewGrid.MinHeight, maximumHeight));
             this.PlayerHistoryGridRow.Height = new GridLength(this.playerHistoryHeight, GridUnitType.Pixel);
         }
 
@@ -273,9 +273,9 @@ namespace Salamandra
         {
             double width = this.mainViewModel.ApplicationSettings.VisualSettings.AuxiliaryPlayerWidth;
             // Keeps 256 px for the playlist side, e.g. 1400 - 400 - 256 = 744 px at most for the
-            // auxiliary players.
+            // auxiliary players; a narrower window still gives them their MinWidth.
             double availableWidth = this.ActualWidth - this.LeftMainGridColumn.ActualWidth - 256.0;
-            this.AuxPlayerGridColumn.Width = new GridLength(Math.Clamp(width, this.AuxPlayersTabControl.MinWidth, availableWidth), GridUnitType.Pixel);
+            this.AuxPlayerGridColumn.Width = new GridLength(Math.Clamp(width, this.AuxPlayersTabControl.MinWidth, Math.Max(this.AuxPlayersTabControl.MinWidth, availableWidth)), GridUnitType.Pixel);
         }
 
         private void MainViewModel_ClosingLastAuxPlayer()
@@ -427,8 +427,8 @@ namespace Salamandra
                 return;
 
             // DragOver fires repeatedly while hovering, so the same tab is not reselected each
-            // time.
-            if (_lastDraggedOverTabItem == tabItem)
+            // time; a tab left by a click since then is selected again.
+            if (_lastDraggedOverTabItem == tabItem && tabItem.IsSelected)
                 return;
 
             TabControl tabControl = (e.OriginalSource as DependencyObject).FindParent<TabControl>();

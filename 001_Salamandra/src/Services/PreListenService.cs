@@ -187,7 +187,8 @@ namespace Salamandra.Services
             if (!string.IsNullOrWhiteSpace(voiceOver.Id))
             {
                 // A second voice-over with the same id replaces the tracked view model. The
-                // earlier window stays open but can no longer be found by id.
+                // earlier window stays open but can no longer be found by id, and its closing
+                // leaves the newer entry tracked.
                 if (TrackedVoiceOvers.ContainsKey(voiceOver.Id))
                     TrackedVoiceOvers[voiceOver.Id] = viewModel;
                 else
@@ -203,7 +204,7 @@ namespace Salamandra.Services
             if (sender is not VoiceOverPlayerViewModel viewModel)
                 throw new NullReferenceException(nameof(viewModel));
 
-            if (!string.IsNullOrWhiteSpace(viewModel.VoiceOverAudio.Id))
+            if (!string.IsNullOrWhiteSpace(viewModel.VoiceOverAudio.Id) && TrackedVoiceOvers.GetValueOrDefault(viewModel.VoiceOverAudio.Id) == viewModel)
             {
                 TrackedVoiceOvers.Remove(viewModel.VoiceOverAudio.Id);
             }
@@ -273,7 +274,7 @@ namespace Salamandra.Services
         {
             // Window_Closed fires during each Close call below. While this flag is set it leaves
             // PlayerWindows alone, so the foreach is not enumerating a list that changes under it,
-            // which would throw.
+            // which would throw. The list is emptied once every window is closed.
             _isClosingAll = true;
 
             if (_preListenTrackWindow != null)
@@ -283,6 +284,7 @@ namespace Salamandra.Services
             {
                 playerWindow.Close();
             }
+            PlayerWindows.Clear();
 
             _isClosingAll = false;
         }

@@ -414,6 +414,8 @@ namespace Salamandra.ViewModel
 
                 // History-based audio has no path to pick, so the dialog does nothing.
                 case SweeperAudioType.LocalPlaybackArtistHistory:
+                case SweeperAudioType.LocalPlaybackYearHistory:
+                case SweeperAudioType.LocalPlaybackStyleHistory:
                     break;
 
                 default:

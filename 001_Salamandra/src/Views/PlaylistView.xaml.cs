@@ -283,7 +283,7 @@ namespace Salamandra.Views
 
         /// <summary>
         /// Enter on a focused header runs its sort command the way a click would, so sorting works
-        /// from the keyboard.
+        /// from the keyboard. The key is marked handled so the header doesn't click as well.
         /// </summary>
         private void GridViewColumnHeader_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -294,6 +294,7 @@ namespace Salamandra.Views
                 {
                     header.Command.Execute(header.CommandParameter);
                 }
+                e.Handled = true;
             }
         }
     }

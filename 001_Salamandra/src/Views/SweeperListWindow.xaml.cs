@@ -135,7 +135,7 @@ namespace Salamandra.Views
         #region Freaking Accessibility Stuff
         /// <summary>
         /// Column headers are command-driven, so Enter and Space run the same sort command a click
-        /// would for keyboard users.
+        /// would for keyboard users. The key is marked handled so the header doesn't click as well.
         /// </summary>
         private void GridViewColumnHeader_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -148,6 +148,7 @@ namespace Salamandra.Views
                 
                 if (header.Command.CanExecute(null))
                     header.Command.Execute(header.CommandParameter);
+                e.Handled = true;
             }
         }
         #endregion
