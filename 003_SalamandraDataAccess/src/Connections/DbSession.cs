@@ -21,6 +21,7 @@ namespace Salamandra.DataAccess.Connections
             }
             catch (Exception ex)
             {
+                Connection?.Dispose();
                 throw new DataConnectionException(ex.Message, ex);
             }
         }

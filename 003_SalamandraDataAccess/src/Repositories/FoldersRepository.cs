@@ -15,7 +15,7 @@ namespace Salamandra.DataAccess.Repositories
             GetAllSQL = "SELECT * FROM Folders";
             // Path has a unique constraint, which the ON CONFLICT (Path) upsert below relies on.
             CreateSQL = "INSERT INTO Folders(Path, LastScanDate, LastPickedDate, LastPickedFile) VALUES(@Path, @LastScanDate, @LastPickedDate, @LastPickedFile)";
-            UpdateSQL = "UPDATE Folders SET Path=@Path, LastScanDate=@LastScanDate, LastPickedFile=@LastPickedFile WHERE Id=@Id";
+            UpdateSQL = "UPDATE Folders SET Path=@Path, LastScanDate=@LastScanDate, LastPickedDate=@LastPickedDate, LastPickedFile=@LastPickedFile WHERE Id=@Id";
             DeleteSQL = "DELETE FROM Folders WHERE Id=@Id";
         }
 

@@ -94,7 +94,7 @@ namespace Salamandra.DataAccess.Services
             {
                 // Schema and seed data are committed together, so a failure leaves an empty file
                 // instead of half a schema.
-                var unitOfWork = ConnectionManager.OpenTransaction(session);
+                using var unitOfWork = ConnectionManager.OpenTransaction(session);
                 try
                 {
                     session.Connection.Execute(createDatabaseSQL);
@@ -137,6 +137,7 @@ namespace Salamandra.DataAccess.Services
                 catch (Exception ex)
                 {
                     unitOfWork.Rollback();
+                    unitOfWork.Dispose();
                     throw new MediaLibraryException($"There was an error updating database to version {i}: {ex.Message}.", ex);
                 }
 

@@ -97,6 +97,10 @@ namespace Salamandra.Tests.DataAccess
             var folder = Assert.Single(folders.GetAll());
             Assert.Equal((new DateTime(2024, 3, 3), "/m/a/1.mp3"), (folder.LastScanDate, folder.LastPickedFile));
 
+            folder.LastPickedDate = new DateTime(2024, 4, 4);
+            folders.Update(folder.Id, folder);
+            Assert.Equal(new DateTime(2024, 4, 4), Assert.Single(folders.GetAll()).LastPickedDate);
+
             Assert.True(folders.DeleteFoldersByPath(new List<string> { "/m/a/" }));
             Assert.Empty(folders.GetAll());
         }
@@ -153,6 +157,7 @@ namespace Salamandra.Tests.DataAccess
             var unitOfWork = cm.OpenTransaction(session);
             songs.UpsertMetaData(Song("/m/a/", "1.mp3"));
             unitOfWork.Commit();
+            unitOfWork.Dispose();
             Assert.Single(songs.GetAll());
 
             unitOfWork = cm.OpenTransaction(session);
