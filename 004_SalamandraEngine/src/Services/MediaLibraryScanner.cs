@@ -133,8 +133,9 @@ namespace Salamandra.Engine.Services
         public void StartScan()
         {
             // A scan can only start after InitialScan has run. Folders queued before then wait in
-            // Queue. An empty queue or a scan already running also makes this a no-op.
-            if (IsRunning || !Queue.Any() || !_didInitialScan)
+            // Queue. An empty queue or a scan already running also makes this a no-op, as does a
+            // stopped scan whose task hasn't ended yet (its source is released when it ends).
+            if (IsRunning || CancellationTokenSource != null || !Queue.Any() || !_didInitialScan)
             {
                 return;
             }
@@ -177,7 +178,7 @@ namespace Salamandra.Engine.Services
             CancellationTokenSource?.Cancel();
             // IsRunning is set to false straight away, even though the background task may still
             // be running until it reaches its next cancellation check. The continuation then sets
-            // IsRunning false again and stamps LastScanDate.
+            // IsRunning false again and stamps LastScanDate; no new scan starts before that.
             IsRunning = false;
         }
 
@@ -498,7 +499,7 @@ namespace Salamandra.Engine.Services
             }
 
             ScanFiles(files, currentSongs, out List<SongModel> insertSongs, out List<SongModel> updateSongs,
-                out List<SongModel> deleteSongs, CancellationToken);
+                out List<SongModel> deleteSongs, null);
             try
             {
                 PersistSongs(insertSongs, updateSongs, deleteSongs);

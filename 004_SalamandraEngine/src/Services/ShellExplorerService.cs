@@ -126,7 +126,7 @@ public class ShellExplorerService : INotifyPropertyChanged
         var newDir = new ShellExplorerItem(
             ShellItemType.Folder,
             path.EnsureHasDirectorySeparatorChar(),
-            Path.GetFileNameWithoutExtension(path));
+            Path.GetFileName(Path.TrimEndingDirectorySeparator(path)));
 
         await ExploreItem(newDir);
     }
@@ -232,7 +232,7 @@ public class ShellExplorerService : INotifyPropertyChanged
         return itemsList;
     }
 
-    private List<ShellExplorerFile> GetSearchItems(string rootPath, string searchTerm, ShellSearchField searchField)
+    private List<ShellExplorerFile> GetSearchItems(string rootPath, string searchTerm, ShellSearchField searchField, CancellationToken cancellationToken)
     {
         var itemsList = new List<ShellExplorerFile>();
 
@@ -245,7 +245,7 @@ public class ShellExplorerService : INotifyPropertyChanged
         {
             // Cancellation is checked per folder and per entry, so CancelSearch stops the walk
             // within one entry's work.
-            CancellationToken?.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             var currentPath = dirQueue.Dequeue();
             
             try
@@ -256,7 +256,7 @@ public class ShellExplorerService : INotifyPropertyChanged
 
                 foreach (var dir in dirs.OrderBy(x => x.Name))
                 {
-                    CancellationToken?.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                     if ((dir.Attributes & FileAttributes.System) == FileAttributes.System)
                         continue;
 
@@ -277,7 +277,7 @@ public class ShellExplorerService : INotifyPropertyChanged
                 var files = rootDir.GetFiles("*.*", SearchOption.TopDirectoryOnly);
                 foreach (var file in files.OrderBy(x => x.Name))
                 {
-                    CancellationToken?.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                     if ((file.Attributes & FileAttributes.System) == FileAttributes.System)
                         continue;
 
@@ -372,9 +372,11 @@ public class ShellExplorerService : INotifyPropertyChanged
         if (string.IsNullOrWhiteSpace(searchString))
             return;
 
-        // The token is published before the background work starts, so that GetSearchItems and
-        // CancelSearch see this search's source.
-        CancellationTokenSource = new CancellationTokenSource();
+        // The token is published before the background work starts, so that CancelSearch sees this
+        // search's source. A search still running is cancelled, as this one replaces it.
+        var cancellationTokenSource = new CancellationTokenSource();
+        CancellationTokenSource?.Cancel();
+        CancellationTokenSource = cancellationTokenSource;
         CancellationToken = CancellationTokenSource.Token;
 
         try
@@ -383,8 +385,8 @@ public class ShellExplorerService : INotifyPropertyChanged
 
             await Task.Run(() =>
             {
-                searchItems.AddRange(GetSearchItems(CurrentItem.Path, searchString, shellSearchField));
-            }, CancellationTokenSource.Token);
+                searchItems.AddRange(GetSearchItems(CurrentItem.Path, searchString, shellSearchField, cancellationTokenSource.Token));
+            }, cancellationTokenSource.Token);
 
             // Items are replaced only after a completed search; a cancelled search leaves the
             // current listing untouched.
@@ -398,8 +400,11 @@ public class ShellExplorerService : INotifyPropertyChanged
         finally
         {
             // Runs on success, cancel and failure, so CancelSearch afterwards is a no-op rather
-            // than a call on a disposed source.
-            ReleaseCancellationTokenSource();
+            // than a call on a disposed source. A newer search's source is left to that search.
+            if (CancellationTokenSource == cancellationTokenSource)
+                ReleaseCancellationTokenSource();
+            else
+                cancellationTokenSource.Dispose();
         }
     }
 

@@ -59,10 +59,14 @@ namespace Salamandra.Engine.Services
         public void StartWorking()
         {
             // Only one run at a time. A call during a run returns at once, and the restarted timer
-            // picks up what is still queued.
-            if (IsWorking) { return; }
+            // picks up what is still queued. The lock keeps the timer and another caller from both
+            // passing the check.
+            lock (_queueLock)
+            {
+                if (IsWorking) { return; }
 
-            IsWorking = true;
+                IsWorking = true;
+            }
             // The continuation runs whether WorkOnQueue completes or faults, so IsWorking is
             // always cleared and polling resumes.
             Task.Run(async () => { await WorkOnQueue().ConfigureAwait(false); }).ContinueWith(
@@ -198,7 +202,7 @@ namespace Salamandra.Engine.Services
             {
                 _syncContext.Post((s) =>
                 {
-                    TagsReaded(this, new TrackTagsReadedEventArgs(tags));
+                    TagsReaded?.Invoke(this, new TrackTagsReadedEventArgs(tags));
                 }, null);
             }
         }

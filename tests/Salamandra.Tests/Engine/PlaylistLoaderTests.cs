@@ -1,3 +1,5 @@
+using System.Text;
+using Salamandra.Engine.Domain;
 using Salamandra.Engine.Exceptions;
 using Salamandra.Engine.Services.Loaders.Playlists;
 using Xunit;
@@ -23,6 +25,21 @@ public class PlaylistLoaderTests
         var copy = Path.Combine(_root, "out.lst");
         new LstPlaylistLoader().Save(copy, entries);
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
+        // Saving leaves the entries as they were, so a second save writes the same file.
+        new LstPlaylistLoader().Save(copy, entries);
+        Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
+    }
+
+    [Fact]
+    public void Lst_SavedOverAUtf8FileWithBom_KeepsThatEncodingForNamesOutsideLatin1()
+    {
+        var file = Path.Combine(_root, "bom.lst");
+        File.WriteAllText(file, "0", new UTF8Encoding(true));
+
+        new LstPlaylistLoader().Save(file, new List<PlaylistEntryInfo> { new() { Filename = "/music/日本.mp3" } });
+
+        Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, File.ReadAllBytes(file)[..3]);
+        Assert.Equal("/music/日本.mp3", new LstPlaylistLoader().Load(file)[0].Filename);
     }
 
     [Theory]
@@ -60,5 +77,6 @@ public class PlaylistLoaderTests
 
         saver.NextIndex = 2;
         Assert.Equal("Next index is out of range.", Assert.Throws<PlaylistLoaderException>(() => saver.Save(copy, entries)).Message);
+        Assert.Equal("http://host/listen?id=7&b=2.stream", entries[0].Filename);
     }
 }

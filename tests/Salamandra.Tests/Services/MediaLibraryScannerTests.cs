@@ -83,6 +83,26 @@ public class MediaLibraryScannerTests
     }
 
     [Fact]
+    public void StoppedScan_NotYetEnded_NeitherCancelsImports_NorLetsASecondScanStart()
+    {
+        var music = NewMusicFolder();
+        var song = ServicesTestFiles.WriteWav(Directory.CreateDirectory(Path.Combine(_root, "new")).FullName, "e.wav");
+        // The stopped scan's continuation is posted to a context that doesn't run it yet.
+        void OnHeldContext(Action action) => ServicesTestFiles.OnPlainThread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new ServicesTestFiles.HeldContext());
+            action();
+            return 0;
+        });
+
+        OnHeldContext(() => { _scanner.EnqueueFolder(music); _scanner.StartScan(); _scanner.StopScan(); });
+        Assert.Equal(new[] { song }, _scanner.ImportFiles(new List<string> { song }).Keys);
+
+        OnHeldContext(() => { _scanner.EnqueueFolder(music); _scanner.StartScan(); });
+        Assert.False(_scanner.IsRunning);
+    }
+
+    [Fact]
     public void ImportFromJsonLibrary_AddsFoldersAndSongs()
     {
         var old = Path.Combine(_root, "old");

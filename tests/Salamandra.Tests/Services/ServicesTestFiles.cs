@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using NAudio.Wave;
 
 namespace Salamandra.Tests.Services;
@@ -27,6 +28,14 @@ internal static class ServicesTestFiles
         thread.Start();
         thread.Join();
         return error == null ? result : throw error;
+    }
+
+    /// <summary>A context that keeps what is posted to it until the test runs it, as a busy UI thread would.</summary>
+    public sealed class HeldContext : SynchronizationContext
+    {
+        public readonly BlockingCollection<Action> Posted = new();
+
+        public override void Post(SendOrPostCallback d, object? state) => Posted.Add(() => d(state));
     }
 
     public static string WriteWav(string folder, string name, string? artist = null, string? title = null, int tenthsOfSecond = 2)

@@ -1,5 +1,6 @@
 using Salamandra.DataAccess.Services;
 using Salamandra.Engine.Domain;
+using Salamandra.Engine.Events;
 using Salamandra.Engine.Services;
 using Xunit;
 
@@ -46,5 +47,25 @@ public class TagsTests
         Assert.True(done.Wait(10000));
         Assert.Equal("Bohemian", received[files[0]].Title);
         Assert.Equal("Abba", received[files[1]].Artist);
+    }
+
+    [Fact]
+    public void TagsReaded_PostedToTheContext_DoesNotThrowWhenTheLastHandlerLeftMeanwhile()
+    {
+        var file = ServicesTestFiles.WriteWav(_root, "a.wav");
+        var context = new ServicesTestFiles.HeldContext();
+        var service = ServicesTestFiles.OnPlainThread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+            return new TrackTagsReaderService(new MediaLibraryScanner(new ConnectionManager(_root, "library.db"), null!));
+        });
+        EventHandler<TrackTagsReadedEventArgs> handler = (s, e) => { };
+        service.TagsReaded += handler;
+        service.AddTracksToRead(new List<string> { file });
+        service.StartWorking();
+
+        Assert.True(context.Posted.TryTake(out var tagsReaded, 10000));
+        service.TagsReaded -= handler;
+        tagsReaded!();
     }
 }

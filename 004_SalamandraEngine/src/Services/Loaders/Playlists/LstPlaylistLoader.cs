@@ -81,10 +81,11 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
                 // Fractional milliseconds are truncated; -1 marks an unknown duration.
                 int duration = (int)(entry.Duration?.TotalMilliseconds ?? -1);
 
-                // This rewrites entry.Filename in place, so saving changes the caller's entries.
-                ProcessZaraSaveEntryName(duration, entry);
+                // The saved name is built on a copy, so saving leaves the caller's entries unchanged.
+                var savedEntry = new PlaylistEntryInfo() { Filename = entry.Filename };
+                ProcessZaraSaveEntryName(duration, savedEntry);
 
-                lines.Add($"{duration}\t{entry.Filename}");
+                lines.Add($"{duration}\t{savedEntry.Filename}");
             }
 
             return lines;
@@ -110,7 +111,7 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
             {
                 // Stream entries are stored as "name*seconds.stream". "Radio*180.stream" loads as
                 // Filename "Radio.stream", FriendlyName "Radio".
-                string[] split = entry.Filename.Split(new char[] { '*' });
+                string[] split = entry.Filename[..^".stream".Length].Split(new char[] { '*' });
                 string name = split[0];
 
                 entry.Filename = name + ".stream";

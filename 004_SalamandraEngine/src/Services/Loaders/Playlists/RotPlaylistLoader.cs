@@ -178,10 +178,12 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
                         throw new PlaylistLoaderException("It's not allowed to have an rot/seq inside itself.");
                 }
 
-                // Receives the same duration that is written on the length line.
-                LstPlaylistLoader.ProcessZaraSaveEntryName(duration, entry);
+                // Receives the same duration that is written on the length line. The saved name is
+                // built on a copy, so saving leaves the caller's entries as they were.
+                var savedEntry = new PlaylistEntryInfo() { Filename = entry.Filename };
+                LstPlaylistLoader.ProcessZaraSaveEntryName(duration, savedEntry);
 
-                list.Add($"file{index}={entry.Filename}");
+                list.Add($"file{index}={savedEntry.Filename}");
                 list.Add($"length{index}={duration}");
                 index++;
             }

@@ -130,7 +130,7 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
             foreach (var line in lines)
             {
                 // verify if the characters are the same, otherwise just break the loop and use default encoding
-                var convertedStr = LoaderEncoding.GetString(Encoding.Convert(Encoding.Default, LoaderEncoding, Encoding.Default.GetBytes(line)));
+                var convertedStr = result.GetString(Encoding.Convert(Encoding.Default, result, Encoding.Default.GetBytes(line)));
 
                 if (!line.Equals(convertedStr, StringComparison.OrdinalIgnoreCase))
                 {
