@@ -379,7 +379,7 @@ namespace Salamandra.Audio.Services
                 MixerStream.Source,
                 SyncFlags.DeviceFail,
                 0,
-                GetSyncProcedure(new Action<int, int>(MixerErrorHandler)),
+                GetSyncProcedure(MixerErrorHandler),
                 IntPtr.Zero
                 );
 
@@ -1138,7 +1138,7 @@ namespace Salamandra.Audio.Services
             // 10^(-3.5) ≈ 0.000316, so the trigger level is about 10.4.
             double base16Bit = 32768;
             // The threshold is a value in dB turned into a linear ratio.
-            double dB = Math.Pow(10.0, (double)SilenceDetectionThreshold / (double)20);
+            double dB = Math.Pow(10.0, SilenceDetectionThreshold / 20);
             double triggerLevel = base16Bit * dB;
 
             int leftLevel = Bass.ChannelGetLevelLeft(MixerStream.Source);
