@@ -172,7 +172,7 @@ namespace Salamandra.Audio.Services
                 }
                 else
                 {
-                    syncContext.Post(delegate (object S)
+                    syncContext.Post(delegate (object state)
                     {
                         Handler(Channel, Data);
                     }, null);
@@ -707,7 +707,7 @@ namespace Salamandra.Audio.Services
             if (stream is WebSoundStream)
                 throw new SoundStreamException($"StreamPosSync not available for WebSoundStreams");
 
-            if (BassMix.ChannelSetSync(stream.Source, SyncFlags.Position, Bass.ChannelSeconds2Bytes(stream.Source, pos), GetSyncProcedure((c, d) => action()), IntPtr.Zero) == 0)
+            if (BassMix.ChannelSetSync(stream.Source, SyncFlags.Position, Bass.ChannelSeconds2Bytes(stream.Source, pos), GetSyncProcedure((channel, data) => action()), IntPtr.Zero) == 0)
             {
                 return false;
             }
