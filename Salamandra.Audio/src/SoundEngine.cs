@@ -1138,8 +1138,8 @@ namespace Salamandra.Audio.Services
             // 10^(-3.5) ≈ 0.000316, so the trigger level is about 10.4.
             double base16Bit = 32768;
             // The threshold is a value in dB turned into a linear ratio.
-            double dB = Math.Pow(10.0, SilenceDetectionThreshold / 20);
-            double triggerLevel = base16Bit * dB;
+            double linearRatio = Math.Pow(10.0, SilenceDetectionThreshold / 20);
+            double triggerLevel = base16Bit * linearRatio;
 
             int leftLevel = Bass.ChannelGetLevelLeft(MixerStream.Source);
             int rightLevel = Bass.ChannelGetLevelRight(MixerStream.Source);
