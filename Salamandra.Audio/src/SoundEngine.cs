@@ -483,7 +483,7 @@ namespace Salamandra.Audio.Services
             // The id is assigned only here, after every sync is in place. If an earlier step
             // throws, the stream never enters SoundStreams. The lambdas read stream.Id only when
             // they fire.
-            var streamId = AddStream(stream);
+            AddStream(stream);
 
             if (startImediatelly)
                 StartStreamPlayback(stream);
