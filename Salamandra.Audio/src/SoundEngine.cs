@@ -172,7 +172,7 @@ namespace Salamandra.Audio.Services
                 }
                 else
                 {
-                    syncContext.Post(delegate (object S)
+                    syncContext.Post(delegate (object state)
                     {
                         Handler(Channel, Data);
                     }, null);
@@ -379,7 +379,7 @@ namespace Salamandra.Audio.Services
                 MixerStream.Source,
                 SyncFlags.DeviceFail,
                 0,
-                GetSyncProcedure(new Action<int, int>(MixerErrorHandler)),
+                GetSyncProcedure(MixerErrorHandler),
                 IntPtr.Zero
                 );
 
@@ -483,7 +483,7 @@ namespace Salamandra.Audio.Services
             // The id is assigned only here, after every sync is in place. If an earlier step
             // throws, the stream never enters SoundStreams. The lambdas read stream.Id only when
             // they fire.
-            var streamId = AddStream(stream);
+            AddStream(stream);
 
             if (startImediatelly)
                 StartStreamPlayback(stream);
@@ -707,7 +707,7 @@ namespace Salamandra.Audio.Services
             if (stream is WebSoundStream)
                 throw new SoundStreamException($"StreamPosSync not available for WebSoundStreams");
 
-            if (BassMix.ChannelSetSync(stream.Source, SyncFlags.Position, Bass.ChannelSeconds2Bytes(stream.Source, pos), GetSyncProcedure((c, d) => action()), IntPtr.Zero) == 0)
+            if (BassMix.ChannelSetSync(stream.Source, SyncFlags.Position, Bass.ChannelSeconds2Bytes(stream.Source, pos), GetSyncProcedure((channel, data) => action()), IntPtr.Zero) == 0)
             {
                 return false;
             }
@@ -1138,8 +1138,8 @@ namespace Salamandra.Audio.Services
             // 10^(-3.5) ≈ 0.000316, so the trigger level is about 10.4.
             double base16Bit = 32768;
             // The threshold is a value in dB turned into a linear ratio.
-            double dB = Math.Pow(10.0, (double)SilenceDetectionThreshold / (double)20);
-            double triggerLevel = base16Bit * dB;
+            double linearRatio = Math.Pow(10.0, SilenceDetectionThreshold / 20);
+            double triggerLevel = base16Bit * linearRatio;
 
             int leftLevel = Bass.ChannelGetLevelLeft(MixerStream.Source);
             int rightLevel = Bass.ChannelGetLevelRight(MixerStream.Source);
