@@ -22,7 +22,7 @@ namespace Salamandra.Engine.Services
         {
             // Throws KeyNotFoundException when T has no registered entry; only kinds added in the
             // constructor exist.
-            return (T)(Object)Settings![typeof(T)];
+            return (T)Settings![typeof(T)];
         }
 
         public void Set<T>(T setting) where T : BaseSettings
@@ -61,8 +61,8 @@ namespace Salamandra.Engine.Services
                     // Each kind goes to its own file, so one failed write does not stop the
                     // others; the state keeps only the last error.
                     string path = Path.Combine(ApplicationManager.Instance.SettingsPath, settings.Filename);
-                    string s = Newtonsoft.Json.JsonConvert.SerializeObject(settings, Common.Utils.JsonUtils.SerializerSettings);
-                    File.WriteAllText(path, s);
+                    string json = Newtonsoft.Json.JsonConvert.SerializeObject(settings, Common.Utils.JsonUtils.SerializerSettings);
+                    File.WriteAllText(path, json);
                 }
                 catch (Exception ex)
                 {
@@ -81,43 +81,43 @@ namespace Salamandra.Engine.Services
             ServiceOperationState state = new ServiceOperationState();
 
             List<Object> settings = new List<Object>();
-            foreach (var s in Settings!.Values)
+            foreach (var setting in Settings!.Values)
             {
-                string path = Path.Combine(ApplicationManager.Instance.SettingsPath, s.Filename);
+                string path = Path.Combine(ApplicationManager.Instance.SettingsPath, setting.Filename);
                 // A missing file leaves the current in-memory object unchanged.
-                Object? o = null;
+                Object? loadedSetting = null;
                 if (File.Exists(path))
                 {
                     try
                     {
-                        o = Newtonsoft.Json.JsonConvert.DeserializeObject(File.ReadAllText(path), s.GetType(), Common.Utils.JsonUtils.SerializerSettings);
+                        loadedSetting = Newtonsoft.Json.JsonConvert.DeserializeObject(File.ReadAllText(path), setting.GetType(), Common.Utils.JsonUtils.SerializerSettings);
                     }
                     catch (Exception ex)
                     {
                         // An unreadable file is replaced by a fresh default instance, so bad
                         // content is reset rather than kept.
-                        o = Activator.CreateInstance(s.GetType());
+                        loadedSetting = Activator.CreateInstance(setting.GetType());
                         state.Success = false;
                         state.Message = ex.Message;
                         state.Exception = ex;
-                        Logger?.Error($"There was an error loading {s.Filename}. {ex.Message}.", "Settings", ex);
+                        Logger?.Error($"There was an error loading {setting.Filename}. {ex.Message}.", "Settings", ex);
                     }
 
                     // Deserializing a JSON literal null yields null, which is skipped.
-                    if (o != null)
+                    if (loadedSetting != null)
                     {
-                        settings.Add(o);
+                        settings.Add(loadedSetting);
                     }
                 }
             }
 
             // Replacements are gathered first because the dictionary cannot be changed while its
             // values are being enumerated.
-            foreach(var s in settings)
+            foreach(var loadedSetting in settings)
             {
-                if (Settings.ContainsKey(s.GetType()))
+                if (Settings.ContainsKey(loadedSetting.GetType()))
                 {
-                    Settings[s.GetType()] = (BaseSettings)s;
+                    Settings[loadedSetting.GetType()] = (BaseSettings)loadedSetting;
                 }
             }
 
