@@ -97,9 +97,9 @@ namespace Salamandra.Engine.Services
 
                 if (importedSongs.Count > 0)
                 {
-                    foreach (var s in importedSongs)
+                    foreach (var importedSong in importedSongs)
                     {
-                        tags.TryAdd(s.Key, s.Value.ConvertToSongTagsInfo());
+                        tags.TryAdd(importedSong.Key, importedSong.Value.ConvertToSongTagsInfo());
                     }
                 }
                 else

@@ -19,9 +19,9 @@ namespace Salamandra.Engine.Services.Loaders.Sweepers
 
         private void UpdateFriendlyNames(List<SweeperAudio> list)
         {
-            foreach (var f in list)
+            foreach (var sweeper in list)
             {
-                f.UpdateAudioPathFriendlyName();
+                sweeper.UpdateAudioPathFriendlyName();
             }
         }
     }
