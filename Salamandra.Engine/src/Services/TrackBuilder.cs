@@ -115,11 +115,11 @@ namespace Salamandra.Engine.Services
             // LineInOne rather than failing.
             if (path.EndsWith(".linein", StringComparison.OrdinalIgnoreCase))
             {
-                var track_number = 0;
+                var deviceNumber = 0;
                 var filenameComponents = Path.GetFileName(path).Split('.');
                 if (filenameComponents.Length > 1)
-                    track_number = int.TryParse(filenameComponents[0], out track_number) ? track_number : 0;
-                device = Enum.IsDefined(typeof(InputDeviceType), track_number) ? (InputDeviceType)track_number : InputDeviceType.LineInOne;
+                    deviceNumber = int.TryParse(filenameComponents[0], out deviceNumber) ? deviceNumber : 0;
+                device = Enum.IsDefined(typeof(InputDeviceType), deviceNumber) ? (InputDeviceType)deviceNumber : InputDeviceType.LineInOne;
                 return CreateLineInTrack(device);
             }
             else if (path.EndsWith(".satellite", StringComparison.OrdinalIgnoreCase))
