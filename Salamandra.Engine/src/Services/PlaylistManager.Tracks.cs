@@ -241,7 +241,7 @@ namespace Salamandra.Engine.Services
         public void Sort(PlaylistSortCriteria criteria, SortDirection direction)
         {
             Func<BaseTrack, object?> key = criteria == PlaylistSortCriteria.Duration ? x => x.Duration ?? TimeSpan.MinValue : x => x.FriendlyName;
-            var comparer = criteria == PlaylistSortCriteria.Name ? (IComparer<object?>)Comparer<object?>.Create((a, b) => StringComparer.CurrentCultureIgnoreCase.Compare(a, b)) : Comparer<object?>.Default;
+            var comparer = criteria == PlaylistSortCriteria.Name ? Comparer<object?>.Create((a, b) => StringComparer.CurrentCultureIgnoreCase.Compare(a, b)) : Comparer<object?>.Default;
             var sorted = direction == SortDirection.Ascending ? Tracks.OrderBy(key, comparer).ToList() : Tracks.OrderByDescending(key, comparer).ToList();
 
             Tracks.Clear();

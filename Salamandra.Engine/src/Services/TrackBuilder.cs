@@ -766,7 +766,7 @@ namespace Salamandra.Engine.Services
 
                 foreach (Match item in Regex.Matches(Regex.Escape(TagsPattern), @"%([^%]+)%"))
                 {
-                    tokensNeeded.Add(item.Value.ToString());
+                    tokensNeeded.Add(item.Value);
                 }
 
                 var songInfoTokens = songTags.GetTokens();
