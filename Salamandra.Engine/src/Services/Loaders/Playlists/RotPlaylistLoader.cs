@@ -93,7 +93,7 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
                         throw new PlaylistLoaderException("Unexpected entry detected.");
 
                     var duration = line.Split('=');
-                    if (!int.TryParse(duration[1], out var temp))
+                    if (!int.TryParse(duration[1], out var lengthMilliseconds))
                         throw new PlaylistLoaderException("Invalid entry length.");
 
                     // A length of zero or below, such as -1, leaves Duration null. 1500 becomes
@@ -102,8 +102,8 @@ namespace Salamandra.Engine.Services.Loaders.Playlists
 
                     // if valid... if the playlist comes with an invalid length (-1),
                     // just set it to null and let it be calculated later in UI...
-                    if (temp > 0)
-                        formattedDuration = TimeSpan.FromMilliseconds(temp);
+                    if (lengthMilliseconds > 0)
+                        formattedDuration = TimeSpan.FromMilliseconds(lengthMilliseconds);
 
                     playlistEntry.Duration = formattedDuration;
 
