@@ -26,37 +26,37 @@ namespace Salamandra.Engine.Services
 
         public async Task<ReleaseInfo> GetLatestReleaseName()
         {
-            Release releases;
+            Release release;
             try
             {
-                releases = await GitHub.Repository.Release.GetLatest("valdevan", "SalamandraRadio").ConfigureAwait(false);
+                release = await GitHub.Repository.Release.GetLatest("valdevan", "SalamandraRadio").ConfigureAwait(false);
             }
             catch (NotFoundException)
             {
                 // The API answers 404 when the repository has no release yet.
-                releases = null;
+                release = null;
             }
 
-            if (releases == null)
+            if (release == null)
             {
                 return null;
             }
 
             ReleaseInfo releaseInfo = new ReleaseInfo
             {
-                Name = releases.Name,
-                Body = releases.Body
+                Name = release.Name,
+                Body = release.Body
             };
 
             // The first asset is the download and the second the installer. A URL stays unset when
             // its asset is absent.
-            if (releases.Assets.Count > 0)
+            if (release.Assets.Count > 0)
             {
-                releaseInfo.DownloadUrl = releases.Assets[0].BrowserDownloadUrl;
+                releaseInfo.DownloadUrl = release.Assets[0].BrowserDownloadUrl;
             }
-            if (releases.Assets.Count > 1)
+            if (release.Assets.Count > 1)
             {
-                releaseInfo.DownloadInstallUrl = releases.Assets[1].BrowserDownloadUrl;
+                releaseInfo.DownloadInstallUrl = release.Assets[1].BrowserDownloadUrl;
             }
 
             return releaseInfo;
