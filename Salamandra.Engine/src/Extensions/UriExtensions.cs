@@ -5,11 +5,11 @@ namespace Salamandra.Engine.Extensions
     public static class UriExtensions
     {
         /// <summary>
-        /// Resolves uri against u. An absolute uri comes back unchanged.
+        /// Resolves uri against baseUri. An absolute uri comes back unchanged.
         /// </summary>
-        public static Uri MakeAbsoluteUri(this Uri u, Uri uri)
+        public static Uri MakeAbsoluteUri(this Uri baseUri, Uri uri)
         {
-            return new Uri(u, uri);
+            return new Uri(baseUri, uri);
         }
     }
 }
