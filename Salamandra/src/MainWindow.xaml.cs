@@ -1,4 +1,3 @@
-using Salamandra.AudioConversion;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
@@ -9,7 +8,6 @@ using Salamandra.Views;
 using Salamandra.ViewModel;
 using Salamandra.Windows.Extensions;
 using Salamandra.Windows.Utils;
-using Salamandra.Windows.Utils.Wpf;
 using Salamandra.Engine.Services.Loaders;
 using System;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using Salamandra.Controls;
 using Salamandra.Engine.Comparer;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Enums;
-using Salamandra.Engine.Helpers;
 using Salamandra.Extensions;
 using Salamandra.ViewModel;
 using Salamandra.Windows.Extensions;
