@@ -252,7 +252,7 @@ namespace Salamandra.Services
                 {
                     // TalkOverEndPos is in milliseconds and is converted to seconds, e.g. 2500
                     // gives 2.5. -1 means no end position is set.
-                    OpenVoiceOverPlayer(voiceOverAudio, completePlayer.PlayerType, playerMode, talkOverEnd, voiceOverAudio.UseTalkOverEndPos ? (double)voiceOverAudio.TalkOverEndPos / 1000 : -1);
+                    OpenVoiceOverPlayer(voiceOverAudio, completePlayer.PlayerType, playerMode, talkOverEnd, voiceOverAudio.UseTalkOverEndPos ? voiceOverAudio.TalkOverEndPos / 1000 : -1);
                 };
 
                 // When waiting for talk-over, executeAction is handed over as the callback and the

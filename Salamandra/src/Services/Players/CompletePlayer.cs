@@ -2,7 +2,6 @@
 
 using Newtonsoft.Json;
 using Salamandra.Audio.Events;
-using Salamandra.Audio.Models.Streams;
 using Salamandra.Audio.Services;
 using Salamandra.Engine;
 using Salamandra.Engine.Domain;
@@ -698,10 +697,10 @@ namespace Salamandra.Services.Players
         protected override void OnVisualTimerTicking()
         {
             // Meter levels are scaled from the mixer's 16-bit range to a percentage: a level of
-            // 16384 gives 16384 / 32768 * 100 = 50. The cast assumes the mixer stream is a
-            // SoundStream and is non-null once the visual timer runs.
-            AudioMeterLevelLeft = (float)((SoundStream)SoundEngine.MixerStream!).LevelLeft / 32768 * 100;
-            AudioMeterLevelRight = (float)((SoundStream)SoundEngine.MixerStream).LevelRight / 32768 * 100;
+            // 16384 gives 16384 / 32768 * 100 = 50. The mixer stream is assumed non-null once
+            // the visual timer runs.
+            AudioMeterLevelLeft = (float)SoundEngine.MixerStream!.LevelLeft / 32768 * 100;
+            AudioMeterLevelRight = (float)SoundEngine.MixerStream.LevelRight / 32768 * 100;
         }
 
         protected override void OnVisualTimerTicked()
