@@ -37,8 +37,7 @@ namespace Salamandra.Views
 
         private void OpenFacebook_Click(object sender, RoutedEventArgs e)
         {
-            string url = "https://social.example/exampleapp";
-            ProcessUtils.OpenLinkOnBrowser(url);
+            ProcessUtils.OpenLinkOnBrowser("https://social.example/exampleapp");
         }
 
         private void OpenDonation_Click(object sender, RoutedEventArgs e)

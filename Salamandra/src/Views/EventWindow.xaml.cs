@@ -72,9 +72,7 @@ public partial class EventWindow : Window
     /// </summary>
     private void Window_ContentRendered(object sender, EventArgs e)
     {
-        bool filenameIsEnabled = this.FilenameTextBox.IsEnabled;
-
-        if (this.eventViewModel.IsEditing && filenameIsEnabled)
+        if (this.eventViewModel.IsEditing && this.FilenameTextBox.IsEnabled)
         {
             this.FilenameTextBox.Focus();
             this.FilenameTextBox.SelectAll();

@@ -705,11 +705,9 @@ namespace Salamandra.Services.Players
 
         protected override void OnVisualTimerTicked()
         {
-            DateTime now = DateTime.Now;
-
             // Uptime is measured from the moment playback started. It is null while stopped
             // because OnStoppedPlayback clears the start time.
-            PlaybackUpTime = StartPlaybackDateTime == null ? null : now - StartPlaybackDateTime;
+            PlaybackUpTime = StartPlaybackDateTime == null ? null : DateTime.Now - StartPlaybackDateTime;
         }
 
         /// <summary>
