@@ -132,7 +132,7 @@ namespace Salamandra.Services
             var player = new PreListenTrackWindow(viewModel);
             player.Closed += Window_Closed;
             // Owner is null when no window is active, and the preview then opens unowned.
-            player.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive); ;
+            player.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             player.Show();
 
             _preListenTrackWindow = player;
