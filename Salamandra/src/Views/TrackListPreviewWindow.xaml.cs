@@ -64,14 +64,14 @@ namespace Salamandra.Views
             if (_trackListPreviewViewModel == null)
                 return;
             
-            ScrollViewer sv = PreviewTracksListView.GetChildOfType<ScrollViewer>();
+            ScrollViewer scrollViewer = PreviewTracksListView.GetChildOfType<ScrollViewer>();
             
-            if (sv == null)
+            if (scrollViewer == null)
                 return;
             
             // Two scroll bar widths are kept free so the columns never force a horizontal scroll
             // bar.
-            double workingWidth = sv.ActualWidth - (SystemParameters.VerticalScrollBarWidth * 2);
+            double workingWidth = scrollViewer.ActualWidth - (SystemParameters.VerticalScrollBarWidth * 2);
             // The name column takes what is left after the 60-unit duration column and never drops
             // below 120; with a 400-wide viewer and a 17-wide bar this gives 400 - 34 - 60 = 306.
             PreviewTracksFriendlyNameColumn.Width = Math.Max(120, workingWidth - 60);
