@@ -27,11 +27,11 @@ namespace Salamandra
         private double playerHistoryHeight;
         private TabItem _lastDraggedOverTabItem;
 
-        public MainWindow(LogManager applicationLogManager, SettingsLoader<ApplicationSettings> settingsManager, ApplicationSettings applicationSettings, SettingsService settingsService, string[] args)
+        public MainWindow(LogManager applicationLogManager, SettingsLoader<ApplicationSettings> settingsLoader, ApplicationSettings applicationSettings, SettingsService settingsService, string[] args)
         {
             this.InitializeComponent();
 
-            this.mainViewModel = new MainViewModel(applicationLogManager, settingsManager, applicationSettings, settingsService, args);
+            this.mainViewModel = new MainViewModel(applicationLogManager, settingsLoader, applicationSettings, settingsService, args);
             this.mainViewModel.SyncToggleButtons += MainView_SyncToggleButtonsHandler;
             this.mainViewModel.FocusOnShellItem += FocusOnShellItemHandler;
             this.mainViewModel.RefreshWindowInputBindings += RefreshWindowInputBindingsHandler;
