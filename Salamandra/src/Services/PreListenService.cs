@@ -33,7 +33,7 @@ namespace Salamandra.Services
         public DeviceManager DeviceManager { get; set; }
         public FileTypeManager FileTypeManager { get; set; }
         public MediaLibraryScanner MediaLibraryScanner { get; set; }
-        public MultiTrackManager MultiTrackLibrary { get; set; }
+        public MultiTrackManager MultiTrackManager { get; set; }
         public TrackBuilder TrackBuilder { get; set; }
 
         public DeviceSettings DeviceSettings => ApplicationSettings.DeviceSettings;
@@ -45,7 +45,7 @@ namespace Salamandra.Services
         #region Constructors
 
         public PreListenService(ApplicationSettings applicationSettings, FileTypeManager fileTypeManager, MediaLibraryScanner mediaLibraryScanner,
-            MultiTrackManager multiTrackLibrary, TrackBuilder trackBuilder, SettingsService settingsService,
+            MultiTrackManager multiTrackManager, TrackBuilder trackBuilder, SettingsService settingsService,
             DeviceManager deviceManager)
         {
             PlayerWindows = new List<Window>();
@@ -54,7 +54,7 @@ namespace Salamandra.Services
             ApplicationSettings = applicationSettings;
             FileTypeManager = fileTypeManager;
             MediaLibraryScanner = mediaLibraryScanner;
-            MultiTrackLibrary = multiTrackLibrary;
+            MultiTrackManager = multiTrackManager;
             TrackBuilder = trackBuilder;
             SettingsService = settingsService;
             DeviceManager = deviceManager;
@@ -122,7 +122,7 @@ namespace Salamandra.Services
 
             #endregion
 
-            var viewModel = new PreListenTrackViewModel(baseTrack, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackLibrary, TrackBuilder, SettingsService, DeviceManager)
+            var viewModel = new PreListenTrackViewModel(baseTrack, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager)
             {
                 CustomVolume = volume
             };
@@ -167,7 +167,7 @@ namespace Salamandra.Services
             // started it.
             var originPlayer = playerMode != VoiceOverPlayerMode.Cartwall ? originPlayerType : AudioPlayerType.CustomCart;
 
-            var viewModel = new VoiceOverPlayerViewModel(voiceOver, playerMode, originPlayer, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackLibrary, TrackBuilder, SettingsService, DeviceManager);
+            var viewModel = new VoiceOverPlayerViewModel(voiceOver, playerMode, originPlayer, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
             viewModel.Closing += VoiceOverPlayerViewModel_Closing;
             viewModel.SoundEndedAction = soundEnded;
             viewModel.SoundEndedPos = soundEndedPos;

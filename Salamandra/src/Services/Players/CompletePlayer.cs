@@ -184,8 +184,8 @@ namespace Salamandra.Services.Players
 
         #region Constructors
 
-        public CompletePlayer(AudioPlayerType audioPlayerType, PlaylistManager playlistManager, FileTypeManager fileTypeManager, MediaLibraryScanner mediaLibraryScanner, MultiTrackManager multiTrackLibrary, TrackBuilder trackBuilder, SettingsService settingsService, DeviceManager deviceManager, LogManager appLogger)
-            : base(audioPlayerType, fileTypeManager, mediaLibraryScanner, multiTrackLibrary, trackBuilder, settingsService, deviceManager)
+        public CompletePlayer(AudioPlayerType audioPlayerType, PlaylistManager playlistManager, FileTypeManager fileTypeManager, MediaLibraryScanner mediaLibraryScanner, MultiTrackManager multiTrackManager, TrackBuilder trackBuilder, SettingsService settingsService, DeviceManager deviceManager, LogManager appLogger)
+            : base(audioPlayerType, fileTypeManager, mediaLibraryScanner, multiTrackManager, trackBuilder, settingsService, deviceManager)
         {
             PlaylistManager = playlistManager;
             AppLogger = appLogger;
