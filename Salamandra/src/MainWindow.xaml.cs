@@ -1,4 +1,3 @@
-using Salamandra.AudioConversion;
 using Salamandra.Engine.Domain;
 using Salamandra.Engine.Domain.Explorer;
 using Salamandra.Engine.Domain.Settings;
@@ -9,7 +8,6 @@ using Salamandra.Views;
 using Salamandra.ViewModel;
 using Salamandra.Windows.Extensions;
 using Salamandra.Windows.Utils;
-using Salamandra.Windows.Utils.Wpf;
 using Salamandra.Engine.Services.Loaders;
 using System;
 using System.ComponentModel;
@@ -29,11 +27,11 @@ namespace Salamandra
         private double playerHistoryHeight;
         private TabItem _lastDraggedOverTabItem;
 
-        public MainWindow(LogManager applicationLogManager, SettingsLoader<ApplicationSettings> settingsManager, ApplicationSettings applicationSettings, SettingsService settingsService, string[] args)
+        public MainWindow(LogManager applicationLogManager, SettingsLoader<ApplicationSettings> settingsLoader, ApplicationSettings applicationSettings, SettingsService settingsService, string[] args)
         {
             this.InitializeComponent();
 
-            this.mainViewModel = new MainViewModel(applicationLogManager, settingsManager, applicationSettings, settingsService, args);
+            this.mainViewModel = new MainViewModel(applicationLogManager, settingsLoader, applicationSettings, settingsService, args);
             this.mainViewModel.SyncToggleButtons += MainView_SyncToggleButtonsHandler;
             this.mainViewModel.FocusOnShellItem += FocusOnShellItemHandler;
             this.mainViewModel.RefreshWindowInputBindings += RefreshWindowInputBindingsHandler;

@@ -33,7 +33,7 @@ namespace Salamandra.Services
         public DeviceManager DeviceManager { get; set; }
         public FileTypeManager FileTypeManager { get; set; }
         public MediaLibraryScanner MediaLibraryScanner { get; set; }
-        public MultiTrackManager MultiTrackLibrary { get; set; }
+        public MultiTrackManager MultiTrackManager { get; set; }
         public TrackBuilder TrackBuilder { get; set; }
 
         public DeviceSettings DeviceSettings => ApplicationSettings.DeviceSettings;
@@ -45,7 +45,7 @@ namespace Salamandra.Services
         #region Constructors
 
         public PreListenService(ApplicationSettings applicationSettings, FileTypeManager fileTypeManager, MediaLibraryScanner mediaLibraryScanner,
-            MultiTrackManager multiTrackLibrary, TrackBuilder trackBuilder, SettingsService settingsService,
+            MultiTrackManager multiTrackManager, TrackBuilder trackBuilder, SettingsService settingsService,
             DeviceManager deviceManager)
         {
             PlayerWindows = new List<Window>();
@@ -54,7 +54,7 @@ namespace Salamandra.Services
             ApplicationSettings = applicationSettings;
             FileTypeManager = fileTypeManager;
             MediaLibraryScanner = mediaLibraryScanner;
-            MultiTrackLibrary = multiTrackLibrary;
+            MultiTrackManager = multiTrackManager;
             TrackBuilder = trackBuilder;
             SettingsService = settingsService;
             DeviceManager = deviceManager;
@@ -122,7 +122,7 @@ namespace Salamandra.Services
 
             #endregion
 
-            var viewModel = new PreListenTrackViewModel(baseTrack, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackLibrary, TrackBuilder, SettingsService, DeviceManager)
+            var viewModel = new PreListenTrackViewModel(baseTrack, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager)
             {
                 CustomVolume = volume
             };
@@ -132,7 +132,7 @@ namespace Salamandra.Services
             var player = new PreListenTrackWindow(viewModel);
             player.Closed += Window_Closed;
             // Owner is null when no window is active, and the preview then opens unowned.
-            player.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive); ;
+            player.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             player.Show();
 
             _preListenTrackWindow = player;
@@ -167,7 +167,7 @@ namespace Salamandra.Services
             // started it.
             var originPlayer = playerMode != VoiceOverPlayerMode.Cartwall ? originPlayerType : AudioPlayerType.CustomCart;
 
-            var viewModel = new VoiceOverPlayerViewModel(voiceOver, playerMode, originPlayer, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackLibrary, TrackBuilder, SettingsService, DeviceManager);
+            var viewModel = new VoiceOverPlayerViewModel(voiceOver, playerMode, originPlayer, ApplicationSettings, FileTypeManager, MediaLibraryScanner, MultiTrackManager, TrackBuilder, SettingsService, DeviceManager);
             viewModel.Closing += VoiceOverPlayerViewModel_Closing;
             viewModel.SoundEndedAction = soundEnded;
             viewModel.SoundEndedPos = soundEndedPos;
@@ -252,7 +252,7 @@ namespace Salamandra.Services
                 {
                     // TalkOverEndPos is in milliseconds and is converted to seconds, e.g. 2500
                     // gives 2.5. -1 means no end position is set.
-                    OpenVoiceOverPlayer(voiceOverAudio, completePlayer.PlayerType, playerMode, talkOverEnd, voiceOverAudio.UseTalkOverEndPos ? (double)voiceOverAudio.TalkOverEndPos / 1000 : -1);
+                    OpenVoiceOverPlayer(voiceOverAudio, completePlayer.PlayerType, playerMode, talkOverEnd, voiceOverAudio.UseTalkOverEndPos ? voiceOverAudio.TalkOverEndPos / 1000 : -1);
                 };
 
                 // When waiting for talk-over, executeAction is handed over as the callback and the
