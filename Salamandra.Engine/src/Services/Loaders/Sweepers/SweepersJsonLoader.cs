@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Salamandra.Audio.Utils;
 using Salamandra.Engine.Domain.Sweepers;
 using Newtonsoft.Json;
 
